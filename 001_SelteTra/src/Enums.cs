@@ -1,0 +1,27 @@
+namespace SelteTra
+{
+	public enum ControlState
+	{
+		isUp,
+		isFocused,
+		isPressed
+	}
+
+	public enum FilterState
+	{
+		Off,
+		On,
+		Filtered
+	}
+
+	/// <summary>
+	/// The unknown member is the default value of the enum.
+	/// </summary>
+	enum MergeMode
+	{
+		unknown,
+		sum,
+		copy,
+		criteria
+	}
+}

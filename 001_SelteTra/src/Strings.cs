@@ -1,0 +1,21 @@
+namespace SelteTra
+{
+	static class Strings
+	{
+		public const string AboutText = "The purpose of this Global Report Application is to select the Local Reports to include in the creation of the Global Report. Tag the Local Reports you want included in the Global Report.";
+		/// <summary>
+		/// {0} is filled in by the caller.
+		/// </summary>
+		public const string Copyright = "Copyright © {0}. All rights reserved.";
+
+		public const string LocalReportsFolder = "Local reports folder";
+		public const string SelectFolder = "<click to select a folder>";
+		public const string EnableFilters = "Enable filters";
+
+		public const string SelectReportType = "Select Assessment type to aggregate";
+		/// <summary>
+		/// Shown when tagged reports of more than one Playbook type are selected.
+		/// </summary>
+		public const string OnlyOnePlaybookTypeMaybeProcessed = "Only similar type Assessments can be aggregated into a Global Report. \r\nPlease select a single Playbook type (T1, T2, T3 ...) that you wish to aggregate into a Global Report.";
+	}
+}

@@ -1,0 +1,95 @@
+using System;
+using Microsoft.Office.Interop.Excel;
+
+namespace SelteTra
+{
+	public partial class Playbook1_WorksheetEvents : Playbook_WorksheetEvents
+	{
+		private void AddDateToCell(string col)
+		{
+			// The time is read once, so the value passed to QuietlyModifyRange and the one written
+			// to the cell are the same.
+			DateTime date = DateTime.Now;
+			ExcelHelper.QuietlyModifyRange(Sheet, date, 
+				cell =>  {
+							cell.Value = date;
+							cell.VerticalAlignment = XlVAlign.xlVAlignCenter;
+							cell.HorizontalAlignment = XlHAlign.xlHAlignCenter;
+						});
+		}
+
+		private static Action<Range> SetValueAndColor(object value, object color)
+		{
+			return cell =>
+			{
+				// Type.Missing means "leave unchanged", so a caller can set only the value or only
+				// the fill colour.
+				if (value != Type.Missing)
+					cell.Value = value;
+				if (color != Type.Missing)
+					cell.Interior.Color = color;
+			};
+		}
+
+		private static Action<_Worksheet> ColorByTestOfEffectiveness(Range target)
+		{
+			return sheet =>
+			{
+				string level = ExcelHelper.GetCellValue<string>(sheet, target.Row, 1);
+				// Only level 3 and 4 rows are coloured; other rows keep their fill.
+				if (level == "3" || level == "4")
+				{
+					dynamic match = ExcelHelper.MatchItem(sheet.Application, "TOE", target.Value);
+					// A result that is not an int leaves the fill as it is, and so does any int
+					// outside 1 to 7.
+					if (match is int)
+					{
+						switch ((int)match)
+						{
+							case 1:
+								target.Interior.Color = GRCColor.Green;
+								break;
+							case 2:
+								target.Interior.Color = GRCColor.Grey2;
+								break;
+							case 3:
+								target.Interior.Color = GRCColor.Grey1;
+								break;
+							case 4:
+								target.Interior.Color = GRCColor.Yellow;
+								break;
+							case 5:
+								target.Interior.Color = GRCColor.Orange;
+								break;
+							case 6:
+								target.Interior.Color = GRCColor.Red;
+								break;
+							case 7:
+								// Position 7 clears the fill instead of applying a colour.
+								target.Interior.Color = XlColorIndex.xlColorIndexNone;
+								break;
+						}
+					}
+				}
+			};
+		}
+
+		private Action<_Worksheet> RefreshLevels(Range target)
+		{
+			return sheet =>
+			{
+				int level = ExcelHelper.GetCellValue<int>(sheet, target.Row, 1);
+				if (level == 3 || level == 4)
+				{
+					// The level tree is rebuilt from column A on each qualifying change.
+					LevelTree<int> levels = GRCTools.GetLevels(sheet, "A", Consts.StartRow);
+					GRCTools.SetQuietMode(ExcelApp,
+						() => {
+								levels.HandleClicked(target.Row);
+								HighlightColoredRows(sheet, target.Row);
+							 }, true, true, false);
+				}
+			};
+		}
+	}
+}
