@@ -24,7 +24,7 @@ namespace SelteTra
         public DeferredTimer(int delay, Action action)
         {
             interval = delay;
-            var cp = new CreateParams();
+            var cp = new CreateParams { Caption = string.Empty };
             CreateHandle(cp);
             thisHandle = Handle;
             Action = action;
@@ -33,7 +33,7 @@ namespace SelteTra
         public DeferredTimer(int delay, Action<object> actionParam)
         {
             interval = delay;
-            var cp = new CreateParams();
+            var cp = new CreateParams { Caption = string.Empty };
             CreateHandle(cp);
             thisHandle = Handle;
             ActionParam = actionParam;

@@ -9,8 +9,8 @@ namespace SelteTra
 
 	public enum FilterState
 	{
-		Off,
-		On,
+		Hidden,
+		Available,
 		Filtered
 	}
 

@@ -715,7 +715,7 @@ namespace SelteTra
 						// Hwnd is read by late binding and compared as a 64-bit value, so the
 						// handle comparison works in 32-bit and 64-bit processes alike. Every
 						// matching window is passed to the action.
-						if (Convert.ToInt64(window.GetType().InvokeMember("Hwnd", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.GetProperty, null, window, null)) == hwnd.ToInt64())
+						if (Convert.ToInt64(window.GetType().InvokeMember("Hwnd", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, window, null)) == hwnd.ToInt64())
                         {
 							action(window);
 						}

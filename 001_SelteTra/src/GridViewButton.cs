@@ -148,3 +148,43 @@ namespace SelteTra
         }
     }
 }
+
+namespace SelteTra
+{
+    /// <summary>
+    /// Filter drop-down button in the right corner of a header cell; FilterOn shows the filtered
+    /// look.
+    /// </summary>
+    public class GridViewFilterCorner : GridViewButton
+    {
+        private bool filterOn;
+        public bool FilterOn
+        {
+            get { return filterOn; }
+            set
+            {
+                if (filterOn != value)
+                {
+                    filterOn = value;
+                    OnViewStateChanged();
+                }
+            }
+        }
+
+        internal override void UpdateBounds(Rectangle cellBounds, int dpi)
+        {
+            var r = DpiImages.FilterBox.GetImageRect(0, ControlState.isUp, dpi);
+            int margin = Utils.GetDPISize(3, dpi);
+            int left = cellBounds.Width - r.Width - margin;
+            int top = (cellBounds.Height - r.Height) / 2;
+            this.Bounds = new Rectangle(cellBounds.Left + left, cellBounds.Top + top, r.Width, r.Height);
+            this.ClientRectangle = new Rectangle(left, top, r.Width, r.Height);
+        }
+
+        public override void Draw(Graphics graphics, int dpi)
+        {
+            var r = DpiImages.FilterBox.GetImageRect(FilterOn ? 1 : 0, ViewState, dpi);
+            graphics.DrawImage(DpiImages.FilterBox.GetImage(dpi), Bounds.Left, Bounds.Top, r, GraphicsUnit.Pixel);
+        }
+    }
+}

@@ -70,7 +70,7 @@ namespace SelteTra {
                     sourceRowCount = found.Row - startRow + 1;
                     return false;
                 });
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(rng);
+                Marshal.ReleaseComObject(rng);
             }
 
             ExcelHelper.GetEntireRow(source.Worksheet, startRow, sourceRowCount,

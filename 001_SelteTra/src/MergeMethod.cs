@@ -3,6 +3,29 @@ using System.Text.RegularExpressions;
 
 namespace SelteTra {
     /// <summary>
+    /// One marker of a merge area: its kind and its 1-based position inside the area.
+    /// </summary>
+    abstract class MergeMethod {
+        public MergeMode Mode { get; protected set; }
+        public int Row { get; set; }
+        public int Column { get; set; }
+
+        public abstract void Apply(MergeContext master, MergeContext lookup);
+
+        /// <summary>
+        /// "##sum", "##copy" and "##criteria[id]" give their method; any other text gives null.
+        /// </summary>
+        public static MergeMethod Parse(string text) {
+            if (string.IsNullOrEmpty(text) || !text.StartsWith(Consts.MethodPrefix)) return null;
+            string macro = text.Substring(Consts.MethodPrefix.Length).Trim();
+            if (string.Compare(macro, "sum", true) == 0) return new MergeMethodSum();
+            if (string.Compare(macro, "copy", true) == 0) return new MergeMethodCopy();
+            if (macro.StartsWith("criteria", StringComparison.OrdinalIgnoreCase)) return new MergeMethodCriteria(macro);
+            return null;
+        }
+    }
+
+    /// <summary>
     /// Adds the lookup cell to the master cell at the marker's position inside the area.
     /// </summary>
     class MergeMethodSum : MergeMethod {

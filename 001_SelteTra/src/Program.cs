@@ -22,10 +22,11 @@ namespace SelteTra
 		static void Main(string[] args)
 		{
 			// OpenMutex only opens an existing named mutex, so a zero handle means no other copy
-			// is running; this process never creates the mutex itself.
+			// is running; this copy then creates the mutex that later starts find.
 			mutex = WinAPI.OpenMutex(WinAPI.SYNCHRONIZE, false, mutexID);
 			if (mutex == IntPtr.Zero)
 			{
+				mutex = WinAPI.CreateMutex(IntPtr.Zero, false, mutexID);
 				Application.EnableVisualStyles();
 				Application.SetCompatibleTextRenderingDefault(false);
 
@@ -50,7 +51,7 @@ namespace SelteTra
 				SendBroadcastMessage(Consts.BroadcastMessageID, new IntPtr(2), IntPtr.Zero);
 			}
 
-			// Only a handle returned by OpenMutex is closed here.
+			// The handle that OpenMutex or CreateMutex returned is closed here.
 			if (mutex != IntPtr.Zero)
 				WinAPI.CloseHandle(mutex);
 		}

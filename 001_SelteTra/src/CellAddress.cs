@@ -1,0 +1,17 @@
+namespace SelteTra
+{
+	/// <summary>
+	/// A cell of a worksheet by its 1-based row and column.
+	/// </summary>
+	class CellAddress
+	{
+		public int Row { get; private set; }
+		public int Column { get; private set; }
+
+		public CellAddress(int row, int column)
+		{
+			Row = row;
+			Column = column;
+		}
+	}
+}

@@ -1,0 +1,209 @@
+using System;
+using System.ComponentModel;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace SelteTra
+{
+	/// <summary>
+	/// Main window: the local reports of a folder, one row per report file, to tag for the global
+	/// report.
+	/// </summary>
+	internal partial class MainForm : Form
+	{
+		private const string SelectedColumn = "selected";
+
+		private readonly DataTable table = new DataTable();
+		private readonly DataView view;
+		private string reportDir;
+		private string reportType;
+		private bool updating;
+
+		public MainForm()
+		{
+			InitializeComponent();
+			foreach (PropertyDescriptor prop in TypeDescriptor.GetProperties(typeof(TableData)))
+			{
+				table.Columns.Add(prop.Name, prop.PropertyType);
+				// [Bindable(false)] fields (the report's file) stay out of the grid.
+				var bindable = (BindableAttribute)Attribute.GetCustomAttribute(typeof(TableData).GetProperty(prop.Name), typeof(BindableAttribute));
+				if (bindable != null && !bindable.Bindable) continue;
+				DataGridViewColumn column;
+				if (prop.PropertyType == typeof(bool))
+				{
+					column = new DataGridViewCheckBoxColumn { HeaderCell = new DataGridViewColumnHeaderCheckbox(), Width = 32,
+						AutoSizeMode = DataGridViewAutoSizeColumnMode.None, SortMode = DataGridViewColumnSortMode.NotSortable };
+				}
+				else
+				{
+					column = new DataGridViewTextBoxColumnEx { HeaderCell = new DataGridViewFilterColumnHeaderCell(), ReadOnly = true };
+				}
+				column.Name = prop.Name;
+				column.DataPropertyName = prop.Name;
+				column.HeaderText = prop.DisplayName;
+				grid.Columns.Add(column);
+			}
+			view = new DataView(table);
+			grid.DataSource = view;
+			grid.UpdateFilter += (sender, filter) => view.RowFilter = filter ?? string.Empty;
+			grid.ColumnHeaderCheckedChanged += on_ColumnHeaderCheckedChanged;
+			grid.ColumnHeaderMouseClick += on_ColumnHeaderMouseClick;
+			grid.CurrentCellDirtyStateChanged += (sender, e) =>
+			{
+				if (grid.IsCurrentCellDirty) grid.CommitEdit(DataGridViewDataErrorContexts.Commit);
+			};
+			table.ColumnChanged += (sender, e) =>
+			{
+				if (!updating && e.Column.ColumnName == SelectedColumn) updateHeaderCheckbox();
+			};
+
+			if (!Options.Instance.FormSize.IsEmpty) Size = Size.Round(Options.Instance.FormSize);
+			checkFilter.Checked = Options.Instance.EnableFilter;
+		}
+
+		/// <summary>
+		/// Started by the user: the last chosen folder, centred on the screen.
+		/// </summary>
+		public static MainForm ShowCenter()
+		{
+			var form = new MainForm();
+			form.ShowReports(Options.Instance.ReportDir);
+			form.Show();
+			return form;
+		}
+
+		/// <summary>
+		/// Started by the add-in with its local reports folder (spaces arrive as "&amp;nbsp;"), the
+		/// Excel window and the report type to preselect.
+		/// </summary>
+		public static MainForm Show(string folder, IntPtr excelWindow, string reportType)
+		{
+			var form = new MainForm();
+			form.reportType = reportType;
+			form.ShowReports(folder?.Replace("&nbsp;", " "));
+			form.Show();
+			return form;
+		}
+
+		/// <summary>
+		/// Lists the *.xlsx files of the folder whose names TableData accepts.
+		/// </summary>
+		internal void ShowReports(string dir)
+		{
+			reportDir = dir;
+			linkFolder.Text = string.IsNullOrEmpty(dir) ? Strings.SelectFolder : dir;
+			updating = true;
+			table.Rows.Clear();
+			if (!string.IsNullOrEmpty(dir) && Directory.Exists(dir))
+			{
+				foreach (var file in Directory.GetFiles(dir, "*.xlsx").OrderBy(f => f))
+				{
+					var data = TableData.FromName(Path.GetFileNameWithoutExtension(file));
+					if (data == null) continue;
+					data.tag = file;
+					table.Rows.Add(data.GetValues());
+				}
+			}
+			updating = false;
+			grid.ResetFilter();
+			view.RowFilter = string.Empty;
+			foreach (DataGridViewColumn column in grid.Columns)
+				(column.HeaderCell as DataGridViewFilterColumnHeaderCell)?.SetFilterState(grid.EnableFilter ? FilterState.Available : FilterState.Hidden);
+			updateHeaderCheckbox();
+
+			var types = table.Rows.Cast<DataRow>().Select(r => r["dataInputType"] as string).Distinct().OrderBy(t => t).ToArray();
+			comboType.Items.Clear();
+			comboType.Items.AddRange(types);
+			if (types.Length > 0) comboType.SelectedItem = types.Contains(reportType) ? reportType : types[0];
+		}
+
+		private void on_LinkFolderClicked(object sender, LinkLabelLinkClickedEventArgs e)
+		{
+			using (var dialog = new FolderBrowserDialog())
+			{
+				dialog.Description = Strings.LocalReportsFolder;
+				if (!string.IsNullOrEmpty(reportDir)) dialog.SelectedPath = reportDir;
+				if (dialog.ShowDialog(this) == DialogResult.OK)
+				{
+					Options.Instance.ReportDir = dialog.SelectedPath;
+					ShowReports(dialog.SelectedPath);
+				}
+			}
+		}
+
+		private void on_CheckFilterChanged(object sender, EventArgs e)
+		{
+			Options.Instance.EnableFilter = checkFilter.Checked;
+			grid.EnableFilter = checkFilter.Checked;
+		}
+
+		/// <summary>
+		/// The header check box ticks or unticks every row that the filter shows.
+		/// </summary>
+		private void on_ColumnHeaderCheckedChanged(object sender, EventArgs e)
+		{
+			var cell = sender as DataGridViewColumnHeaderCheckbox;
+			if (cell == null || cell.CheckedState == CheckState.Indeterminate) return;
+			grid.EndEdit();
+			updating = true;
+			foreach (DataRowView row in view) row[SelectedColumn] = cell.CheckedState == CheckState.Checked;
+			updating = false;
+			grid.Invalidate();
+		}
+
+		private void updateHeaderCheckbox()
+		{
+			var cell = grid.Columns[SelectedColumn].HeaderCell as DataGridViewColumnHeaderCheckbox;
+			int count = view.Cast<DataRowView>().Count(r => true.Equals(r[SelectedColumn]));
+			cell.SetCheckedState(count == 0 ? CheckState.Unchecked : count == view.Count ? CheckState.Checked : CheckState.Indeterminate);
+		}
+
+		/// <summary>
+		/// A click on a header sorts by that column, a second click the other way; a click on the
+		/// filter button only opens the filter.
+		/// </summary>
+		private void on_ColumnHeaderMouseClick(object sender, DataGridViewCellMouseEventArgs e)
+		{
+			var column = grid.Columns[e.ColumnIndex];
+			if (column.SortMode != DataGridViewColumnSortMode.Programmatic) return;
+			if ((column.HeaderCell as DataGridViewColumnHeaderCellEx)?.HitTest(e.X, e.Y) != null) return;
+			var direction = grid.SortedColumn == column && grid.SortOrder == SortOrder.Ascending
+				? ListSortDirection.Descending : ListSortDirection.Ascending;
+			grid.Sort(column, direction);
+		}
+
+		/// <summary>
+		/// A second start of the program broadcasts GRC_COMMAND with wParam 2: this window comes to
+		/// the front.
+		/// </summary>
+		protected override void WndProc(ref Message m)
+		{
+			if ((uint)m.Msg == Consts.BroadcastMessageID && m.WParam.ToInt32() == 2)
+			{
+				if (WindowState == FormWindowState.Minimized) WindowState = FormWindowState.Normal;
+				Activate();
+			}
+			base.WndProc(ref m);
+		}
+
+		protected override void OnFormClosing(FormClosingEventArgs e)
+		{
+			if (WindowState == FormWindowState.Normal) Options.Instance.FormSize = Size;
+			base.OnFormClosing(e);
+		}
+
+		/// <summary>
+		/// Program runs its message loop without a form, so closing the window ends the program.
+		/// </summary>
+		protected override void OnFormClosed(FormClosedEventArgs e)
+		{
+			base.OnFormClosed(e);
+			Options.Instance.Save();
+			IconLib.Instance.Save();
+			Application.Exit();
+		}
+	}
+}
