@@ -9,6 +9,9 @@ namespace SelteTra
 		private System.Windows.Forms.Label labelType;
 		private System.Windows.Forms.ComboBox comboType;
 		private DataGridViewEx grid;
+		private System.Windows.Forms.Button buttonGenerate;
+		private System.Windows.Forms.LinkLabel linkAbout;
+		private System.Windows.Forms.LinkLabel linkInstructions;
 
 		protected override void Dispose(bool disposing)
 		{
@@ -29,6 +32,9 @@ namespace SelteTra
 			this.labelType = new System.Windows.Forms.Label();
 			this.comboType = new System.Windows.Forms.ComboBox();
 			this.grid = new SelteTra.DataGridViewEx();
+			this.buttonGenerate = new System.Windows.Forms.Button();
+			this.linkAbout = new System.Windows.Forms.LinkLabel();
+			this.linkInstructions = new System.Windows.Forms.LinkLabel();
 			((System.ComponentModel.ISupportInitialize)(this.grid)).BeginInit();
 			this.SuspendLayout();
 			// 
@@ -86,8 +92,40 @@ namespace SelteTra
 			this.grid.Location = new System.Drawing.Point(12, 96);
 			this.grid.Name = "grid";
 			this.grid.RowHeadersVisible = false;
-			this.grid.Size = new System.Drawing.Size(760, 400);
+			this.grid.Size = new System.Drawing.Size(760, 404);
 			this.grid.TabIndex = 3;
+			// 
+			// buttonGenerate
+			// 
+			this.buttonGenerate.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+			this.buttonGenerate.Location = new System.Drawing.Point(652, 512);
+			this.buttonGenerate.Name = "buttonGenerate";
+			this.buttonGenerate.Size = new System.Drawing.Size(120, 32);
+			this.buttonGenerate.TabIndex = 4;
+			this.buttonGenerate.Text = Strings.Generate;
+			this.buttonGenerate.Click += new System.EventHandler(this.on_GenerateClick);
+			// 
+			// linkAbout
+			// 
+			this.linkAbout.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+			this.linkAbout.AutoSize = true;
+			this.linkAbout.Location = new System.Drawing.Point(12, 520);
+			this.linkAbout.Name = "linkAbout";
+			this.linkAbout.TabIndex = 5;
+			this.linkAbout.TabStop = true;
+			this.linkAbout.Text = Strings.About;
+			this.linkAbout.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.on_AboutClicked);
+			// 
+			// linkInstructions
+			// 
+			this.linkInstructions.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+			this.linkInstructions.AutoSize = true;
+			this.linkInstructions.Location = new System.Drawing.Point(100, 520);
+			this.linkInstructions.Name = "linkInstructions";
+			this.linkInstructions.TabIndex = 6;
+			this.linkInstructions.TabStop = true;
+			this.linkInstructions.Text = Strings.InstructionsForUse;
+			this.linkInstructions.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.on_InstructionsClicked);
 			// 
 			// MainForm
 			// 
@@ -98,6 +136,9 @@ namespace SelteTra
 			this.Controls.Add(this.labelType);
 			this.Controls.Add(this.comboType);
 			this.Controls.Add(this.grid);
+			this.Controls.Add(this.buttonGenerate);
+			this.Controls.Add(this.linkAbout);
+			this.Controls.Add(this.linkInstructions);
 			this.MinimumSize = new System.Drawing.Size(600, 400);
 			this.Name = "MainForm";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;

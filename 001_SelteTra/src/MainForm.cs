@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace SelteTra
 {
@@ -21,6 +24,19 @@ namespace SelteTra
 		private string reportDir;
 		private string reportType;
 		private bool updating;
+		private Excel._Application xlApp;
+
+		/// <summary>
+		/// Excel is started on first use, hidden, and quits with the window.
+		/// </summary>
+		private Excel._Application ExcelApp
+		{
+			get
+			{
+				if (xlApp == null) xlApp = new Excel.Application { DisplayAlerts = false };
+				return xlApp;
+			}
+		}
 
 		public MainForm()
 		{
@@ -175,6 +191,90 @@ namespace SelteTra
 			grid.Sort(column, direction);
 		}
 
+		private void on_GenerateClick(object sender, EventArgs e)
+		{
+			Cursor = Cursors.WaitCursor;
+			string message;
+			try
+			{
+				message = GenerateReport();
+			}
+			finally
+			{
+				Cursor = Cursors.Default;
+			}
+			MessageBox.Show(this, message, Consts.ProductName);
+		}
+
+		/// <summary>
+		/// Merges the tagged reports of the selected type into a new workbook made from the type's
+		/// template and saves it in the Global Report folder beside the local reports folder.
+		/// Gives the message for the user.
+		/// </summary>
+		internal string GenerateReport()
+		{
+			grid.EndEdit();
+			var reports = table.Rows.Cast<DataRow>().Select(r => TableData.FromValues(r.ItemArray)).Where(r => r.selected).ToList();
+			if (reports.Count == 0) return Strings.NoReportTagged;
+			var type = comboType.SelectedItem as string;
+			if (reports.Any(r => r.dataInputType != type)) return Strings.OnlyOnePlaybookTypeMaybeProcessed;
+
+			var templateName = string.Format(Consts.GlobalReportTemplateFileName, type);
+			var template = Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), templateName);
+			if (!File.Exists(template)) return string.Format(Strings.TemplateNotFound, templateName);
+
+			var dir = Path.Combine(Path.GetDirectoryName(reportDir.TrimEnd(Path.DirectorySeparatorChar)), Consts.GlobalReportDir);
+			string fileName = null;
+			ExcelHelper.AddWorkbook(ExcelApp, template, delegate (Excel._Workbook wb)
+			{
+				var master = new MergeWorkbook(wb, new TableData { dataInputType = type });
+				var areas = new List<MergeArea>();
+				ExcelHelper.EnumWorksheets(wb, delegate (Excel._Worksheet sheet)
+				{
+					ExcelHelper.FindArea(sheet, Consts.MethodPrefix, Excel.XlLookAt.xlPart,
+						range => areas.Add(MergeArea.Create(range, true)));
+					return true;
+				});
+				foreach (var report in reports)
+				{
+					ExcelHelper.OpenWorkbook(ExcelApp, report.tag, delegate (Excel._Workbook reportBook)
+					{
+						var lookup = new MergeWorkbook(reportBook, report);
+						foreach (var area in areas) area.Merge(master, lookup);
+						lookup.Dispose();
+						reportBook.Close(false);
+					}, false);
+				}
+				master.Dispose();
+				Directory.CreateDirectory(dir);
+				fileName = Utils.GetFileName(Path.Combine(dir, Consts.GlobalReportFileName(type) + ".xlsx"));
+				wb.SaveAs(fileName);
+				wb.Close(false);
+			});
+			return string.Format(Strings.GlobalReportSaved, fileName);
+		}
+
+		private void on_AboutClicked(object sender, LinkLabelLinkClickedEventArgs e)
+		{
+			using (var about = new AboutBox(ExcelApp))
+			{
+				about.SetAboutText(Strings.AboutText);
+				about.ShowDialog(this);
+			}
+		}
+
+		private void on_InstructionsClicked(object sender, LinkLabelLinkClickedEventArgs e)
+		{
+			try
+			{
+				Process.Start(Consts.InstructionForUseUrl);
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(this, ex.Message, Consts.ProductName);
+			}
+		}
+
 		/// <summary>
 		/// A second start of the program broadcasts GRC_COMMAND with wParam 2: this window comes to
 		/// the front.
@@ -203,6 +303,7 @@ namespace SelteTra
 			base.OnFormClosed(e);
 			Options.Instance.Save();
 			IconLib.Instance.Save();
+			xlApp?.Quit();
 			Application.Exit();
 		}
 	}

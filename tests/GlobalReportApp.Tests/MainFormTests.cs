@@ -111,6 +111,8 @@ namespace SelteTra.Tests
                 panel.Controls.OfType<Button>().Single().PerformClick();
                 Assert.Equal(2, grid.Rows.Count);
                 form.Close();
+                // the drop-down is no child of the window: Mono's finalizer fails on it at exit
+                TestEnv.Field<ToolStripDropDown>(cell, "dropPopup").Dispose();
             });
         }
 
