@@ -3,7 +3,7 @@ namespace SelteTra
 	/// <summary>
 	/// A cell of a worksheet by its 1-based row and column.
 	/// </summary>
-	class CellAddress
+	partial class CellAddress
 	{
 		public int Row { get; private set; }
 		public int Column { get; private set; }

@@ -1,6 +1,6 @@
 namespace SelteTra
 {
-	static class Consts
+	static partial class Consts
 	{
 		public const string ProductName = "Global Report Application";
 		public const string CompanyName = "GRC Playbook Limited";

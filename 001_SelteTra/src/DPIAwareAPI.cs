@@ -6,7 +6,7 @@ namespace SelteTra
 	/// <summary>
 	/// Per-monitor DPI calls (Windows 10 1607 and later).
 	/// </summary>
-	static class DPIAwareAPI
+	static partial class DPIAwareAPI
 	{
 		[DllImport("user32.dll")]
 		public static extern int GetDpiForSystem();

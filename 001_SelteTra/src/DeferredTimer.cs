@@ -41,7 +41,9 @@ namespace SelteTra
 
         public void Dispose()
         {
-            DestroyHandle();
+            // Mono's Windows Forms driver can't destroy the window of a plain NativeWindow: there
+            // the window is only released.
+            if (Type.GetType("Mono.Runtime") != null) ReleaseHandle(); else DestroyHandle();
         }
 
         /// <summary>

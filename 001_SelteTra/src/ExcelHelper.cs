@@ -7,7 +7,7 @@ using Microsoft.Office.Core;
 
 namespace SelteTra
 {
-    static class ExcelHelper
+    static partial class ExcelHelper
     {
         [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetCursorPos")]
         private static extern bool GetCursorPos(out POINT lpPoint);

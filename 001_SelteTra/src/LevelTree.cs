@@ -7,7 +7,7 @@ namespace SelteTra
     /// Tree built from a flat sequence of (level, value) pairs. The root from the public
     /// constructor has level 0 and a default value, and only holds the top nodes.
     /// </summary>
-    class LevelTree<T> where T : IComparable
+    partial class LevelTree<T> where T : IComparable
     {
         public LevelTree<T> Parent { get; }
         public T Value { get; }

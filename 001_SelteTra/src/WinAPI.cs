@@ -6,7 +6,7 @@ namespace SelteTra
 	/// <summary>
 	/// Windows calls of the program.
 	/// </summary>
-	static class WinAPI
+	static partial class WinAPI
 	{
 		public const uint SYNCHRONIZE = 0x00100000;
 

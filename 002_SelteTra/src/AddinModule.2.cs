@@ -221,6 +221,19 @@ namespace SelteTra {
             }, null, 300);
         }
 
+        /// <summary>
+        /// A risk profile (VRA) workbook gets what opening one gives it: its sheet events and the
+        /// protected "Inherent Risk Profile" sheet (OnWorkbookOpen), once the current event is done.
+        /// </summary>
+        private void PreparePlaybook2Async(Microsoft.Office.Interop.Excel._Workbook wb) {
+            PostCallback(param => {
+                ExcelHelper.GetWorkbook(ExcelApp, param, (Microsoft.Office.Interop.Excel._Workbook workbook) => {
+                    if (GRCTools.IsSelteTra2(GRCTools.GetPlaybookType(workbook)))
+                        OnWorkbookOpen(this, workbook);
+                });
+            }, wb.Name, 150);
+        }
+
         private void PreparePlaybookAsync(Microsoft.Office.Interop.Excel._Workbook wb) {
             PostCallback(param => {
                 ExcelHelper.GetWorkbook(ExcelApp, param, (Microsoft.Office.Interop.Excel._Workbook workbook) => {

@@ -1,4 +1,5 @@
 using System;
+using SelteTra.Properties;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
@@ -8,7 +9,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using AddinExpress.Extensions;
 using AddinExpress.MSO;
-using AddinExpress.MSO.BE;
 using AddinExpress.XL;
 using EliteSoft.Licensing;
 using Microsoft.Office.Interop.Excel;
@@ -611,8 +611,8 @@ namespace SelteTra
 
         internal int AddLink(Window window)
         {
-            // When the dialog is cancelled or the link fails fatally, the call returns 10001.
-            int resultCode = 10001;
+            // When the dialog is cancelled or the link fails fatally, the call returns Failed.
+            int resultCode = LinksManager.ErrorCode.Failed;
             Utils.ShowOpenFileDialog((lfileName) =>
             {
                 int resultCode0 = GRCTools.AddAssessmentLink(ExcelApp, window, lfileName);
@@ -924,7 +924,7 @@ namespace SelteTra
                     {
                         ExcelHelper.GetWorkSheet(wb, "Assessment", sh =>
                         {
-                            ExcelHelper.GetCell(sh, 8, ColumnIndex.FromLetter("C"), ov);
+                            ExcelHelper.GetCell(sh, 8, ColumnIndex.FromLetter("C"), SetClipboardValue);
                             ExcelHelper.GetCell(sh, (int)p, ColumnIndex.FromLetter("G"), cell =>
                             {
                                 cell.Select();
@@ -952,15 +952,10 @@ namespace SelteTra
         {
             ExcelHelper.GetActiveCell(ExcelApp, (cell) =>
             {
+                // AddNewValidationItem asks for the new item itself; it is given the cell's
+                // current value, which decides whether the list is extended.
                 GRCTools.AddNewValidationItem(ExcelApp, cell, (validationRange) =>
-                {
-                    string value = null;
-                    Microsoft.Office.Interop.Excel.Worksheet s = validationRange.Worksheet;
-                    InputBox.InputValue("Add new Choice List item.", "This value will be added as a new element to the current choice list.",
-                        (v) => { value = v; });
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(s);
-					return value;
-                });
+                    ExcelHelper.ConvertValue<string>(validationRange.get_Value(Type.Missing)));
             });
         }
 

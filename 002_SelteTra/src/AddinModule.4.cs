@@ -412,8 +412,8 @@ namespace SelteTra
 
         private void OnRibbonButtonAddLinkClick(object sender, IRibbonControl control, bool pressed)
         {
-            // A return value of 10002 means the document is already linked to this row.
-            if (AddLink(control.Context as Microsoft.Office.Interop.Excel.Window) == 10002)
+            // AlreadyLinked means the document is already linked to this row.
+            if (AddLink(control.Context as Microsoft.Office.Interop.Excel.Window) == LinksManager.ErrorCode.AlreadyLinked)
             {
                 ShowMessage("Documentary Evidence", "The document has already been added to this line.");
             }

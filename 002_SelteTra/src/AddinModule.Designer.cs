@@ -1,7 +1,6 @@
 namespace SelteTra
 {
     using SelteTra.Properties;
-    using static SelteTra.Base;
     using System.Collections.Generic;
     using System.Drawing;
     using System.IO;

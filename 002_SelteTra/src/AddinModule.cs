@@ -9,15 +9,9 @@ using Excel = Microsoft.Office.Interop.Excel;
 using AddinExpress.MSO;
 using AddinExpress.XL;
 using MSOffice = Microsoft.Office.Core;
-using GrcTools;
 using System.Linq;
 using static System.Math;
 using XlFileFormat = Microsoft.Office.Interop.Excel.XlFileFormat;
-using EDocPrint;
-using GrcTools.Language;
-using GrcTools.Plugins;
-using GrcTools.Reports;
-using static GrcTools.Language.Translation; // for _()
 
 namespace SelteTra
 {

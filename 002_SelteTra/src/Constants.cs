@@ -225,10 +225,10 @@ namespace SelteTra
         /// <summary>
         /// When visible is false, maximum and value carry no meaning.
         /// </summary>
-        void SetProgess(bool visible, int maximum, int value);
+        void SetProgess(bool visible, int maximum = 0, int value = 0);
         void SetButtonsMode(string btnID);
         DialogResult ShowDialog(string title, string msg);
-        DialogResult ShowDialog(string title, string msg, string buttons, int progressMax, int progressPos);
+        DialogResult ShowDialog(string title, string msg, string buttons, int progressMax = 0, int progressPos = -1);
         DialogResult ShowMessage(string title, string msg);
         void Close(DialogResult result);
         /// <summary>
@@ -326,6 +326,17 @@ namespace SelteTra
         public const string Temp = "Temp";
         public const string ProgramData = "ProgramData";
         public const string Revisions = "Revisions";
+    }
+
+    /// <summary>
+    /// Workbook names (defined ranges) the add-in looks up.
+    /// </summary>
+    static class Names
+    {
+        /// <summary>
+        /// The risk level columns of the "Inherent Risk Profile" sheet.
+        /// </summary>
+        public const string RiskLevels = "RiskLevels";
     }
 
     /// <summary>

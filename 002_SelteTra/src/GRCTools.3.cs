@@ -166,19 +166,107 @@ namespace SelteTra
 
         public static void CheckDate(_Worksheet sheet, string dateCellAddr)
         {
-            ExcelHelper.GetRange(sheet, dateCellAddr, cell =>
+            ExcelHelper.GetRange(sheet, dateCellAddr, cell => CheckDate(sheet, cell));
+        }
+
+        public static void CheckDate(_Worksheet sheet, Range cell)
+        {
+            object value = cell.Value2;
+            if (value != null)
             {
-                if (cell.Value2 != null)
+                var now = DateTime.Now;
+                // A date that cannot be parsed, lies in the future, or is more than 1825 days
+                // old (5 × 365) is replaced by today's date. An empty cell is left alone. A
+                // date cell holds its serial number.
+                DateTime date;
+                bool isDate = value is double serial ? tryFromSerial(serial, out date) : DateTime.TryParse(ExcelHelper.ConvertValue<string>(value), out date);
+                if (!isDate || date > now || date < (now - new TimeSpan(365 /*day*/*5/*year*/, 0, 0, 0, 0)))
                 {
-                    var now = DateTime.Now;
-                    // A date that cannot be parsed, lies in the future, or is more than 1825 days
-                    // old (5 × 365) is replaced by today's date. An empty cell is left alone.
-                    if (!DateTime.TryParse(ExcelHelper.ConvertValue<string>(cell.Value2), out var date) || date > now || date < (now - new TimeSpan(365 /*day*/*5/*year*/, 0, 0, 0, 0)))
-                    {
-                        cell.Value2 = now.ToString("M/d/yyyy");
-                    }
+                    cell.Value2 = now.ToString("M/d/yyyy");
                 }
+            }
+        }
+
+        private static bool tryFromSerial(double serial, out DateTime date)
+        {
+            date = DateTime.MinValue;
+            if (serial < -657434 || serial > 2958465) return false;
+            date = DateTime.FromOADate(serial);
+            return true;
+        }
+
+        /// <summary>
+        /// The number format of the date cells the add-in stamps.
+        /// </summary>
+        public const string DateFormat = "m/d/yyyy";
+
+        /// <summary>
+        /// Writes today's date into cell in DateFormat.
+        /// </summary>
+        public static void WriteDate(_Worksheet sheet, Range cell)
+        {
+            if (cell == null) return;
+            cell.NumberFormat = DateFormat;
+            cell.Value = DateTime.Today;
+        }
+
+        /// <summary>
+        /// Empties an answer cell: its value and its comments go, its format and fill stay.
+        /// </summary>
+        public static void ClearCell(Range cell)
+        {
+            if (cell == null) return;
+            cell.ClearContents();
+            cell.ClearComments();
+        }
+
+        /// <summary>
+        /// Type.Missing leaves the value or the fill as it is; a null colour removes the fill.
+        /// </summary>
+        public static void SetCurrentCellColor(Range cell, object value, object color)
+        {
+            if (value != Type.Missing)
+                cell.Value = value;
+            if (color != Type.Missing)
+                cell.Interior.ColorIndex = color ?? XlColorIndex.xlColorIndexNone;
+        }
+
+        /// <summary>
+        /// A key control whose row answers "Yes" in both BK and BC is highlighted red; otherwise its
+        /// fill is removed.
+        /// </summary>
+        public static void ColorHighDietary(Range target)
+        {
+            ExcelHelper.GetWorkSheet(target, sheet =>
+            {
+                bool high = string.Compare(ExcelHelper.GetCellValue<string>(sheet, target.Row, ColumnIndex.FromLetter("BK")), "Yes", true) == 0
+                    && string.Compare(ExcelHelper.GetCellValue<string>(sheet, target.Row, ColumnIndex.FromLetter("BC")), "Yes", true) == 0;
+                target.Interior.ColorIndex = high ? GRCColor.Red : (object)XlColorIndex.xlColorIndexNone;
             });
+        }
+
+        /// <summary>
+        /// Visits every used cell of the areas of address (for example "AX:AX,BL:BL") and hands the
+        /// action its address, its value and its 1-based position in the visit.
+        /// </summary>
+        public static void SetCellsValue(_Worksheet sheet, string address, Action<string, object, int> updateCells)
+        {
+            Range used = sheet.UsedRange;
+            Range range = ExcelHelper.GetRange(sheet, address);
+            if (used == null || range == null) return;
+            int index = 0;
+            foreach (Range area in range.Areas)
+            {
+                Range part = sheet.Application.Intersect(area, used);
+                if (part == null) continue;
+                object[,] values = ExcelHelper.GetValues(part);
+                for (int r = 1; r <= values.GetLength(0); r++)
+                    for (int c = 1; c <= values.GetLength(1); c++)
+                        updateCells($"{ColumnIndex.ToLetter(part.Column + c - 1)}{part.Row + r - 1}", values[r, c], ++index);
+                Marshal.ReleaseComObject(part);
+            }
+            Marshal.ReleaseComObject(range);
+            Marshal.ReleaseComObject(used);
         }
 
         public static int CopyRows(_Application xlApp, Action<string> warrning, bool below = true)
@@ -196,7 +284,7 @@ namespace SelteTra
                         return;
                     }
 
-                    var levels = GetLevels(sourceSheet);
+                    var levels = GetLevels(sourceSheet, "A", Consts.StartRow);
                     var found = levels.Find(sourceCell.Row);
                     if (found == null)
                         return;

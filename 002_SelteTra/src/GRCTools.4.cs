@@ -7,6 +7,7 @@ namespace SelteTra
     using System.Runtime.InteropServices;
     using System.Text.RegularExpressions;
     using System.Windows.Forms;
+    using Microsoft.VisualBasic;
     using Excel = Microsoft.Office.Interop.Excel;
 
     partial class GRCTools
@@ -356,6 +357,10 @@ namespace SelteTra
             }
         }
 
+        /// <summary>
+        /// Template rows are those whose first used column starts with "#". They are keyed by their
+        /// outline level, so two templates with the same level make Add throw.
+        /// </summary>
         public static Dictionary<int, RowTemplate> GetRowTemplates(Excel._Worksheet sheet)
         {
             var result = new Dictionary<int, RowTemplate>();
@@ -489,6 +494,16 @@ namespace SelteTra
             return result;
         }
 
+        /// <summary>
+        /// Hands back the sheet's used range; the row count fails when it holds more rows than
+        /// Consts.LimitRows, the rows the report formulas and the conditional formatting cover.
+        /// </summary>
+        private static bool CheckRowCount(Excel._Worksheet sheet, ref Excel.Range usedRange)
+        {
+            usedRange = sheet.UsedRange;
+            return usedRange != null && usedRange.Rows.Count <= Consts.LimitRows;
+        }
+
         public static bool CheckColumnsIntegrity(Excel._Worksheet sheet, Excel.Range topRow)
         {
             bool result = true;
@@ -570,7 +585,6 @@ namespace SelteTra
                             Array.Copy(formula1s, 0, values, 0, formula1s.Length);
                             values[formula1s.Length] = newval;
                             validation.Formula1 = string.Join(",", values);
-                            _xlApp.RegisterAll();
 
                             // Alt+Down reopens the drop-down so the user sees the new item.
                             xlApp.Application.SendKeys("%{DOWN}");
@@ -613,6 +627,86 @@ namespace SelteTra
             {
                 action(range);
                 Marshal.ReleaseComObject(range);
+            }
+        }
+
+        /// <summary>
+        /// Links the file to the active row of the window's assessment: the file goes into the
+        /// workbook's archive (LinksManager.AddEntry) and a row "=ROW('Assessment'!A&lt;row&gt;)",
+        /// file name, link id is appended to the link table. Returns a LinksManager.ErrorCode;
+        /// AlreadyLinked when the same file is linked to that row already.
+        /// </summary>
+        internal static int AddAssessmentLink(Excel._Application xlApp, Excel.Window window, string fileName)
+        {
+            int result = LinksManager.ErrorCode.Failed;
+            ExcelHelper.GetWorkbook(window, wb =>
+            {
+                var sheet = wb.ActiveSheet as Excel._Worksheet;
+                if (!IsSelteTra(wb) || sheet == null || string.Compare(sheet.Name, "Assessment", true) != 0)
+                {
+                    result = LinksManager.ErrorCode.NotAssessment;
+                    return;
+                }
+                int row = ExcelHelper.GetActiveRow(window);
+                if (row < Consts.StartRow || ExcelHelper.GetCellValue(sheet, row, 1) == null)
+                {
+                    result = LinksManager.ErrorCode.NoItemRow;
+                    return;
+                }
+                var fi = new System.IO.FileInfo(fileName ?? string.Empty);
+                if (!fi.Exists)
+                {
+                    result = LinksManager.ErrorCode.FileNotFound;
+                    return;
+                }
+                LinksManager manager = AddinModule.CurrentInstance?.GetLinksManager(wb.FullName);
+                if (manager == null)
+                    return;
+                // A file already in the archive keeps its id; a new one gets the id AddEntry gives it.
+                string id = (manager.FindFile(fi) ?? new LinkFile(fi)).Id;
+                if (manager.GetLinkedRows().Exists(link => link.LinkId == id && link.Row == row))
+                {
+                    result = LinksManager.ErrorCode.AlreadyLinked;
+                    return;
+                }
+                GetLinksSettings(wb, table => ExcelHelper.GetWorkSheet(table, programData =>
+                {
+                    bool protectedSheet = programData.ProtectContents;
+                    if (protectedSheet)
+                        programData.Unprotect(Type.Missing);
+                    int tableRow = table.Row;
+                    while (ExcelHelper.GetCellValue(programData, tableRow, table.Column) != null)
+                        tableRow++;
+                    ExcelHelper.GetCell(programData, tableRow, table.Column, cell => cell.Formula = string.Format("=ROW('{0}'!A{1})", "Assessment", row));
+                    ExcelHelper.GetCell(programData, tableRow, table.Column + 1, cell => cell.Value2 = fi.Name);
+                    ExcelHelper.GetCell(programData, tableRow, table.Column + 2, cell => cell.Value2 = id);
+                    if (protectedSheet)
+                        programData.Protect(Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+                }));
+                manager.AddEntry(fi, row);
+                result = LinksManager.ErrorCode.Success;
+            });
+            return result;
+        }
+
+        /// <summary>
+        /// Success and AlreadyLinked are not failures; every other code is shown to the user.
+        /// </summary>
+        internal static bool IsResultFatal(int resultCode)
+        {
+            return resultCode != LinksManager.ErrorCode.Success && resultCode != LinksManager.ErrorCode.AlreadyLinked;
+        }
+
+        internal static string GetMessage(int resultCode)
+        {
+            switch (resultCode)
+            {
+                case LinksManager.ErrorCode.Success: return "The document has been linked to this line.";
+                case LinksManager.ErrorCode.AlreadyLinked: return "The document has already been added to this line.";
+                case LinksManager.ErrorCode.NotAssessment: return "Documents can only be linked to a line of the Assessment sheet.";
+                case LinksManager.ErrorCode.NoItemRow: return "Select an item line of the Assessment to link the document to.";
+                case LinksManager.ErrorCode.FileNotFound: return "The selected document could not be found.";
+                default: return "The document could not be linked to this line.";
             }
         }
 

@@ -36,7 +36,7 @@ namespace SelteTra
                     }
                     else
                     {
-                        ExcelHelper.GetUsedRange(sheet, new Action<Range>(GRCTools.hq.aoi.aqf));
+                        ExcelHelper.GetUsedRange(sheet, c => { c.EntireColumn.AutoFit(); });
                     }
                     if ((this.charts != null) && (this.charts.Count > 0))
                     {
@@ -668,6 +668,33 @@ namespace SelteTra
             {
                 r5.set_Value(Missing.Value, this._values);
             }
+        }
+
+        /// <summary>
+        /// The state that PrepareReportSheet shares with its callers: the report, its charts and
+        /// the local report being built.
+        /// </summary>
+        private sealed partial class ik
+        {
+            public ReportItem reportItem;
+            public List<ChartParams> charts;
+            public GRCTools.ij atv;
+        }
+
+        /// <summary>
+        /// The local report workbook being built and what it is built from.
+        /// </summary>
+        private sealed partial class ij
+        {
+            public GRCTools.ih att;
+            public _Workbook wb;
+        }
+
+        private sealed class ih
+        {
+            public _Application xlApp;
+            public _Workbook sourceBook;
+            public Dictionary<string, string> header;
         }
 
         private sealed partial class jy

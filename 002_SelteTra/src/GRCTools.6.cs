@@ -98,44 +98,6 @@ namespace SelteTra
         }
         
         /// <summary>
-        /// Template rows are those whose first used column starts with "#". They are keyed by their
-        /// outline level, so two templates with the same level make Add throw.
-        /// </summary>
-        private static Dictionary<int, RowTemplate> GetRowTemplates(_Worksheet repsheet)
-        {
-            Dictionary<int, RowTemplate> result = new Dictionary<int, RowTemplate>();
-            ExcelHelper.GetUsedRange(repsheet, delegate (Range usedRange)
-            {
-                Range row = usedRange.Columns[1, Type.Missing] as Range;
-                if (row != null)
-                {
-                    object[,] values = ExcelHelper.GetValues(row);
-                    // The index i is relative to the used range and not to a sheet row number,
-                    // which is why the row is taken from usedRange.Rows.
-                    for (int i = 1; i <= values.GetLength(0); i++)
-                    {
-                        string text = (string)values[i, 1];
-                        if (text != null && text.StartsWith("#"))
-                        {
-                            dynamic obj = usedRange.Rows[i, Type.Missing];
-                            if (obj != null)
-                            {
-                                dynamic template = RowTemplate.Create(obj);
-                                if (template != null)
-                                {
-                                    result.Add(template.Level, template);
-                                }
-                                Marshal.ReleaseComObject(obj);
-                            }
-                        }
-                    }
-                    Marshal.ReleaseComObject(row);
-                }
-            });
-            return result;
-        }
-        
-        /// <summary>
         /// The action receives 1 for a column failure or 2 for a row failure, and its return value
         /// becomes the result. Rows are checked only when the columns pass.
         /// </summary>

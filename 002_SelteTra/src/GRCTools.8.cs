@@ -43,6 +43,11 @@ namespace SelteTra
         public readonly int Column = -1;
         public int Tag;
         public bool Enabled = true;
+        /// <summary>
+        /// The sheet name the same report has in the workbook being updated, when that differs
+        /// from ID; null means the same ID.
+        /// </summary>
+        public string IDOld;
 
         public ReportItem(string id, string name, string description, int tag)
         {

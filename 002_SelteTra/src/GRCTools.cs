@@ -773,19 +773,92 @@ namespace SelteTra
 
 		internal static List<ChartParams> ExtractChartParams(_Worksheet templateSheet)
 		{
-			List<ChartParams> result = null;
+			// Each cell whose formula holds INSERTCHART gives one chart (ChartParamsCollector).
+			ChartParamsCollector collector = new ChartParamsCollector();
 			Range refRange = templateSheet.Cells;
 			ExcelHelper.Find(refRange, "INSERTCHART", XlSearchDirection.xlNext, XlLookAt.xlPart, XlFindLookIn.xlFormulas, XlSearchOrder.xlByRows,
-				range =>
+				collector.CollectChart);
+			Marshal.ReleaseComObject(refRange);
+			return collector.result;
+		}
+
+		/// <summary>
+		/// The version that ProgramData!A1 of a workbook must carry: the add-in's own assembly
+		/// version as major.minor, so version 1.2.0.0 asks for 1.2.
+		/// </summary>
+		public static readonly double PrrogamVersion = GetProgramVersion(typeof(GRCTools).Assembly.GetName().Version);
+
+		internal static double GetProgramVersion(Version version)
+		{
+			return double.Parse($"{version.Major}.{version.Minor}", System.Globalization.CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>
+		/// The text of a file the user keeps in the add-in's data folder, else of the one shipped
+		/// beside the add-in; null when neither exists or it cannot be read.
+		/// </summary>
+		public static string LoadImage(string fileName)
+		{
+			string[] folders =
+			{
+				GetUserDataLocation("GRC Playbook Limited", "Assessment Runtime Engine"),
+				Path.GetDirectoryName(typeof(GRCTools).Assembly.Location)
+			};
+			foreach (string folder in folders)
+			{
+				string path = Path.Combine(folder ?? string.Empty, fileName);
+				try
 				{
-					ExcelHelper.GetWorksheet(range, range.Worksheet, chartSheet =>
-					{
-						List<ChartOptions> charts = ExtractChartOptions(range, chartSheet);
-					});
-					return true;
-				});
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(refRange);
-			return result;
+					if (File.Exists(path))
+						return File.ReadAllText(path);
+				}
+				catch (Exception)
+				{
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Calls mark with the 0-based position of each row of values (first column) that equals
+		/// value, ignoring case.
+		/// </summary>
+		public static void PrepMask(object[,] values, object value, Action<int> mark)
+		{
+			if (values == null) return;
+			string text = ExcelHelper.ConvertValue<string>(value);
+			int first = values.GetLowerBound(0), column = values.GetLowerBound(1);
+			for (int i = first; i <= values.GetUpperBound(0); i++)
+			{
+				if (string.Compare(ExcelHelper.ConvertValue<string>(values[i, column]), text, true) == 0)
+					mark(i - first);
+			}
+		}
+
+		/// <summary>
+		/// Calls mark with the 0-based position of each value that matches one of the terms (wildcards
+		/// as in StrMatch).
+		/// </summary>
+		public static void PrepMask(object[] values, string[] terms, Action<int> mark)
+		{
+			if (values == null || terms == null) return;
+			for (int i = 0; i < values.Length; i++)
+			{
+				string text = ExcelHelper.ConvertValue<string>(values[i]);
+				if (text != null && terms.Any(term => term != null && StrMatch(text, term.Trim())))
+					mark(i);
+			}
+		}
+
+		/// <summary>
+		/// True when value matches pattern, ignoring case, where "*" stands for any text and "?"
+		/// for one character: "Pay*" matches "Payroll".
+		/// </summary>
+		public static bool StrMatch(string value, string pattern)
+		{
+			if (value == null || pattern == null) return false;
+			string rx = "^" + Regex.Escape(pattern).Replace("\\*", ".*").Replace("\\?", ".") + "$";
+			return Regex.IsMatch(value, rx, RegexOptions.IgnoreCase | RegexOptions.Singleline);
 		}
 	}
 }

@@ -11,6 +11,19 @@ namespace SelteTra
 {
     class LinksManager
     {
+        /// <summary>
+        /// Results of linking a document (GRCTools.AddAssessmentLink, AddinModule.AddLink).
+        /// </summary>
+        public static class ErrorCode
+        {
+            public const int Success = 0;
+            public const int Failed = 10001;
+            public const int AlreadyLinked = 10002;
+            public const int NotAssessment = 10003;
+            public const int NoItemRow = 10004;
+            public const int FileNotFound = 10005;
+        }
+
         AsyncDispatcher asyncDispatcher;
         string zipFileName;
         _Application xlApp;

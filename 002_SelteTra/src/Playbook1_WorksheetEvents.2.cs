@@ -208,7 +208,7 @@ namespace SelteTra
                         }
                     };
 
-                Action<dynamic> checkDate = cell => GRCTools.CheckDateIfNeed(sheet, cell);
+                Action<dynamic> checkDate = cell => GRCTools.CheckDate(sheet, cell);
 
                 // Each call rechecks the cell one row below the top of the changed range in column
                 // D and in the columns just before S3 and S5.
@@ -225,15 +225,15 @@ namespace SelteTra
         {
             ExcelHelper.GetWorkSheet(target, sheet =>
             {
-                ExcelHelper.GetCell(sheet, 6, 4, cell => GRCTools.CheckDateIfNeed(sheet, cell));
-                ExcelHelper.GetCell(sheet, 6, Separator.S3.From - 1, cell => GRCTools.CheckDateIfNeed(sheet, cell));
-                ExcelHelper.GetCell(sheet, 6, Separator.S5.From - 1, cell => GRCTools.CheckDateIfNeed(sheet, cell));
+                ExcelHelper.GetCell(sheet, 6, 4, cell => GRCTools.CheckDate(sheet, cell));
+                ExcelHelper.GetCell(sheet, 6, Separator.S3.From - 1, cell => GRCTools.CheckDate(sheet, cell));
+                ExcelHelper.GetCell(sheet, 6, Separator.S5.From - 1, cell => GRCTools.CheckDate(sheet, cell));
 
                 // Calculation is paused while CW11 is checked and then forced once, so dependent
                 // formulas run a single time.
-                sheet.EnableCalculations = false;
-                GRCTools.CheckDateIfNeed(sheet, "CW11");
-                sheet.EnableCalculations = true;
+                sheet.EnableCalculation = false;
+                GRCTools.CheckDate(sheet, "CW11");
+                sheet.EnableCalculation = true;
                 sheet.Calculate();
             });
         }
@@ -246,7 +246,7 @@ namespace SelteTra
             {
                 ExcelHelper.GetRange(ExcelApp, (string)param, (range) =>
                     ExcelHelper.GetEntireRow(range, row => row.AutoFit()));
-            }, target[Type.Missing, Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing], 50);
+            }, target.get_Address(Type.Missing, Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing), 50);
         }
 
         public override void ProcessBeforeDoubleClick(object target, int elementID, int arg1, int arg2, AddinExpress.MSO.ADXCancelEventArgs e)

@@ -91,5 +91,20 @@ namespace SelteTra
 				}
 			};
 		}
+
+		/// <summary>
+		/// Colours the test of operating effectiveness result (the column before S9) of row and of
+		/// every row below it in its level group by that result, as ColorByTestOfEffectiveness does.
+		/// </summary>
+		private void HighlightColoredRows(_Worksheet sheet, int row)
+		{
+			LevelTree<int> branch = GRCTools.GetLevels(sheet, "A", Consts.StartRow).Find(row);
+			if (branch == null) return;
+			branch.EnumNodes(node =>
+			{
+				ExcelHelper.GetCell(sheet, node.Value, Separator.S9.From - 1, cell => ColorByTestOfEffectiveness(cell)(sheet));
+				return true;
+			});
+		}
 	}
 }

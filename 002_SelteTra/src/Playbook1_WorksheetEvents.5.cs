@@ -1,4 +1,3 @@
-using Helper.Common;
 using Microsoft.Office.Interop.Excel;
 using System;
 using System.Windows.Forms;

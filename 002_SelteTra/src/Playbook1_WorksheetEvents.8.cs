@@ -8,6 +8,12 @@ namespace SelteTra
   {
     private sealed partial class gc
     {
+      public string targetValue;
+
+      public Microsoft.Office.Interop.Excel._Worksheet sheet;
+
+      public Playbook1_WorksheetEvents.gb ajj;
+
       internal void CycleResponse()
       {
         // An empty answer starts the cycle at Yes; the order is empty to Yes, Yes to No, No to
@@ -382,6 +388,25 @@ namespace SelteTra
           }
           result = true;
         }
+      }
+    }
+
+    /// <summary>
+    /// The response cell of a row whose answer gc.CycleResponse steps on.
+    /// </summary>
+    private sealed partial class gb
+    {
+      public Range target;
+
+      /// <summary>
+      /// Writes the answer into the response cell in the given font, its text in the given colour
+      /// index.
+      /// </summary>
+      internal void updateCells(string fontName, string value, int colorIndex)
+      {
+        target.set_Value(Type.Missing, value);
+        target.Font.Name = fontName;
+        target.Font.ColorIndex = colorIndex;
       }
     }
 

@@ -40,9 +40,9 @@ namespace SelteTra
 						// Joins three whole-column ranges (AX, BL and the S1 to S3 block) into one
 						// comma-separated address so SetCellsValue can visit them in one pass.
 						string rngAddress = ExcelHelper.GetRange(sheet, string.Join(",",
-							ColumnIndex.FromLetter("AX").ToString() + ":" + ColumnIndex.FromLetter("AX").ToString(),
-							ColumnIndex.FromLetter("BL").ToString() + ":" + ColumnIndex.FromLetter("BL").ToString(),
-							Separator.S1.From.ToString() + ":" + Separator.S3.To.ToString())).Address;
+							"AX:AX",
+							"BL:BL",
+							ColumnIndex.ToLetter(Separator.S1.From) + ":" + ColumnIndex.ToLetter(Separator.S3.To))).Address;
 						GRCTools.SetCellsValue(sheet, rngAddress, updateCells);
 						break;
 					case "✓":
@@ -521,6 +521,73 @@ namespace SelteTra
 				}
 
 				GRCTools.CheckDate(sheet, "CR11");
+			});
+		}
+
+		/// <summary>
+		/// The default severity of an S answer: column A picks the Choice Lists column the answer
+		/// comes from, as for its colour ("3" AP, "4" AN, "5" AL), and the answer's position in that
+		/// list is written to C. An answer the list lacks, or another level, clears C.
+		/// </summary>
+		private void CalculateRiskColumC(Excel.Range target)
+		{
+			ExcelHelper.GetWorkSheet(target, sheet =>
+			{
+				string listColumn = null;
+				switch (ExcelHelper.GetCellValue<string>(sheet, target.Row, 1))
+				{
+					case "3": listColumn = "AP"; break;
+					case "4": listColumn = "AN"; break;
+					case "5": listColumn = "AL"; break;
+				}
+				int severity = 0;
+				if (listColumn != null)
+				{
+					object answer = target.Value2;
+					ExcelHelper.GetWorkSheet(sheet.Application, "Choice Lists", choiceLists =>
+						ExcelHelper.GetRange(choiceLists, $"{listColumn}3:{listColumn}100", list => severity = ExcelHelper.MatchItem(ExcelHelper.GetValues(list), answer)));
+				}
+				ExcelHelper.GetCell(sheet, target.Row, ColumnIndex.FromLetter("C"), cell => cell.Value2 = severity > 0 ? (object)severity : null);
+			});
+		}
+
+		/// <summary>
+		/// The inherent risk of the row from its impact (AS) and likelihood (AT): their positions in
+		/// the ProgramData lists Impact and Likelihood give the rating of GRCTools.GetInherentRisk,
+		/// written to AU ("Very Low" to "Very High"). The sixth item of a list means not rated, and
+		/// an unrated or unknown value clears AU.
+		/// </summary>
+		private void CalculateInherentRiskColumP(Excel.Range target)
+		{
+			ExcelHelper.GetWorkSheet(target, sheet =>
+			{
+				object impact = ExcelHelper.GetCellValue(sheet, target.Row, ColumnIndex.FromLetter("AS"));
+				object likelihood = ExcelHelper.GetCellValue(sheet, target.Row, ColumnIndex.FromLetter("AT"));
+				int impactIndex = 0, likelihoodIndex = 0;
+				ExcelHelper.GetWorkSheet(sheet.Application, "ProgramData", programData =>
+				{
+					ExcelHelper.GetRange(programData, "Impact", range => impactIndex = ExcelHelper.MatchItem(ExcelHelper.GetValues(range), impact));
+					ExcelHelper.GetRange(programData, "Likelihood", range => likelihoodIndex = ExcelHelper.MatchItem(ExcelHelper.GetValues(range), likelihood));
+				});
+				string rating = GRCTools.GetInherentRisk(impactIndex, likelihoodIndex);
+				ExcelHelper.GetCell(sheet, target.Row, ColumnIndex.FromLetter("AU"), cell => cell.Value2 = rating);
+			});
+		}
+
+		/// <summary>
+		/// Clears the test of design and the test of operating effectiveness of the row, from the
+		/// first design input after S7 to the operating test date at S9 (BN:BZ), with their fills.
+		/// </summary>
+		private void ClearTestDesingActualOE(Excel.Range target)
+		{
+			ExcelHelper.GetWorkSheet(target, sheet =>
+			{
+				string address = $"{ColumnIndex.ToLetter(Separator.S7.From + 1)}{target.Row}:{ColumnIndex.ToLetter(Separator.S9.From)}{target.Row}";
+				ExcelHelper.GetRange(sheet, address, range =>
+				{
+					range.ClearContents();
+					range.Interior.ColorIndex = Excel.XlColorIndex.xlColorIndexNone;
+				});
 			});
 		}
 	}

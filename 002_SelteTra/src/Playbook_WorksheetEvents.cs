@@ -64,6 +64,48 @@ namespace SelteTra  {
     #endregion
 
     protected Excel._Application ExcelApp;
+
+    /// <summary>
+    /// The host application, as the sheet handlers name it.
+    /// </summary>
+    protected Excel._Application Application => ExcelApp;
+
+    /// <summary>
+    /// The sheet the events come from: the active sheet while the user acts on it.
+    /// </summary>
+    protected Excel._Worksheet Sheet => ExcelApp?.ActiveSheet as Excel._Worksheet;
+
+    /// <summary>
+    /// Runs after the selection changed, with the value the active cell held before.
+    /// </summary>
+    protected virtual void ProcessSelectionChanged(Excel._Worksheet sheet, Excel.Range target, SelectionChangedInfo changed) {
+    }
+
+    /// <summary>
+    /// Edit handlers of a sheet type: true when the edit was handled.
+    /// </summary>
+    protected virtual bool AlterWorksheet_Invoke(Excel.Range target) {
+      return false;
+    }
+
+    protected virtual bool AlterWorksheet_Start(Excel.Range target) {
+      return false;
+    }
+
+    protected virtual bool AlterWorksheet_Finish(Excel.Range target) {
+      return false;
+    }
+
+    /// <summary>
+    /// A range of the sheet the events come from, by address.
+    /// </summary>
+    protected Excel.Range gcRange(string address) {
+      return Sheet?.Range[address];
+    }
+
+    protected bool Intersect(Excel.Range a, Excel.Range b) {
+      return a != null && b != null && ExcelApp.Intersect(a, b) != null;
+    }
    
     protected AddinModule module = AddinModule.CurrentInstance;
 
@@ -73,6 +115,40 @@ namespace SelteTra  {
     /// </summary>
     public Playbook_WorksheetEvents() : base((ADXAddinModule)AddinModule.CurrentInstance) {
       this.ExcelApp = this.Module.HostApplication as Excel._Application;
+    }
+  }
+
+  /// <summary>
+  /// What a selection change hands on: the value the active cell held before.
+  /// </summary>
+  public class SelectionChangedInfo {
+    public string activeCellValue;
+  }
+
+  /// <summary>
+  /// Turns screen updating and events off for a block (using) and back to what they were after.
+  /// </summary>
+  class ExcelAppService : System.IDisposable {
+    private readonly Excel._Application app;
+    private readonly bool screenUpdating, enableEvents, noScreenUpdating, noEvents;
+
+    private ExcelAppService(Excel._Application app, bool noScreenUpdating, bool noEvents) {
+      this.app = app;
+      this.noScreenUpdating = noScreenUpdating;
+      this.noEvents = noEvents;
+      screenUpdating = app.ScreenUpdating;
+      enableEvents = app.EnableEvents;
+      if (noScreenUpdating) app.ScreenUpdating = false;
+      if (noEvents) app.EnableEvents = false;
+    }
+
+    public static ExcelAppService Create(Excel._Application app, bool noScreenUpdating, bool noEvents) {
+      return new ExcelAppService(app, noScreenUpdating, noEvents);
+    }
+
+    public void Dispose() {
+      if (noScreenUpdating) app.ScreenUpdating = screenUpdating;
+      if (noEvents) app.EnableEvents = enableEvents;
     }
   }
 }

@@ -10,13 +10,16 @@ using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.Excel
 {
-    public class _Application
+    public partial class _Application
     {
         internal readonly List<Workbook> books = new List<Workbook>();
         internal Workbook active;
         internal int newBookCounter;
         internal readonly Dictionary<string, int> templateCounters = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         internal FindSettings lastFind;
+        internal Range clipboard;
+        internal readonly Dictionary<string, string> onKeys = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private object statusBar = false;
         private Workbooks workbooks;
         private CommandBars commandBars;
 
@@ -41,8 +44,87 @@ namespace Microsoft.Office.Interop.Excel
         public Windows Windows => new Windows(books.Select(b => b.Window).ToList());
         public Names Names => active?.Names;
         public Sheets Worksheets => active?.Worksheets;
-        public CommandBars CommandBars => commandBars ?? (commandBars = new CommandBars());
+        public CommandBars CommandBars => commandBars ?? (commandBars = new CommandBars(this));
         public WorksheetFunction WorksheetFunction => new WorksheetFunction();
+        public Application Application => (Application)this;
+        public XlReferenceStyle ReferenceStyle { get; set; } = XlReferenceStyle.xlA1;
+
+        /// <summary>Formulas are computed by ClosedXML when read; the mode is only kept.</summary>
+        public XlCalculation Calculation { get; set; } = XlCalculation.xlCalculationAutomatic;
+
+        /// <summary>The status bar text; false while Excel shows its own (set false to give it back).</summary>
+        public dynamic StatusBar
+        {
+            get => statusBar;
+            set => statusBar = value is bool b && !b ? (object)false : Convert.ToString(value);
+        }
+
+        /// <summary>xlCopy (1) while a range copied without destination waits to be pasted, else 0;
+        /// set 0 (or false) to clear it.</summary>
+        public dynamic CutCopyMode
+        {
+            get => clipboard == null ? 0 : (int)XlCutCopyMode.xlCopy;
+            set
+            {
+                if (value is bool b ? !b : Convert.ToInt32(value) == 0) clipboard = null;
+            }
+        }
+
+        /// <summary>The selection of the active window: the selected cells of its active sheet, or
+        /// its active cell.</summary>
+        public dynamic Selection => active?.Window.Selection;
+
+        /// <summary>Key assignments: Procedure names the macro to run, "" disables the key, and
+        /// leaving it out gives the key back to Excel. No keyboard reaches the stand-in, so they are kept only.</summary>
+        public void OnKey(string Key, object Procedure = null)
+        {
+            if (Util.Given(Procedure)) onKeys[Key] = Convert.ToString(Procedure);
+            else onKeys.Remove(Key);
+        }
+
+        /// <summary>No keyboard here: the keys are not sent anywhere.</summary>
+        public void SendKeys(object Keys, object Wait = null) { }
+
+        /// <summary>Runs a VBA macro: no VBA here, so no macro can be found, as Excel reports for a
+        /// book without it.</summary>
+        public dynamic Run(object Macro, params object[] Args)
+        {
+            throw new COMException("Cannot run the macro '" + Macro + "'. The macro may not be available in this workbook or all macros may be disabled.");
+        }
+
+        /// <summary>International[Index]: the separators and settings of the current culture.</summary>
+        public Indexer<dynamic> International => new Indexer<dynamic>((i, _) => GetInternational(i));
+        public dynamic get_International(object Index = null) => GetInternational(Index);
+
+        private static object GetInternational(object index)
+        {
+            var c = System.Globalization.CultureInfo.CurrentCulture;
+            switch ((XlApplicationInternational)Convert.ToInt32(index))
+            {
+                case XlApplicationInternational.xlDecimalSeparator: return c.NumberFormat.NumberDecimalSeparator;
+                case XlApplicationInternational.xlThousandsSeparator: return c.NumberFormat.NumberGroupSeparator;
+                case XlApplicationInternational.xlListSeparator: return c.TextInfo.ListSeparator;
+                case XlApplicationInternational.xlDateSeparator: return c.DateTimeFormat.DateSeparator;
+                case XlApplicationInternational.xlTimeSeparator: return c.DateTimeFormat.TimeSeparator;
+                case XlApplicationInternational.xlLeftBracket: return "[";
+                case XlApplicationInternational.xlRightBracket: return "]";
+                case XlApplicationInternational.xlLeftBrace: return "{";
+                case XlApplicationInternational.xlRightBrace: return "}";
+                case XlApplicationInternational.xlUpperCaseRowLetter: return "R";
+                case XlApplicationInternational.xlUpperCaseColumnLetter: return "C";
+                case XlApplicationInternational.xlLowerCaseRowLetter: return "r";
+                case XlApplicationInternational.xlLowerCaseColumnLetter: return "c";
+                case XlApplicationInternational.xl24HourClock: return !c.DateTimeFormat.ShortTimePattern.Contains("t");
+                case XlApplicationInternational.xl4DigitYears: return c.DateTimeFormat.ShortDatePattern.Contains("yyyy");
+                case XlApplicationInternational.xlMetric: return new System.Globalization.RegionInfo(c.Name.Length > 0 ? c.Name : "en-US").IsMetric;
+                case XlApplicationInternational.xlDateOrder:
+                    string p = c.DateTimeFormat.ShortDatePattern.ToLowerInvariant();
+                    int d = p.IndexOf('d'), m = p.IndexOf('m'), y = p.IndexOf('y');
+                    return m < d && d < y ? 0 : d < m && m < y ? 1 : 2;
+                default:
+                    throw new COMException("International(" + index + ") is not available here");
+            }
+        }
 
         /// <summary>Range[address] on the active sheet, or on the sheet/book named in the address.</summary>
         public Indexer<Range> Range { get; }
@@ -122,8 +204,10 @@ namespace Microsoft.Office.Interop.Excel
                 for (int i = 1; i <= Math.Max(1, app.SheetsInNewWorkbook); i++) xl.AddWorksheet("Sheet" + i);
                 wb = new Workbook(app, xl, null, "Book" + (++app.newBookCounter), false);
             }
+            var previous = app.active;
             app.books.Add(wb);
             app.active = wb;
+            app.OnWorkbookActivated(previous, wb);
             return wb;
         }
 
@@ -134,15 +218,18 @@ namespace Microsoft.Office.Interop.Excel
         {
             string full = System.IO.Path.GetFullPath(Filename);
             var existing = app.books.FirstOrDefault(b => string.Equals(b.FullName, full, StringComparison.OrdinalIgnoreCase));
+            var previous = app.active;
             if (existing != null)
             {
                 app.active = existing;
+                app.OnWorkbookActivated(previous, existing);
                 return existing;
             }
             if (!System.IO.File.Exists(full)) throw new COMException("'" + Filename + "' could not be found.");
             var wb = new Workbook(app, Util.Load(full), full, System.IO.Path.GetFileName(full), Util.Given(ReadOnly) && Convert.ToBoolean(ReadOnly));
             app.books.Add(wb);
             app.active = wb;
+            app.OnWorkbookOpened(previous, wb);
             return wb;
         }
 
@@ -175,7 +262,8 @@ namespace Microsoft.Office.Interop.Excel
         public IEnumerator GetEnumerator() => list.GetEnumerator();
     }
 
-    /// <summary>One window per workbook; plain state, nothing is shown.</summary>
+    /// <summary>One window per workbook; plain state, nothing is shown. Frozen panes are the active
+    /// sheet's own (ClosedXML sheet view, saved with the book).</summary>
     public class Window
     {
         private readonly Workbook wb;
@@ -184,6 +272,57 @@ namespace Microsoft.Office.Interop.Excel
 
         internal string Caption => wb.Name;
         public dynamic Parent => wb;
+        public dynamic ActiveSheet => wb.ActiveSheet;
+        public int ScrollRow { get; set; } = 1;
+        public int ScrollColumn { get; set; } = 1;
+
+        public void Activate() => wb.Activate();
+
+        private IXLWorksheet Sheet => (wb.ActiveSheet as Worksheet)?.XL;
+
+        /// <summary>Set true: freezes the rows above and the columns left of the active cell, as Excel does.</summary>
+        public bool FreezePanes
+        {
+            get { var ws = Sheet; return ws != null && (ws.SheetView.SplitRow > 0 || ws.SheetView.SplitColumn > 0); }
+            set
+            {
+                var ws = Sheet;
+                if (ws == null) return;
+                if (!value) { ws.SheetView.SplitRow = 0; ws.SheetView.SplitColumn = 0; }
+                else
+                {
+                    var cell = ws.ActiveCell;
+                    int r = cell?.Address.RowNumber ?? 1, c = cell?.Address.ColumnNumber ?? 1;
+                    if (r > 1 || c > 1) ws.SheetView.Freeze(r - 1, c - 1);
+                }
+                wb.saved = false;
+            }
+        }
+
+        public int SplitRow
+        {
+            get => Sheet?.SheetView.SplitRow ?? 0;
+            set { var ws = Sheet; if (ws != null) ws.SheetView.SplitRow = value; }
+        }
+
+        public int SplitColumn
+        {
+            get => Sheet?.SheetView.SplitColumn ?? 0;
+            set { var ws = Sheet; if (ws != null) ws.SheetView.SplitColumn = value; }
+        }
+
+        /// <summary>The selected cells of the active sheet, or its active cell.</summary>
+        public dynamic Selection
+        {
+            get
+            {
+                var sheet = wb.ActiveSheet as Worksheet;
+                if (sheet == null) return null;
+                var ranges = sheet.XL.SelectedRanges.ToList();
+                if (ranges.Count == 0) return ActiveCell;
+                return new Range(sheet, ranges.Select(Area.Of).ToArray(), RangeKind.Normal);
+            }
+        }
         public bool Visible { get; set; } = true;
         /// <summary>Read by reflection; no native window exists here, so it is 0.</summary>
         public int Hwnd => 0;
@@ -214,9 +353,14 @@ namespace Microsoft.Office.Interop.Excel
         public object RangeFromPoint(int x, int y) => null;
     }
 
+    /// <summary>No screen here: the window is taken to sit at the screen's top-left, at 96 dots per
+    /// inch, scrolled to A1.</summary>
     public class Pane
     {
         internal Pane() { }
+
+        public int PointsToScreenPixelsX(double Points) => (int)Math.Round(Points * 96 / 72.0);
+        public int PointsToScreenPixelsY(double Points) => (int)Math.Round(Points * 96 / 72.0);
     }
 
     public class WorksheetFunction
@@ -307,7 +451,11 @@ namespace Microsoft.Office.Interop.Excel
 
         /// <summary>Sheet-scoped names read "Sheet1!name", as in Excel.</summary>
         public string Name => sheet == null ? xl.Name : Addr.QuoteSheet(sheet.Name) + "!" + xl.Name;
-        public string RefersTo => "=" + xl.RefersTo;
+        public string RefersTo
+        {
+            get => "=" + xl.RefersTo;
+            set => xl.RefersTo = (value ?? string.Empty).TrimStart('=');
+        }
         public bool Visible { get => xl.Visible; set => xl.Visible = value; }
 
         public Range RefersToRange

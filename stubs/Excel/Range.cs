@@ -24,7 +24,7 @@ namespace Microsoft.Office.Interop.Excel
         public bool MatchCase;
     }
 
-    public class Range
+    public class Range : IEnumerable
     {
         internal readonly Worksheet sheet;
         internal readonly Area[] areas;
@@ -78,6 +78,7 @@ namespace Microsoft.Office.Interop.Excel
             get
             {
                 Area a = A;
+                if (!Util.Given(RowIndex) && !Util.Given(ColumnIndex)) return this;
                 if (!Util.Given(ColumnIndex))
                 {
                     if (kind == RangeKind.Rows)
@@ -103,6 +104,25 @@ namespace Microsoft.Office.Interop.Excel
         public Indexer<Range> Resize { get; }
         public Indexer<Range> End { get; }
         public AddressIndexer Address { get; }
+
+        public Range get_Offset(object RowOffset = null, object ColumnOffset = null) => GetOffset(RowOffset, ColumnOffset);
+        public Range get_Resize(object RowSize = null, object ColumnSize = null) => GetResize(RowSize, ColumnSize);
+
+        /// <summary>Range[Cell1, Cell2] relative to this range: addresses count from its top-left
+        /// cell; ranges given as such span the box between them.</summary>
+        public Range get_Range(object Cell1, object Cell2 = null)
+        {
+            Range Part(object o)
+            {
+                if (o is Range r) return r;
+                Range rel = Addr.Resolve(sheet, Convert.ToString(o));
+                return new Range(sheet, rel.areas.Select(x => new Area(x.R1 + A.R1 - 1, x.C1 + A.C1 - 1, x.R2 + A.R1 - 1, x.C2 + A.C1 - 1)).ToArray(), RangeKind.Normal);
+            }
+            Range first = Part(Cell1);
+            if (!Util.Given(Cell2)) return first;
+            Area a = first.Bounds, b = Part(Cell2).Bounds;
+            return new Range(sheet, new Area(Math.Min(a.R1, b.R1), Math.Min(a.C1, b.C1), Math.Max(a.R2, b.R2), Math.Max(a.C2, b.C2)));
+        }
 
         private Range GetOffset(object rows, object cols)
         {
@@ -161,6 +181,46 @@ namespace Microsoft.Office.Interop.Excel
         public dynamic Value { get => GetValues(true, false); set => SetValues(value, false); }
         public dynamic Value2 { get => GetValues(false, false); set => SetValues(value, false); }
         public dynamic Formula { get => GetValues(true, true); set => SetValues(value, true); }
+
+        public object get_Value(object RangeValueDataType = null) => GetValues(true, false);
+        public void set_Value(object RangeValueDataType, object value) => SetValues(value, false);
+
+        /// <summary>The first cell's value as displayed (its number format applied).</summary>
+        public dynamic Text
+        {
+            get
+            {
+                var cell = WS.Cell(A.R1, A.C1);
+                try { return cell.GetFormattedString(); } catch (Exception) { return Convert.ToString(CellValue(cell, true)); }
+            }
+        }
+
+        /// <summary>True when every cell holds a formula, false when none does, null when mixed.</summary>
+        public dynamic HasFormula
+        {
+            get
+            {
+                bool any = false, all = true;
+                foreach (var a in areas)
+                {
+                    if (a.Rows == 1 && a.Cols == 1)
+                    {
+                        bool f = WS.Cell(a.R1, a.C1).HasFormula;
+                        any |= f; all &= f;
+                        continue;
+                    }
+                    long filled = 0;
+                    foreach (var cell in a.On(WS).CellsUsed(XLCellsUsedOptions.Contents))
+                    {
+                        filled++;
+                        bool f = cell.HasFormula;
+                        any |= f; all &= f;
+                    }
+                    if (filled < (long)a.Rows * a.Cols) all = false;
+                }
+                return all ? (object)true : any ? null : (object)false;
+            }
+        }
 
         private object GetValues(bool dates, bool formulas)
         {
@@ -232,6 +292,7 @@ namespace Microsoft.Office.Interop.Excel
         /// cells beyond it get #N/A), a 1-D array (one row), or one value for every cell.</summary>
         private void SetValues(object value, bool formula)
         {
+            Changed();
             if (value is Array arr && (arr.Rank == 2 || arr.Rank == 1))
             {
                 bool twoD = arr.Rank == 2;
@@ -382,6 +443,7 @@ namespace Microsoft.Office.Interop.Excel
                     }
                     else throw new COMException("Unable to set the Hidden property of the Range class");
                 }
+                Changed();
             }
         }
 
@@ -416,6 +478,7 @@ namespace Microsoft.Office.Interop.Excel
                 double w = Convert.ToDouble(value);
                 if (w < 0 || w > 255) throw new COMException("Unable to set the ColumnWidth property of the Range class");
                 foreach (var a in areas) WS.Columns(a.C1, a.C2).Width = w;
+                Changed();
             }
         }
 
@@ -445,15 +508,20 @@ namespace Microsoft.Office.Interop.Excel
                 if (down) a.On(WS).InsertRowsAbove(a.Rows);
                 else a.On(WS).InsertColumnsBefore(a.Cols);
             }
+            Changed();
             return true;
         }
 
         /// <summary>Copies values, formulas (references shifted), styles, merges and, for whole
         /// rows/columns, heights/widths to the destination's top-left, in any open workbook. Without
-        /// a destination nothing is copied (no clipboard here).</summary>
+        /// a destination the range goes to the application's clipboard (CutCopyMode) for PasteSpecial.</summary>
         public dynamic Copy(object Destination = null)
         {
-            if (!Util.Given(Destination)) return true;
+            if (!Util.Given(Destination))
+            {
+                sheet.Book.app.clipboard = this;
+                return true;
+            }
             var dest = Destination as Range ?? throw new COMException("Copy destination must be a Range");
             Area s = A;
             int dr = s.WholeCols ? 1 : dest.A.R1, dc = s.WholeRows ? 1 : dest.A.C1;
@@ -466,6 +534,7 @@ namespace Microsoft.Office.Interop.Excel
                 src = tmp;
             }
             CopyBlock(src, s, dest.WS, dr, dc);
+            dest.Changed();
             return true;
         }
 
@@ -684,6 +753,452 @@ namespace Microsoft.Office.Interop.Excel
         }
         #endregion
 
+        #region formatting and commands
+        /// <summary>The range's workbook has unsaved changes.</summary>
+        internal void Changed() => sheet.Book.saved = false;
+
+        /// <summary>The styles that a format set on the range goes to: whole rows and columns through
+        /// the row and column styles (ClosedXML hands them on to their cells), other areas directly.</summary>
+        private IEnumerable<IXLStyle> Styles()
+        {
+            foreach (var a in areas)
+            {
+                if (a.WholeRows && a.WholeCols) yield return WS.Style;
+                else if (a.WholeRows) yield return WS.Rows(a.R1, a.R2).Style;
+                else if (a.WholeCols) yield return WS.Columns(a.C1, a.C2).Style;
+                else yield return a.On(WS).Style;
+            }
+        }
+
+        private IXLStyle FirstStyle => WS.Cell(A.R1, A.C1).Style;
+
+        private void SetStyle(Action<IXLStyle> set)
+        {
+            foreach (var st in Styles().ToList()) set(st);
+            Changed();
+        }
+
+        /// <summary>Read from the top-left cell; written to every cell of the range.</summary>
+        public Font Font => new Font(() => new IXLFontBase[] { FirstStyle.Font }.Concat(Styles().Select(st => (IXLFontBase)st.Font)), Changed);
+        public Borders Borders => new Borders(this);
+        public FormatConditions FormatConditions => new FormatConditions(this);
+
+        /// <summary>Characters[Start, Length] of the top-left cell.</summary>
+        public Indexer<Characters> Characters => new Indexer<Characters>((s, l) => new Characters(this, s, l));
+        public Characters get_Characters(object Start = null, object Length = null) => new Characters(this, Start, Length);
+
+        public dynamic HorizontalAlignment
+        {
+            get
+            {
+                switch (FirstStyle.Alignment.Horizontal)
+                {
+                    case XLAlignmentHorizontalValues.Left: return (int)XlHAlign.xlHAlignLeft;
+                    case XLAlignmentHorizontalValues.Center: return (int)XlHAlign.xlHAlignCenter;
+                    case XLAlignmentHorizontalValues.Right: return (int)XlHAlign.xlHAlignRight;
+                    case XLAlignmentHorizontalValues.Fill: return (int)XlHAlign.xlHAlignFill;
+                    case XLAlignmentHorizontalValues.Justify: return (int)XlHAlign.xlHAlignJustify;
+                    case XLAlignmentHorizontalValues.CenterContinuous: return (int)XlHAlign.xlHAlignCenterAcrossSelection;
+                    case XLAlignmentHorizontalValues.Distributed: return (int)XlHAlign.xlHAlignDistributed;
+                    default: return (int)XlHAlign.xlHAlignGeneral;
+                }
+            }
+            set
+            {
+                XLAlignmentHorizontalValues h;
+                switch ((XlHAlign)Convert.ToInt32(value))
+                {
+                    case XlHAlign.xlHAlignLeft: h = XLAlignmentHorizontalValues.Left; break;
+                    case XlHAlign.xlHAlignCenter: h = XLAlignmentHorizontalValues.Center; break;
+                    case XlHAlign.xlHAlignRight: h = XLAlignmentHorizontalValues.Right; break;
+                    case XlHAlign.xlHAlignFill: h = XLAlignmentHorizontalValues.Fill; break;
+                    case XlHAlign.xlHAlignJustify: h = XLAlignmentHorizontalValues.Justify; break;
+                    case XlHAlign.xlHAlignCenterAcrossSelection: h = XLAlignmentHorizontalValues.CenterContinuous; break;
+                    case XlHAlign.xlHAlignDistributed: h = XLAlignmentHorizontalValues.Distributed; break;
+                    default: h = XLAlignmentHorizontalValues.General; break;
+                }
+                SetStyle(st => st.Alignment.Horizontal = h);
+            }
+        }
+
+        public dynamic VerticalAlignment
+        {
+            get
+            {
+                switch (FirstStyle.Alignment.Vertical)
+                {
+                    case XLAlignmentVerticalValues.Top: return (int)XlVAlign.xlVAlignTop;
+                    case XLAlignmentVerticalValues.Center: return (int)XlVAlign.xlVAlignCenter;
+                    case XLAlignmentVerticalValues.Justify: return (int)XlVAlign.xlVAlignJustify;
+                    case XLAlignmentVerticalValues.Distributed: return (int)XlVAlign.xlVAlignDistributed;
+                    default: return (int)XlVAlign.xlVAlignBottom;
+                }
+            }
+            set
+            {
+                XLAlignmentVerticalValues v;
+                switch ((XlVAlign)Convert.ToInt32(value))
+                {
+                    case XlVAlign.xlVAlignTop: v = XLAlignmentVerticalValues.Top; break;
+                    case XlVAlign.xlVAlignCenter: v = XLAlignmentVerticalValues.Center; break;
+                    case XlVAlign.xlVAlignJustify: v = XLAlignmentVerticalValues.Justify; break;
+                    case XlVAlign.xlVAlignDistributed: v = XLAlignmentVerticalValues.Distributed; break;
+                    default: v = XLAlignmentVerticalValues.Bottom; break;
+                }
+                SetStyle(st => st.Alignment.Vertical = v);
+            }
+        }
+
+        public dynamic WrapText { get => FirstStyle.Alignment.WrapText; set { bool w = Convert.ToBoolean(value); SetStyle(st => st.Alignment.WrapText = w); } }
+
+        /// <summary>Whether the cells are locked when the sheet is protected.</summary>
+        public dynamic Locked { get => FirstStyle.Protection.Locked; set { bool l = Convert.ToBoolean(value); SetStyle(st => st.Protection.Locked = l); } }
+
+        private dynamic Clear(XLClearOptions what)
+        {
+            foreach (var a in areas) a.On(WS).Clear(what);
+            Changed();
+            return true;
+        }
+
+        public dynamic Clear() => Clear(XLClearOptions.All);
+        public dynamic ClearContents() => Clear(XLClearOptions.Contents);
+        public dynamic ClearFormats() => Clear(XLClearOptions.AllFormats);
+        public void ClearComments() => Clear(XLClearOptions.Comments);
+
+        /// <summary>Height in points of the visible rows from r1 to r2 (rows without a height of their
+        /// own have the sheet's default height).</summary>
+        private double RowsHeight(int r1, int r2)
+        {
+            if (r2 < r1) return 0;
+            double def = WS.RowHeight, sum = (double)(r2 - r1 + 1) * def;
+            foreach (var row in WS.Rows().Where(x => x.RowNumber() >= r1 && x.RowNumber() <= r2))
+                sum += (row.IsHidden ? 0 : row.Height) - def;
+            return sum;
+        }
+
+        /// <summary>Width in points of the visible columns from c1 to c2 (a character unit is taken as
+        /// 7 pixels plus 5 pixels of padding, as Width does).</summary>
+        private double ColumnsWidth(int c1, int c2)
+        {
+            if (c2 < c1) return 0;
+            double Points(double w) => Math.Truncate(w * 7 + 5) * 0.75;
+            double def = Points(WS.ColumnWidth), sum = (double)(c2 - c1 + 1) * def;
+            foreach (var col in WS.Columns().Where(x => x.ColumnNumber() >= c1 && x.ColumnNumber() <= c2))
+                sum += (col.IsHidden ? 0 : Points(col.Width)) - def;
+            return sum;
+        }
+
+        public dynamic Top => RowsHeight(1, A.R1 - 1);
+        public dynamic Left => ColumnsWidth(1, A.C1 - 1);
+        public dynamic Height => RowsHeight(A.R1, A.R2);
+
+        /// <summary>Points; null when the rows differ. Whole columns set the sheet's default height.</summary>
+        public dynamic RowHeight
+        {
+            get
+            {
+                Area a = A;
+                if (a.WholeCols) return WS.RowHeight;
+                double first = WS.Row(a.R1).Height;
+                for (int r = a.R1 + 1; r <= a.R2; r++)
+                    if (WS.Row(r).Height != first) return null;
+                return first;
+            }
+            set
+            {
+                double h = Convert.ToDouble(value);
+                if (h < 0 || h > 409) throw new COMException("Unable to set the RowHeight property of the Range class");
+                foreach (var a in areas)
+                {
+                    if (a.WholeCols) WS.RowHeight = h;
+                    else WS.Rows(a.R1, a.R2).Height = h;
+                }
+                Changed();
+            }
+        }
+
+        /// <summary>Rows (or columns) to fit their contents; other ranges cannot be fitted, as in Excel.
+        /// ClosedXML measures the text; where it cannot (no fonts), rows get the default height.</summary>
+        public dynamic AutoFit()
+        {
+            foreach (var a in areas)
+            {
+                bool rows = kind == RangeKind.Rows || (a.WholeRows && kind != RangeKind.Columns);
+                bool cols = kind == RangeKind.Columns || (a.WholeCols && !rows);
+                if (rows)
+                {
+                    var list = WS.Rows(a.R1, a.R2);
+                    try { list.AdjustToContents(); }
+                    catch (Exception) { foreach (var row in list) row.ClearHeight(); }
+                }
+                else if (cols)
+                {
+                    try { WS.Columns(a.C1, a.C2).AdjustToContents(); }
+                    catch (Exception) { }
+                }
+                else throw new COMException("AutoFit method of Range class failed");
+            }
+            Changed();
+            return true;
+        }
+
+        /// <summary>Merges each area into one cell (Across: each row of it), keeping the top-left value.</summary>
+        public void Merge(object Across = null)
+        {
+            bool across = Util.Given(Across) && Convert.ToBoolean(Across);
+            foreach (var a in areas)
+            {
+                if (across) for (int r = a.R1; r <= a.R2; r++) WS.Range(r, a.C1, r, a.C2).Merge();
+                else a.On(WS).Merge();
+            }
+            Changed();
+        }
+
+        /// <summary>Splits every merged block that overlaps the range.</summary>
+        public void UnMerge()
+        {
+            foreach (var m in WS.MergedRanges.Where(m => areas.Any(a => Area.Of(m).Intersect(a).HasValue)).ToList()) m.Unmerge();
+            Changed();
+        }
+
+        /// <summary>True when the range lies in merged blocks, false when it overlaps none, null when mixed.</summary>
+        public dynamic MergeCells
+        {
+            get
+            {
+                var merged = WS.MergedRanges.Select(Area.Of).ToList();
+                bool any = merged.Any(m => areas.Any(a => m.Intersect(a).HasValue));
+                if (!any) return false;
+                bool all = areas.All(a => merged.Any(m => m.Intersect(a).Equals(a)));
+                return all ? (object)true : null;
+            }
+            set
+            {
+                if (Convert.ToBoolean(value)) Merge(); else UnMerge();
+            }
+        }
+
+        private bool IsRows(Area a) => kind == RangeKind.Rows || (a.WholeRows && kind != RangeKind.Columns);
+        private bool IsColumns(Area a) => kind == RangeKind.Columns || a.WholeCols;
+
+        /// <summary>Whole rows or columns go one outline level deeper (ClosedXML outline levels).</summary>
+        public dynamic Group(object Start = null, object End = null, object By = null, object Periods = null)
+        {
+            foreach (var a in areas)
+            {
+                if (IsRows(a)) WS.Rows(a.R1, a.R2).Group();
+                else if (IsColumns(a)) WS.Columns(a.C1, a.C2).Group();
+                else throw new COMException("Group method of Range class failed");
+            }
+            Changed();
+            return true;
+        }
+
+        public dynamic Ungroup()
+        {
+            foreach (var a in areas)
+            {
+                if (IsRows(a)) WS.Rows(a.R1, a.R2).Ungroup();
+                else if (IsColumns(a)) WS.Columns(a.C1, a.C2).Ungroup();
+                else throw new COMException("Ungroup method of Range class failed");
+            }
+            Changed();
+            return true;
+        }
+
+        /// <summary>Removes the outline of the range's rows and columns.</summary>
+        public dynamic ClearOutline()
+        {
+            foreach (var a in areas)
+            {
+                foreach (var row in WS.Rows().Where(x => x.OutlineLevel > 0 && x.RowNumber() >= a.R1 && x.RowNumber() <= a.R2).ToList()) row.OutlineLevel = 0;
+                foreach (var col in WS.Columns().Where(x => x.OutlineLevel > 0 && x.ColumnNumber() >= a.C1 && x.ColumnNumber() <= a.C2).ToList()) col.OutlineLevel = 0;
+            }
+            Changed();
+            return true;
+        }
+
+        /// <summary>Excel's outline level of the first row (or column): 1 for one not grouped.</summary>
+        public dynamic OutlineLevel
+        {
+            get
+            {
+                Area a = A;
+                if (IsColumns(a) && !IsRows(a)) return WS.Column(a.C1).OutlineLevel + 1;
+                return WS.Row(a.R1).OutlineLevel + 1;
+            }
+            set
+            {
+                int level = Math.Max(0, Convert.ToInt32(value) - 1);
+                foreach (var a in areas)
+                {
+                    if (IsColumns(a) && !IsRows(a)) foreach (var col in WS.Columns(a.C1, a.C2)) col.OutlineLevel = level;
+                    else foreach (var row in WS.Rows(a.R1, a.R2)) row.OutlineLevel = level;
+                }
+                Changed();
+            }
+        }
+
+        public long CountLarge
+        {
+            get
+            {
+                if (kind == RangeKind.Rows) return A.Rows;
+                if (kind == RangeKind.Columns) return A.Cols;
+                return areas.Sum(a => (long)a.Rows * a.Cols);
+            }
+        }
+
+        /// <summary>Makes the range the sheet's selection, its top-left cell the active cell.</summary>
+        public dynamic Select(object Replace = null)
+        {
+            WS.SelectedRanges.RemoveAll();
+            foreach (var a in areas) WS.SelectedRanges.Add(a.On(WS));
+            WS.ActiveCell = WS.Cell(A.R1, A.C1);
+            return true;
+        }
+
+        /// <summary>A cell inside the selection becomes the active cell; otherwise the range is selected.</summary>
+        public dynamic Activate()
+        {
+            bool inside = WS.SelectedRanges.Any(r => Area.Of(r).Contains(A.R1, A.C1));
+            if (!inside) return Select();
+            WS.ActiveCell = WS.Cell(A.R1, A.C1);
+            return true;
+        }
+
+        /// <summary>Pastes what Copy put on the application's clipboard at this range's top-left:
+        /// everything, values, formulas, formats or column widths.</summary>
+        public dynamic PasteSpecial(object Paste = null, object Operation = null, object SkipBlanks = null, object Transpose = null)
+        {
+            var src = sheet.Book.app.clipboard ?? throw new COMException("PasteSpecial method of Range class failed");
+            var what = Util.Given(Paste) ? (XlPasteType)Convert.ToInt32(Paste) : XlPasteType.xlPasteAll;
+            Area s = src.A;
+            int dr = s.WholeCols ? 1 : A.R1, dc = s.WholeRows ? 1 : A.C1;
+            IXLWorksheet from = src.WS;
+            switch (what)
+            {
+                case XlPasteType.xlPasteColumnWidths:
+                    for (int c = s.C1; c <= Math.Min(s.C2, Area.MaxCols - dc + s.C1); c++)
+                        WS.Column(c - s.C1 + dc).Width = from.Column(c).Width;
+                    break;
+                case XlPasteType.xlPasteValues:
+                case XlPasteType.xlPasteValuesAndNumberFormats:
+                case XlPasteType.xlPasteFormulas:
+                case XlPasteType.xlPasteFormulasAndNumberFormats:
+                    bool formulas = what == XlPasteType.xlPasteFormulas || what == XlPasteType.xlPasteFormulasAndNumberFormats;
+                    bool numberFormats = what == XlPasteType.xlPasteValuesAndNumberFormats || what == XlPasteType.xlPasteFormulasAndNumberFormats;
+                    foreach (var cell in s.On(from).CellsUsed(XLCellsUsedOptions.Contents).ToList())
+                    {
+                        var to = WS.Cell(cell.Address.RowNumber - s.R1 + dr, cell.Address.ColumnNumber - s.C1 + dc);
+                        if (formulas && cell.HasFormula) to.FormulaR1C1 = cell.FormulaR1C1;
+                        else SetCell(to, CellValue(cell, true));
+                        if (numberFormats) to.Style.NumberFormat = cell.Style.NumberFormat;
+                    }
+                    break;
+                case XlPasteType.xlPasteFormats:
+                    foreach (var cell in s.On(from).CellsUsed(XLCellsUsedOptions.AllFormats).ToList())
+                        WS.Cell(cell.Address.RowNumber - s.R1 + dr, cell.Address.ColumnNumber - s.C1 + dc).Style = cell.Style;
+                    foreach (var m in from.MergedRanges.Select(Area.Of).Where(m => m.Intersect(s).Equals(m)).ToList())
+                        WS.Range(m.R1 - s.R1 + dr, m.C1 - s.C1 + dc, m.R2 - s.R1 + dr, m.C2 - s.C1 + dc).Merge();
+                    if (s.WholeRows)
+                        foreach (var row in from.Rows(s.R1, s.R2).Where(x => x.Height != from.RowHeight).ToList())
+                            WS.Row(row.RowNumber() - s.R1 + dr).Height = row.Height;
+                    break;
+                case XlPasteType.xlPasteComments:
+                    foreach (var cell in s.On(from).CellsUsed(XLCellsUsedOptions.Comments).Where(x => x.HasComment).ToList())
+                        WS.Cell(cell.Address.RowNumber - s.R1 + dr, cell.Address.ColumnNumber - s.C1 + dc).Comment.AddText(cell.Comment.Text);
+                    break;
+                default:
+                    if (src.WS == WS && s.Intersect(new Area(dr, dc, Math.Min(Area.MaxRows, dr + s.Rows - 1), Math.Min(Area.MaxCols, dc + s.Cols - 1))).HasValue)
+                    {
+                        var tmp = new XLWorkbook().AddWorksheet("copy");
+                        CopyBlock(from, s, tmp, s.R1, s.C1);
+                        from = tmp;
+                    }
+                    CopyBlock(from, s, WS, dr, dc);
+                    break;
+            }
+            Changed();
+            return true;
+        }
+
+        /// <summary>Deletes whole rows or columns, or the cells with the others shifted up (xlShiftUp,
+        /// the default) or left (xlShiftToLeft).</summary>
+        public dynamic Delete(object Shift = null)
+        {
+            foreach (var a in areas.OrderByDescending(x => x.R1).ThenByDescending(x => x.C1))
+            {
+                if (a.WholeRows) WS.Rows(a.R1, a.R2).Delete();
+                else if (a.WholeCols) WS.Columns(a.C1, a.C2).Delete();
+                else
+                {
+                    bool left = Util.Given(Shift) ? Convert.ToInt32(Shift) == (int)XlDeleteShiftDirection.xlShiftToLeft : a.Rows > a.Cols;
+                    a.On(WS).Delete(left ? XLShiftDeletedCells.ShiftCellsLeft : XLShiftDeletedCells.ShiftCellsUp);
+                }
+            }
+            Changed();
+            return true;
+        }
+
+        /// <summary>Fills the cells of Destination outside this range with this range's cells, repeated
+        /// down (or across) as Excel copies them; a series is not extended here, it is copied.</summary>
+        public dynamic AutoFill(Range Destination, XlAutoFillType Type = XlAutoFillType.xlFillDefault)
+        {
+            Area s = A, d = Destination.A;
+            var tmp = new XLWorkbook().AddWorksheet("fill");
+            CopyBlock(WS, s, tmp, s.R1, s.C1);
+            bool down = d.Cols == s.Cols || d.Rows != s.Rows;
+            for (int r = d.R1; r <= d.R2; r++)
+                for (int c = d.C1; c <= d.C2; c++)
+                {
+                    if (s.Contains(r, c)) continue;
+                    int sr = down ? s.R1 + Mod(r - s.R1, s.Rows) : s.R1 + (r - d.R1) % s.Rows;
+                    int sc = down ? s.C1 + (c - d.C1) % s.Cols : s.C1 + Mod(c - s.C1, s.Cols);
+                    var source = tmp.Cell(sr, sc);
+                    var target = WS.Cell(r, c);
+                    target.Clear(XLClearOptions.All);
+                    if (Type == XlAutoFillType.xlFillValues) SetCell(target, CellValue(source, true));
+                    else if (Type == XlAutoFillType.xlFillFormats) target.Style = source.Style;
+                    else target.CopyFrom(source);
+                }
+            Changed();
+            return true;
+        }
+
+        private static int Mod(int a, int n) => ((a % n) + n) % n;
+
+        /// <summary>A line round the outside of each area.</summary>
+        public dynamic BorderAround(object LineStyle = null, XlBorderWeight Weight = XlBorderWeight.xlThin, XlColorIndex ColorIndex = XlColorIndex.xlColorIndexAutomatic, object Color = null)
+            => BorderAround2(LineStyle, Weight, ColorIndex, Color);
+
+        public dynamic BorderAround2(object LineStyle = null, XlBorderWeight Weight = XlBorderWeight.xlThin, XlColorIndex ColorIndex = XlColorIndex.xlColorIndexAutomatic, object Color = null, object ThemeColor = null)
+        {
+            var edges = new Border(this, new[] { XlBordersIndex.xlEdgeLeft, XlBordersIndex.xlEdgeTop, XlBordersIndex.xlEdgeBottom, XlBordersIndex.xlEdgeRight });
+            edges.LineStyle = Util.Given(LineStyle) ? LineStyle : (object)XlLineStyle.xlContinuous;
+            edges.Weight = Weight;
+            if (Util.Given(Color)) edges.Color = Color;
+            else if ((int)ColorIndex > 0) edges.ColorIndex = (int)ColorIndex;
+            return true;
+        }
+
+        /// <summary>The cells of the range (its rows or columns for Rows / Columns), row by row.</summary>
+        public IEnumerator GetEnumerator()
+        {
+            foreach (var a in areas)
+            {
+                if (kind == RangeKind.Rows)
+                    for (int r = a.R1; r <= a.R2; r++) yield return new Range(sheet, new Area(r, a.C1, r, a.C2), RangeKind.Rows);
+                else if (kind == RangeKind.Columns)
+                    for (int c = a.C1; c <= a.C2; c++) yield return new Range(sheet, new Area(a.R1, c, a.R2, c), RangeKind.Columns);
+                else
+                    for (int r = a.R1; r <= a.R2; r++)
+                        for (int c = a.C1; c <= a.C2; c++) yield return new Range(sheet, r, c);
+            }
+        }
+        #endregion
+
         internal Range IntersectWith(Range other)
         {
             if (other == null) return null;
@@ -724,11 +1239,72 @@ namespace Microsoft.Office.Interop.Excel
         public IEnumerator GetEnumerator() => list.GetEnumerator();
     }
 
-    /// <summary>Fill colour of the cells (Excel colour value: red + green*256 + blue*65536).</summary>
+    /// <summary>Fill colour of the cells (Excel colour value: red + green*256 + blue*65536); a
+    /// negative value (xlNone, xlColorIndexNone) removes the fill.</summary>
     public class Interior
     {
         private readonly Range range;
         internal Interior(Range range) { this.range = range; }
+
+        private IXLFill First => range.sheet.XL.Cell(range.Row, range.Column).Style.Fill;
+
+        private void SetFill(Action<IXLFill> set)
+        {
+            foreach (var a in range.areas) set(a.On(range.sheet.XL).Style.Fill);
+            range.Changed();
+        }
+
+        /// <summary>Palette index of the fill (Excel's 56 colours); xlColorIndexNone (-4142) for none.</summary>
+        public dynamic ColorIndex
+        {
+            get
+            {
+                var fill = First;
+                if (fill.PatternType == XLFillPatternValues.None) return (int)XlColorIndex.xlColorIndexNone;
+                return XlColors.IndexOf(XlColors.FromXL(fill.BackgroundColor, XlColors.White));
+            }
+            set
+            {
+                int i = Convert.ToInt32(value);
+                if (i < 1) SetFill(f => f.PatternType = XLFillPatternValues.None);
+                else
+                {
+                    var c = XlColors.ToXL(XlColors.FromIndex(i));
+                    SetFill(f => { f.PatternType = XLFillPatternValues.Solid; f.BackgroundColor = c; });
+                }
+            }
+        }
+
+        /// <summary>xlPatternSolid (1) or xlPatternNone (-4142); other patterns read as solid.</summary>
+        public dynamic Pattern
+        {
+            get => First.PatternType == XLFillPatternValues.None ? (int)XlPattern.xlPatternNone : (int)XlPattern.xlPatternSolid;
+            set
+            {
+                int p = Convert.ToInt32(value);
+                SetFill(f => f.PatternType = p == (int)XlPattern.xlPatternNone ? XLFillPatternValues.None : XLFillPatternValues.Solid);
+            }
+        }
+
+        /// <summary>Lightens (positive, towards white) or darkens (negative) the fill colour by the
+        /// given fraction; the cells keep the resulting colour, so it reads back as 0.</summary>
+        public dynamic TintAndShade
+        {
+            get => 0.0;
+            set
+            {
+                double t = Math.Max(-1, Math.Min(1, Convert.ToDouble(value)));
+                int Tint(int c) => (int)Math.Round(t >= 0 ? c + (255 - c) * t : c * (1 + t));
+                foreach (var a in range.areas)
+                {
+                    var fill = range.sheet.XL.Cell(a.R1, a.C1).Style.Fill;
+                    if (fill.PatternType == XLFillPatternValues.None) continue;
+                    int v = XlColors.FromXL(fill.BackgroundColor, XlColors.White);
+                    a.On(range.sheet.XL).Style.Fill.BackgroundColor = XLColor.FromArgb(Tint(v & 0xFF), Tint((v >> 8) & 0xFF), Tint((v >> 16) & 0xFF));
+                }
+                range.Changed();
+            }
+        }
 
         public dynamic Color
         {
@@ -741,18 +1317,168 @@ namespace Microsoft.Office.Interop.Excel
             }
             set
             {
-                int v = Convert.ToInt32(value);
+                int v = XlColors.ToInt(value);
+                if (v < 0) { SetFill(f => f.PatternType = XLFillPatternValues.None); return; }
                 foreach (var a in range.areas)
                     a.On(range.sheet.XL).Style.Fill.BackgroundColor = XLColor.FromArgb(v & 0xFF, (v >> 8) & 0xFF, (v >> 16) & 0xFF);
+                range.Changed();
             }
         }
     }
 
-    /// <summary>Data validation of the top-left cell; Operator throws when the cell has none, as in Excel.</summary>
+    /// <summary>Data validation of the top-left cell (ClosedXML data validations of the sheet);
+    /// reading it throws when the cell has none, as in Excel. Add, Modify and Delete act on every cell
+    /// of the range.</summary>
     public class Validation
     {
         private readonly Range range;
         internal Validation(Range range) { this.range = range; }
+
+        private IXLDataValidation Existing
+        {
+            get
+            {
+                var cell = range.sheet.XL.Cell(range.Row, range.Column);
+                if (!cell.HasDataValidation) throw new COMException("Application-defined or object-defined error");
+                return cell.DataValidation;
+            }
+        }
+
+        public XlDVType Type
+        {
+            get
+            {
+                switch (Existing.AllowedValues)
+                {
+                    case XLAllowedValues.WholeNumber: return XlDVType.xlValidateWholeNumber;
+                    case XLAllowedValues.Decimal: return XlDVType.xlValidateDecimal;
+                    case XLAllowedValues.List: return XlDVType.xlValidateList;
+                    case XLAllowedValues.Date: return XlDVType.xlValidateDate;
+                    case XLAllowedValues.Time: return XlDVType.xlValidateTime;
+                    case XLAllowedValues.TextLength: return XlDVType.xlValidateTextLength;
+                    case XLAllowedValues.Custom: return XlDVType.xlValidateCustom;
+                    default: return XlDVType.xlValidateInputOnly;
+                }
+            }
+        }
+
+        /// <summary>A list reads as its items ("a,b,c") or as its source formula ("=Sheet!$A$1:$A$9",
+        /// "=Name"); other types read their first value. Set: the same forms.</summary>
+        public string Formula1
+        {
+            get
+            {
+                var dv = Existing;
+                string v = dv.AllowedValues == XLAllowedValues.List || dv.AllowedValues == XLAllowedValues.Custom ? dv.Value : dv.MinValue;
+                return ToFormula(v);
+            }
+            set
+            {
+                var dv = Existing;
+                if (dv.AllowedValues == XLAllowedValues.List || dv.AllowedValues == XLAllowedValues.Custom) dv.Value = FromFormula(value, dv.AllowedValues == XLAllowedValues.List);
+                else dv.MinValue = FromFormula(value, false);
+                range.Changed();
+            }
+        }
+
+        public string Formula2 => ToFormula(Existing.MaxValue);
+
+        public bool InCellDropdown { get => Existing.InCellDropdown; set => Existing.InCellDropdown = value; }
+        public bool IgnoreBlank { get => Existing.IgnoreBlanks; set => Existing.IgnoreBlanks = value; }
+
+        private static string ToFormula(string v)
+        {
+            if (string.IsNullOrEmpty(v)) return v ?? string.Empty;
+            if (v.Length >= 2 && v[0] == '"' && v[v.Length - 1] == '"') return v.Substring(1, v.Length - 2).Replace("\"\"", "\"");
+            if (double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out _)) return v;
+            return "=" + v;
+        }
+
+        private static string FromFormula(object f, bool list)
+        {
+            string s = Convert.ToString(f, CultureInfo.InvariantCulture) ?? string.Empty;
+            if (s.StartsWith("=")) return s.Substring(1);
+            return list ? "\"" + s.Replace("\"", "\"\"") + "\"" : s;
+        }
+
+        /// <summary>Adds a validation to the cells (they must have none, as in Excel).</summary>
+        public void Add(XlDVType Type, object AlertStyle = null, object Operator = null, object Formula1 = null, object Formula2 = null)
+        {
+            foreach (var a in range.areas)
+            {
+                var r = a.On(range.sheet.XL);
+                if (r.Cells().Any(c => c.HasDataValidation)) throw new COMException("Application-defined or object-defined error");
+                var dv = r.SetDataValidation();
+                Fill(dv, Type, AlertStyle, Operator, Formula1, Formula2);
+            }
+            range.Changed();
+        }
+
+        /// <summary>Changes the validation of the cells; arguments left out keep their value.</summary>
+        public void Modify(object Type = null, object AlertStyle = null, object Operator = null, object Formula1 = null, object Formula2 = null)
+        {
+            var dv = Existing;
+            var type = Util.Given(Type) ? (XlDVType)Convert.ToInt32(Type) : this.Type;
+            Fill(dv, type, AlertStyle, Operator, Util.Given(Formula1) ? Formula1 : this.Formula1, Formula2);
+            range.Changed();
+        }
+
+        private static void Fill(IXLDataValidation dv, XlDVType type, object alertStyle, object op, object formula1, object formula2)
+        {
+            switch (type)
+            {
+                case XlDVType.xlValidateWholeNumber: dv.AllowedValues = XLAllowedValues.WholeNumber; break;
+                case XlDVType.xlValidateDecimal: dv.AllowedValues = XLAllowedValues.Decimal; break;
+                case XlDVType.xlValidateList: dv.AllowedValues = XLAllowedValues.List; break;
+                case XlDVType.xlValidateDate: dv.AllowedValues = XLAllowedValues.Date; break;
+                case XlDVType.xlValidateTime: dv.AllowedValues = XLAllowedValues.Time; break;
+                case XlDVType.xlValidateTextLength: dv.AllowedValues = XLAllowedValues.TextLength; break;
+                case XlDVType.xlValidateCustom: dv.AllowedValues = XLAllowedValues.Custom; break;
+                default: dv.AllowedValues = XLAllowedValues.AnyValue; break;
+            }
+            if (Util.Given(alertStyle))
+                switch ((XlDVAlertStyle)Convert.ToInt32(alertStyle))
+                {
+                    case XlDVAlertStyle.xlValidAlertWarning: dv.ErrorStyle = XLErrorStyle.Warning; break;
+                    case XlDVAlertStyle.xlValidAlertInformation: dv.ErrorStyle = XLErrorStyle.Information; break;
+                    default: dv.ErrorStyle = XLErrorStyle.Stop; break;
+                }
+            if (Util.Given(op))
+            {
+                var ops = new[] { XLOperator.Between, XLOperator.NotBetween, XLOperator.EqualTo, XLOperator.NotEqualTo, XLOperator.GreaterThan,
+                                  XLOperator.LessThan, XLOperator.EqualOrGreaterThan, XLOperator.EqualOrLessThan };
+                int n = Convert.ToInt32(op);
+                if (n >= 1 && n <= 8) dv.Operator = ops[n - 1];
+            }
+            bool listOrCustom = type == XlDVType.xlValidateList || type == XlDVType.xlValidateCustom;
+            if (Util.Given(formula1))
+            {
+                if (listOrCustom) dv.Value = FromFormula(formula1, type == XlDVType.xlValidateList);
+                else dv.MinValue = FromFormula(formula1, false);
+            }
+            if (Util.Given(formula2) && !listOrCustom) dv.MaxValue = FromFormula(formula2, false);
+        }
+
+        /// <summary>Removes validation from the range's cells; validations reaching beyond it keep the rest.</summary>
+        public void Delete()
+        {
+            var ws = range.sheet.XL;
+            foreach (var a in range.areas)
+                foreach (var dv in ws.DataValidations.ToList())
+                    foreach (var r in dv.Ranges.ToList())
+                    {
+                        Area b = Area.Of(r);
+                        Area? i = b.Intersect(a);
+                        if (!i.HasValue) continue;
+                        dv.RemoveRange(r);
+                        Area x = i.Value;
+                        if (b.R1 < x.R1) dv.AddRange(ws.Range(b.R1, b.C1, x.R1 - 1, b.C2));
+                        if (b.R2 > x.R2) dv.AddRange(ws.Range(x.R2 + 1, b.C1, b.R2, b.C2));
+                        if (b.C1 < x.C1) dv.AddRange(ws.Range(x.R1, b.C1, x.R2, x.C1 - 1));
+                        if (b.C2 > x.C2) dv.AddRange(ws.Range(x.R1, x.C2 + 1, x.R2, b.C2));
+                    }
+            range.Changed();
+        }
 
         public int Operator
         {

@@ -23,6 +23,7 @@ namespace Microsoft.Office.Interop.Excel
         private readonly bool readOnly;
         private IXLWorksheet activeSheet;
         internal readonly Window Window;
+        internal bool saved = true;
 
         internal _Workbook(Application app, XLWorkbook xl, string fullName, string name, bool readOnly)
         {
@@ -46,8 +47,10 @@ namespace Microsoft.Office.Interop.Excel
 
         internal void SetActive(IXLWorksheet ws)
         {
+            var before = activeSheet;
             activeSheet = ws;
             foreach (var w in XL.Worksheets) w.TabActive = w == ws;
+            if (before != ws) app.OnSheetActivated(before != null && XL.Worksheets.Contains(before.Name) ? Wrap(before) : null, Wrap(ws));
         }
 
         public string Name => name;
@@ -72,33 +75,52 @@ namespace Microsoft.Office.Interop.Excel
         public Windows Windows => new Windows(new List<Window> { Window });
         public dynamic CustomDocumentProperties => new DocumentProperties(XL);
 
+        /// <summary>False once the book has changed since it was opened or saved; the caller may set it.</summary>
+        public bool Saved { get => saved; set => saved = value; }
+
+        /// <summary>Makes the book the active one (its window and active sheet).</summary>
+        public void Activate()
+        {
+            if (app.active == this) return;
+            var previous = app.active;
+            app.active = (Workbook)this;
+            app.OnWorkbookActivated(previous, (Workbook)this);
+        }
+
         public void Save()
         {
+            if (app.CancelSave((Workbook)this, false)) return;
             if (fullName == null) throw new COMException("The workbook '" + name + "' has no file yet: use SaveAs.");
             if (readOnly) throw new COMException("'" + name + "' is read-only. To save a copy, use SaveAs.");
             Util.Save(XL, fullName);
+            saved = true;
         }
 
         public void SaveAs(object Filename = null, object FileFormat = null, object Password = null, object WriteResPassword = null,
             object ReadOnlyRecommended = null, object CreateBackup = null, object AccessMode = null, object ConflictResolution = null,
             object AddToMru = null, object TextCodepage = null, object TextVisualLayout = null, object Local = null)
         {
+            if (app.CancelSave((Workbook)this, false)) return;
             string file = Util.Given(Filename) ? Convert.ToString(Filename) : FullName;
             if (string.IsNullOrEmpty(System.IO.Path.GetExtension(file))) file += ".xlsx";
             file = System.IO.Path.GetFullPath(file);
             Util.Save(XL, file);
             fullName = file;
             name = System.IO.Path.GetFileName(file);
+            saved = true;
         }
 
         public void Close(object SaveChanges = null, object Filename = null, object RouteWorkbook = null)
         {
+            if (app.CancelClose((Workbook)this)) return;
+            bool wasActive = app.active == this;
             if (Util.Given(SaveChanges) && Convert.ToBoolean(SaveChanges))
             {
                 if (Util.Given(Filename)) SaveAs(Filename); else Save();
             }
             app.books.Remove((Workbook)this);
             if (app.active == this) app.active = app.books.LastOrDefault();
+            if (wasActive) app.OnWorkbookActivated((Workbook)this, app.active);
             XL.Dispose();
         }
     }
@@ -150,6 +172,7 @@ namespace Microsoft.Office.Interop.Excel
                 while (wb.XL.Worksheets.Contains("Sheet" + n)) n++;
                 added = wb.XL.Worksheets.Add("Sheet" + n, position + i);
             }
+            wb.saved = false;
             wb.SetActive(added);
             return wb.Wrap(added);
         }
@@ -162,7 +185,7 @@ namespace Microsoft.Office.Interop.Excel
         internal Worksheets(Workbook wb) : base(wb) { }
     }
 
-    public class _Worksheet
+    public partial class _Worksheet
     {
         internal readonly IXLWorksheet XL;
         internal readonly Workbook Book;
@@ -175,9 +198,154 @@ namespace Microsoft.Office.Interop.Excel
             Range = new Indexer<Range>((a, b) => GetRange(a, b));
         }
 
-        public string Name { get => XL.Name; set => XL.Name = value; }
+        public string Name { get => XL.Name; set { XL.Name = value; Book.saved = false; } }
         public dynamic Parent => Book;
         public Application Application => Book.app;
+
+        /// <summary>1-based position among the book's sheets.</summary>
+        public int Index => XL.Position;
+
+        public dynamic Next => XL.Position < Book.XL.Worksheets.Count ? Book.Wrap(Book.XL.Worksheet(XL.Position + 1)) : null;
+        public dynamic Previous => XL.Position > 1 ? Book.Wrap(Book.XL.Worksheet(XL.Position - 1)) : null;
+
+        /// <summary>Makes the sheet its book's active sheet and the book the active one.</summary>
+        public void Activate()
+        {
+            Book.Activate();
+            if (!ReferenceEquals(Book.ActiveSheet, this)) Book.SetActive(XL);
+        }
+
+        public void Select(object Replace = null) => Activate();
+
+        #region protection
+        private bool userInterfaceOnly;
+        private string password;
+
+        /// <summary>Protects the sheet (ClosedXML sheet protection, saved with the book) with the
+        /// Allow* permissions given; UserInterfaceOnly is remembered for this session only, as in Excel.
+        /// Protecting a protected sheet again with its password changes its settings.</summary>
+        public void Protect(object Password = null, object DrawingObjects = null, object Contents = null, object Scenarios = null,
+            object UserInterfaceOnly = null, object AllowFormattingCells = null, object AllowFormattingColumns = null,
+            object AllowFormattingRows = null, object AllowInsertingColumns = null, object AllowInsertingRows = null,
+            object AllowInsertingHyperlinks = null, object AllowDeletingColumns = null, object AllowDeletingRows = null,
+            object AllowSorting = null, object AllowFiltering = null, object AllowUsingPivotTables = null)
+        {
+            string pw = Util.Given(Password) ? Convert.ToString(Password) : null;
+            if (XL.Protection.IsProtected)
+            {
+                if (XL.Protection.IsPasswordProtected && pw != password) throw new COMException("The password you supplied is not correct.");
+                XL.Unprotect(pw);
+            }
+            var p = string.IsNullOrEmpty(pw) ? XL.Protect() : XL.Protect(pw);
+            bool Allow(object o) => Util.Given(o) && Convert.ToBoolean(o);
+            p.AllowElement(XLSheetProtectionElements.SelectEverything, true);
+            p.AllowElement(XLSheetProtectionElements.FormatCells, Allow(AllowFormattingCells));
+            p.AllowElement(XLSheetProtectionElements.FormatColumns, Allow(AllowFormattingColumns));
+            p.AllowElement(XLSheetProtectionElements.FormatRows, Allow(AllowFormattingRows));
+            p.AllowElement(XLSheetProtectionElements.InsertColumns, Allow(AllowInsertingColumns));
+            p.AllowElement(XLSheetProtectionElements.InsertRows, Allow(AllowInsertingRows));
+            p.AllowElement(XLSheetProtectionElements.InsertHyperlinks, Allow(AllowInsertingHyperlinks));
+            p.AllowElement(XLSheetProtectionElements.DeleteColumns, Allow(AllowDeletingColumns));
+            p.AllowElement(XLSheetProtectionElements.DeleteRows, Allow(AllowDeletingRows));
+            p.AllowElement(XLSheetProtectionElements.Sort, Allow(AllowSorting));
+            p.AllowElement(XLSheetProtectionElements.AutoFilter, Allow(AllowFiltering));
+            p.AllowElement(XLSheetProtectionElements.PivotTables, Allow(AllowUsingPivotTables));
+            p.AllowElement(XLSheetProtectionElements.EditObjects, Util.Given(DrawingObjects) && !Convert.ToBoolean(DrawingObjects));
+            p.AllowElement(XLSheetProtectionElements.EditScenarios, Util.Given(Scenarios) && !Convert.ToBoolean(Scenarios));
+            password = pw;
+            userInterfaceOnly = Allow(UserInterfaceOnly);
+            Book.saved = false;
+        }
+
+        /// <summary>A wrong password throws, as in Excel. A sheet protected in the file with a password
+        /// it does not know here is opened with the password given.</summary>
+        public void Unprotect(object Password = null)
+        {
+            if (!XL.Protection.IsProtected) return;
+            string pw = Util.Given(Password) ? Convert.ToString(Password) : null;
+            try
+            {
+                if (XL.Protection.IsPasswordProtected) XL.Unprotect(pw ?? string.Empty);
+                else XL.Unprotect();
+            }
+            catch (Exception e) when (!(e is COMException))
+            {
+                throw new COMException("The password you supplied is not correct. Verify that the CAPS LOCK key is off and be sure to use the correct capitalization.");
+            }
+            password = null;
+            userInterfaceOnly = false;
+            Book.saved = false;
+        }
+
+        public bool ProtectContents => XL.Protection.IsProtected;
+        public bool ProtectDrawingObjects => XL.Protection.IsProtected && !XL.Protection.AllowedElements.HasFlag(XLSheetProtectionElements.EditObjects);
+        public bool ProtectScenarios => XL.Protection.IsProtected && !XL.Protection.AllowedElements.HasFlag(XLSheetProtectionElements.EditScenarios);
+
+        /// <summary>Protected with UserInterfaceOnly: macros may change the sheet, the user may not.</summary>
+        public bool ProtectionMode => XL.Protection.IsProtected && userInterfaceOnly;
+        #endregion
+
+        /// <summary>Copies the sheet (cells, styles, names of the sheet, validation) before or after
+        /// another sheet of any open book; without either, into a new book, as in Excel. The copy is
+        /// named "Name (2)" and becomes the active sheet.</summary>
+        public void Copy(object Before = null, object After = null)
+        {
+            var target = Before as _Worksheet ?? After as _Worksheet;
+            Workbook wb;
+            IXLWorksheet copy;
+            if (target == null)
+            {
+                wb = Book.app.Workbooks.Add();
+                var blank = wb.XL.Worksheets.First();
+                copy = XL.CopyTo(wb.XL, UniqueName(wb, XL.Name), 1);
+                blank.Delete();
+            }
+            else
+            {
+                wb = target.Book;
+                int position = Before is _Worksheet b ? b.XL.Position : target.XL.Position + 1;
+                copy = XL.CopyTo(wb.XL, UniqueName(wb, XL.Name), position);
+            }
+            wb.saved = false;
+            wb.Activate();
+            wb.SetActive(copy);
+        }
+
+        private static string UniqueName(Workbook wb, string name)
+        {
+            if (!wb.XL.Worksheets.Contains(name)) return name;
+            string stem = System.Text.RegularExpressions.Regex.Replace(name, @" \(\d+\)$", string.Empty);
+            for (int n = 2; ; n++)
+            {
+                string suffix = " (" + n + ")";
+                string candidate = (stem.Length + suffix.Length > 31 ? stem.Substring(0, 31 - suffix.Length) : stem) + suffix;
+                if (!wb.XL.Worksheets.Contains(candidate)) return candidate;
+            }
+        }
+
+        /// <summary>Deletes the sheet (no prompt here); the last visible sheet cannot be deleted.</summary>
+        public void Delete()
+        {
+            if (XL.Visibility == XLWorksheetVisibility.Visible && Book.XL.Worksheets.Count(w => w.Visibility == XLWorksheetVisibility.Visible) <= 1)
+                throw new COMException("Delete method of Worksheet class failed: a workbook must contain at least one visible worksheet.");
+            bool wasActive = ReferenceEquals(Book.ActiveSheet, this);
+            int position = XL.Position;
+            XL.Delete();
+            Book.saved = false;
+            if (wasActive)
+            {
+                var next = Book.XL.Worksheets.Where(w => w.Visibility == XLWorksheetVisibility.Visible)
+                               .OrderBy(w => Math.Abs(w.Position - position)).FirstOrDefault();
+                Book.SetActive(next);
+            }
+        }
+
+        /// <summary>Formulas are computed by ClosedXML when read; these only keep the switch.</summary>
+        public bool EnableCalculation { get; set; } = true;
+        public void Calculate() { }
+
+        public Outline Outline => new Outline(XL);
+        public PageSetup PageSetup => new PageSetup(XL);
 
         public XlSheetVisibility Visible
         {
@@ -219,8 +387,11 @@ namespace Microsoft.Office.Interop.Excel
         /// or a defined name), or the box spanning two cells/ranges.</summary>
         public Indexer<Range> Range { get; }
 
-        /// <summary>No drawing objects are read here; the collection starts empty.</summary>
-        public Shapes Shapes => shapes ?? (shapes = new Shapes());
+        /// <summary>No drawing objects are read here; the collection starts empty and holds the
+        /// charts added in this session.</summary>
+        public Shapes Shapes => shapes ?? (shapes = new Shapes(this));
+
+        public Range get_Range(object Cell1, object Cell2 = null) => GetRange(Cell1, Cell2);
 
         private Range GetRange(object cell1, object cell2)
         {

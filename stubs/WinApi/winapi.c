@@ -3,7 +3,8 @@
  * DPIAwareAPI classes declare, for running under Mono on a machine without Windows. Mono maps
  * the DLL names to this library through <dllmap> in the assembly's .config file.
  * PostMessage really delivers the message to the window through Mono's Windows Forms driver;
- * the mutexes and window messages are known to this process only; the rest are plain answers.
+ * the mutexes, window messages and SetWindowLong values are known to this process only; the rest
+ * are plain answers.
  */
 #include <stdint.h>
 #include <stdlib.h>
@@ -108,6 +109,39 @@ int PostMessage(intptr_t hwnd, int32_t msg, intptr_t wParam, intptr_t lParam)
 }
 
 int EnableWindow(intptr_t hwnd, int enable) { return 0; }
+
+/* No window of this process is Windows' active one. */
+intptr_t GetActiveWindow(void) { return 0; }
+int SetWindowPos(intptr_t hwnd, intptr_t insertAfter, int x, int y, int cx, int cy, uint32_t flags) { return 1; }
+int IsWindowUnicode(intptr_t hwnd) { return 1; }
+
+/* SetWindowLong: the values set are kept per window and index, and the previous one returned. */
+#define MAX_LONGS 256
+static struct { intptr_t hwnd; int index; intptr_t value; } window_longs[MAX_LONGS];
+
+static intptr_t set_window_long(intptr_t hwnd, int index, intptr_t value)
+{
+	int free_slot = -1;
+	for (int i = 0; i < MAX_LONGS; i++) {
+		if (window_longs[i].hwnd == hwnd && window_longs[i].index == index && hwnd) {
+			intptr_t old = window_longs[i].value;
+			window_longs[i].value = value;
+			return old;
+		}
+		if (!window_longs[i].hwnd && free_slot < 0) free_slot = i;
+	}
+	if (free_slot >= 0 && hwnd) {
+		window_longs[free_slot].hwnd = hwnd;
+		window_longs[free_slot].index = index;
+		window_longs[free_slot].value = value;
+	}
+	return 0;
+}
+
+int32_t SetWindowLongW(intptr_t hwnd, int index, int32_t value) { return (int32_t)set_window_long(hwnd, index, value); }
+int32_t SetWindowLongA(intptr_t hwnd, int index, int32_t value) { return (int32_t)set_window_long(hwnd, index, value); }
+intptr_t SetWindowLongPtrW(intptr_t hwnd, int index, intptr_t value) { return set_window_long(hwnd, index, value); }
+intptr_t SetWindowLongPtrA(intptr_t hwnd, int index, intptr_t value) { return set_window_long(hwnd, index, value); }
 intptr_t LoadCursorW(intptr_t instance, intptr_t name) { return 0; }
 intptr_t LoadCursor(intptr_t instance, intptr_t name) { return 0; }
 int DestroyIcon(intptr_t icon) { return 1; }
@@ -119,6 +153,7 @@ int GetDpiForWindow(intptr_t hwnd) { return 96; }
 
 static intptr_t thread_dpi_context = -1;
 intptr_t GetWindowDpiAwarenessContext(intptr_t hwnd) { return -1; }
+intptr_t GetThreadDpiAwarenessContext(void) { return thread_dpi_context; }
 intptr_t SetThreadDpiAwarenessContext(intptr_t context)
 {
 	intptr_t old = thread_dpi_context;

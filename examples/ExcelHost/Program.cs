@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace SelteTra.ExcelHost
+{
+    static class Program
+    {
+        /// <summary>
+        /// ExcelHost [workbook ...]: then one command a line on standard input. Commands run from
+        /// the window thread's timer, so they also reach a dialog that is open ("answer OK").
+        /// </summary>
+        [STAThread]
+        static void Main(string[] args)
+        {
+            var lines = new BlockingCollection<string>();
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null) lines.Add(line);
+                lines.Add("quit");
+            }) { IsBackground = true }.Start();
+
+            var host = new Host(args);
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            int depth = 0;
+            timer.Tick += (s, e) =>
+            {
+                // While a command waits in a dialog, later ticks run one line at a time (the answer).
+                while (host.Running && (depth == 0 || depth == 1) && lines.TryTake(out var line))
+                {
+                    depth++;
+                    try { Console.Write(host.Run(line)); }
+                    catch (Exception ex) { Console.WriteLine("error: " + ex); }
+                    finally { depth--; }
+                    if (depth > 0) break;
+                }
+                if (!host.Running) { timer.Stop(); Application.Exit(); }
+            };
+            timer.Start();
+            Application.Run();
+        }
+    }
+}
