@@ -1589,10 +1589,10 @@ namespace SelteTra
 				{
 					var values = ExcelHelper.GetValues(range);
 					// Walks up from the bottom and counts down for each blank cell until the first
-					// non-empty one. The cast to string throws for numbers or dates.
+					// non-empty one.
 					for (int n = values.GetLength(0); n > 0; n--)
 					{
-						if (!string.IsNullOrEmpty((string)values[n, 1]))
+						if (!string.IsNullOrEmpty(Convert.ToString(values[n, 1])))
 						{
 							break;
 						}

@@ -86,7 +86,7 @@ namespace SelteTra
         }
 
         /// <summary>
-        /// Visits only direct children, not deeper nodes.
+        /// Visits every node below this one (children and deeper), each before its own children.
         /// </summary>
         public void Foreach(Action<LevelTree<T>> action)
         {
@@ -94,6 +94,7 @@ namespace SelteTra
                 foreach (var node in Nodes)
                 {
                     action(node);
+                    node.Foreach(action);
                 }
         }
 

@@ -95,6 +95,7 @@ namespace SelteTra {
             this.ribbonTabDeveloper.Invalidate();
             this.ribbonTabHelp.Invalidate();
             this.ribbonTabFile.Invalidate();
+            this.ribbonTabVRA.Invalidate();
         }
 
         /// <summary>
@@ -246,9 +247,7 @@ namespace SelteTra {
                         reporstList = GRCTools.GetReportsList(sheet);
                     });
                     // The status menu is disabled when the "Choice Lists" sheet yields no reports.
-                    // It is never enabled again here.
-                    if (null == reporstList || reporstList.Count <= 0)
-                        ribbonMenuStatus.Enabled = false;
+                    ribbonMenuStatus.Enabled = null != reporstList && reporstList.Count > 0;
                     ribbonButtonFilter.Enabled = true;
                     ribbonButtonGlobalReport.Enabled = true;
                     ribbonButtonImport.Enabled = true;

@@ -127,7 +127,8 @@ namespace SelteTra
         internal bool ShowHeatmapReport(Microsoft.Office.Interop.Excel.Range range)
         {
             ReportItem report = (reporstList != null && reporstList.Count > 0) ? reporstList.Find(r => r.ID == "Heatmap") : null;
-            if (report != null)
+            // As in the Status menu, a report the licence tier does not allow is not shown.
+            if (report != null && report.Enabled)
             {
                 ExcelHelper.GetWorkbook(range, (Microsoft.Office.Interop.Excel._Workbook wb) =>
                 {
@@ -329,6 +330,7 @@ namespace SelteTra
                 if (lm != null)
                 {
                     linksManagerList.Remove(lm);
+                    lm.Dispose();
                 }
             }
         }
@@ -587,7 +589,7 @@ namespace SelteTra
             if (reporstList != null && reporstList.Count > 0)
             {
                 ReportItem report = reporstList.Find(r => r.Column == column);
-                if (report != null)
+                if (report != null && report.Enabled)
                 {
                     result = true;
                     ExcelHelper.GetActiveWorkbook(ExcelApp, wb =>
@@ -624,15 +626,15 @@ namespace SelteTra
                 {
                     resultCode = resultCode0;
                     // Setting up the second workbook kind waits 5 ms, so the linked file has
-                    // opened before the workbook is looked up by name.
-                    if (GRCTools.IsSelteTra2(lfileName))
-                        PostCallback(new AsyncHandler(param =>
+                    // opened before the workbook is looked up by name; PreparePlaybook2Async
+                    // prepares it only when it is a risk profile.
+                    PostCallback(new AsyncHandler(param =>
+                    {
+                        ExcelHelper.GetWorkbook(ExcelApp, Path.GetFileName((string)param), workbook =>
                         {
-                            ExcelHelper.GetWorkbook(ExcelApp, (string)param, workbook =>
-                            {
-                                PreparePlaybook2Async(workbook);
-                            });
-                        }), lfileName, 5);
+                            PreparePlaybook2Async(workbook);
+                        });
+                    }), lfileName, 5);
                 }
             });
 
@@ -709,13 +711,10 @@ namespace SelteTra
             }
 
             // A supported workbook that is already open at load time will not raise an open event,
-            // so it is set up here.
+            // so it gets here what opening it gives.
             ExcelHelper.GetActiveWorkbook(ExcelApp, wb =>
             {
-                if (GRCTools.IsSelteTra(wb))
-                {
-                    PreparePlaybookAsync(wb);
-                }
+                OnWorkbookOpen(this, wb);
             });
 
             IconLib.Instance.SetDefaultIcon(Images.default_file);
@@ -723,10 +722,6 @@ namespace SelteTra
 
         private void OnAddinStartupComplete(object sender, System.EventArgs e)
         {
-            // The handler cache is created only at startup complete. GetWorksheetEvents throws
-            // when called before that point.
-            worksheetEvents = new Dictionary<string, Playbook_WorksheetEvents>();
-
             Log.AddMessage("Add-in StartupComplete", false);
         }
 

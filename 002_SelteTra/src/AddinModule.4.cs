@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using AddinExpress.MSO;
@@ -46,6 +47,7 @@ namespace SelteTra
             {
                 // Inherent Risk Profile
                 DisableCommandBars();
+                ActivatePlaybookRibbon();
                 ConnectSheetEvents(wb != null ? wb.Worksheets["Inherent Risk Profile"] : null, workSheetEvents);
                 
                 ExcelHelper.GetWorkSheet(wb, "Inherent Risk Profile", sheet =>
@@ -211,6 +213,13 @@ namespace SelteTra
             if (GRCTools.IsSelteTra(playbookType))
             {
                 ConnectSheetEvents(wb != null ? wb.Worksheets["Assessment"] : null, worksheetEvents);
+
+                // The reports (and the Status menu) are those of the workbook now active.
+                List<ReportItem> list = new List<ReportItem>();
+                ExcelHelper.GetWorkSheet(wb, "Choice Lists", sheet => list = GRCTools.GetReportsList(sheet));
+                list.ForEach(item => item.Enabled = GRCTools.IsReportLimited(item.ID, limitedVersion));
+                reporstList = list;
+                ribbonMenuStatus.Enabled = list.Count > 0;
             }
             else if (GRCTools.IsSelteTra2(playbookType))
             {
@@ -245,7 +254,7 @@ namespace SelteTra
                     HideCalendar();
                     ExcelHelper.GetWorkbook(sheet, wb => RemoveOpenedReports(wb, true));
                 }
-                else if (reporstList != null && reporstList.Find(s => s.ID == sheet.Name) != null)
+                else if (reporstList != null && reporstList.Find(s => s.Name == sheet.Name) != null)
                 {
                     // A report sheet calculates only while it is active. OnSheetDeactivate turns
                     // calculation off again when the user leaves it.
@@ -269,7 +278,7 @@ namespace SelteTra
             lastSheetName = null;
             var sheet = hostObj as Microsoft.Office.Interop.Excel._Worksheet;
 
-            if (sheet != null && ((reporstList != null) && (reporstList.Find(s => s.ID == sheet.Name) != null)))
+            if (sheet != null && ((reporstList != null) && (reporstList.Find(s => s.Name == sheet.Name) != null)))
             {
                 sheet.EnableCalculation = false;
             }

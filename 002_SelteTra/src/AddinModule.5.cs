@@ -150,28 +150,30 @@ namespace SelteTra
 
         private void OnRibbonButtonAddCategoryClick(object sender, IRibbonControl control, bool pressed)
         {
-            GRCTools.AddCategoryRow(ExcelApp, false);
+            ExcelHelper.GetActiveCell(ExcelApp, (range, sheet) => GRCTools.InsertRowFromLibrary(range, sheet, ExcelApp, false));
         }
 
         private void OnRibbonButtonAddCategoryBelowClick(object sender, IRibbonControl control, bool pressed)
         {
-            GRCTools.AddCategoryRow(ExcelApp, true);
+            ExcelHelper.GetActiveCell(ExcelApp, (range, sheet) => GRCTools.InsertRowFromLibrary(range, sheet, ExcelApp, true));
         }
 
         private void OnRibbonButtonAddCategoryItemClick(object sender, IRibbonControl control, bool pressed)
         {
-            GRCTools.AddCategoryItem(ExcelApp, false);
+            ExcelHelper.GetActiveCell(ExcelApp, (range, sheet) => GRCTools.InsertSubRowFromLibrary(range, sheet, ExcelApp, false));
         }
 
         private void OnRibbonButtonAddCategoryItemBelowClick(object sender, IRibbonControl control, bool pressed)
         {
-            GRCTools.AddCategoryItem(ExcelApp, true);
+            ExcelHelper.GetActiveCell(ExcelApp, (range, sheet) => GRCTools.InsertSubRowFromLibrary(range, sheet, ExcelApp, true));
         }
 
         private void OnRibbonButtonDeleteCategoryClick(object sender, IRibbonControl control, bool pressed)
         {
-            // Deletion goes ahead only when the user confirms with OK in the ok-cancel dialog.
-            GRCTools.DeleteCategoryItem(ExcelApp, (title, msg) => progress.ShowDialog(title, msg, "ok-cancel", 0, -1) == DialogResult.OK);
+            // A category with rows under it is deleted only when the user confirms with OK in the
+            // ok-cancel dialog.
+            ExcelHelper.GetActiveCell(ExcelApp, (range, sheet) => GRCTools.DeleteSubRowFromLibrary(range, sheet, ExcelApp,
+                (title, msg) => progress.ShowDialog(title, msg, "ok-cancel", 0, -1) == DialogResult.OK));
         }
         #endregion
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -17,6 +18,7 @@ namespace SelteTra
         private List<Revision> revisions = null;
         private Queue<Revision> revisionsToApply = null;
         private int newRows = 0;
+        private string baseAddress = "https://updates.example/wp-content/downloadable-assets/playbooks/";
         public Func<List<Revision>, List<Revision>> GetNewRevisions = null;
         public event Action<object, Version> AddinVersionReceived;
         public event Func<object, Revision, int> ApplyRevision;
@@ -26,6 +28,12 @@ namespace SelteTra
         {
             this.progressInfo = progressInfo;
             asyncDispatcher = new AsyncDispatcher();
+            // The add-in's configuration file (SelteTra.dll.config) may point the update site
+            // elsewhere: appSettings "UpdateBaseAddress", ending with '/'.
+            var setting = ConfigurationManager.OpenExeConfiguration(GetType().Assembly.Location)
+                .AppSettings.Settings["UpdateBaseAddress"];
+            if (!string.IsNullOrEmpty(setting?.Value))
+                baseAddress = setting.Value;
             ServicePointManager.SecurityProtocol
                     = SecurityProtocolType.Ssl3
                     | SecurityProtocolType.Tls
@@ -67,7 +75,7 @@ namespace SelteTra
             }
         }
 
-        private void downloadFile(string url, string fileName, string copyTo)
+        private bool downloadFile(string url, string fileName, string copyTo)
         {
             using (var webClient = new WebClient())
             {
@@ -79,12 +87,14 @@ namespace SelteTra
                     if (File.Exists(savePath))
                         File.Delete(savePath);
                     webClient.DownloadFile(url + fileName.Trim('\xFEFF'), savePath);
+                    return true;
                 }
                 catch (Exception e)
                 {
                     doError(e);
                 }
             }
+            return false;
         }
 
         private static string getSavePath(string folder, string fileName)
@@ -117,9 +127,8 @@ namespace SelteTra
                     doError(e);
                     return;
                 }
-                downloadFile(
-                    "https://updates.example/wp-content/downloadable-assets/playbooks/revisions/",
-                    fileName, par.Item3);
+                if (!downloadFile(baseAddress + "revisions/", fileName, par.Item3))
+                    return;
                 par.Item2.SourceFile = Path.Combine(par.Item3, fileName);
 
                 if (!cancel)
@@ -154,8 +163,7 @@ namespace SelteTra
             {
                 Thread.Sleep(10);
                 progressInfo?.SetButtonsMode("cancel");
-                downloadData(
-                    "https://updates.example/wp-content/downloadable-assets/playbooks/",
+                downloadData(baseAddress,
                     "AddinVersion.txt", (ms) =>
                 {
                     checkVersion(ms);
@@ -214,8 +222,7 @@ namespace SelteTra
             {
                 Thread.Sleep(10);
                 progressInfo?.SetButtonsMode("cancel");
-                downloadData(
-                    "https://updates.example/wp-content/downloadable-assets/playbooks/",
+                downloadData(baseAddress,
                     "PlaybookRevisions.csv", (ms) =>
                     {
                         var sr = new StreamReader(ms);
@@ -238,7 +245,7 @@ namespace SelteTra
                                     if (revisions != null && revisions.Count > 0)
                                     {
                                         var newRevisions = GetNewRevisions?.Invoke(revisions);
-                                        revisionsToApply = new Queue<Revision>(newRevisions);
+                                        revisionsToApply = new Queue<Revision>(newRevisions ?? new List<Revision>());
                                         if (revisionsToApply != null && revisionsToApply.Count > 0)
                                         {
                                             newRows = 0;

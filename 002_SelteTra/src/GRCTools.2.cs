@@ -31,7 +31,7 @@ namespace SelteTra
                     if (newShapeRange != null)
                     {
                         newShapeRange.Clear();
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(newShapeRange);
+                        Marshal.ReleaseComObject(newShapeRange);
                     }
                     ExcelHelper.GetChart(newShape, chart =>
                     {
@@ -57,7 +57,7 @@ namespace SelteTra
                                 newShape.LockAspectRatio = (chartParam.Width > 0 && chartParam.Height > 0) ? MsoTriState.msoFalse : MsoTriState.msoTrue;
                                 Microsoft.Office.Interop.Excel.LineFormat lineFormat = newShape.Line;
                                 lineFormat.Weight = 0.5f;
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(lineFormat);
+                                Marshal.ReleaseComObject(lineFormat);
                                 ChartHelper.GetChartTitle(chart, title => ChartHelper.GetTitleFormat(title, format => ChartHelper.GetFormatAppearance(format, (textFrame, range, font) =>
                                      {
                                          // Bold is cleared and then set again; the final state is
@@ -71,7 +71,7 @@ namespace SelteTra
                                 if (chartGroup != null)
                                 {
                                     chartGroup.FirstSliceAngle = 30;
-                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(chartGroup);
+                                    Marshal.ReleaseComObject(chartGroup);
                                 }
                                 ChartHelper.GetSeriesFormat(series, format =>
                                 {
@@ -79,19 +79,19 @@ namespace SelteTra
                                     threeFormat.BevelTopType = MsoBevelType.msoBevelCircle;
                                     threeFormat.BevelTopInset = 6;
                                     threeFormat.BevelTopDepth = 6;
-                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(threeFormat);
+                                    Marshal.ReleaseComObject(threeFormat);
                                 });
                                 ChartHelper.GetLeaderLines(series, leaderlines =>
                                     ChartHelper.GetLeaderLinesFormat(leaderlines, format =>
                                     {
                                         Microsoft.Office.Interop.Excel.LineFormat leaderlineFormat = format.Line;
                                         leaderlineFormat.Weight = 0.5f;
-                                        System.Runtime.InteropServices.Marshal.ReleaseComObject(leaderlineFormat);
+                                        Marshal.ReleaseComObject(leaderlineFormat);
                                     })
                                 );
                                 series.ApplyDataLabels(XlDataLabelsType.xlDataLabelsShowLabelAndPercent);
                                 series.Explosion = 9;
-                                const BindingFlags flags = BindingFlags.Instance | BindingFlags.InvokeMethod;
+                                const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod;
                                 // DataLabels is reached through reflection with InvokeMethod
                                 // rather than as a typed call; the "as" cast yields null if the
                                 // result is not a DataLabels, and then this block is skipped.
@@ -108,7 +108,7 @@ namespace SelteTra
                                         range.GetType().InvokeMember("InsertChartField", flags, null, range, new object[] { 7, labelsRef });
                                         font.Size = 12;
                                     }));
-                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(dataLabels);
+                                    Marshal.ReleaseComObject(dataLabels);
                                 }
                             }
                             catch (Exception ex)
@@ -151,8 +151,8 @@ namespace SelteTra
                                         Microsoft.Office.Interop.Excel.FillFormat fillFormat = format.Fill;
                                         Microsoft.Office.Interop.Excel.ColorFormat color = fillFormat.ForeColor;
                                         color.RGB = colors[index - 1];
-                                        System.Runtime.InteropServices.Marshal.ReleaseComObject(color);
-                                        System.Runtime.InteropServices.Marshal.ReleaseComObject(fillFormat);
+                                        Marshal.ReleaseComObject(color);
+                                        Marshal.ReleaseComObject(fillFormat);
                                     });
                                     index++;
                                 });
@@ -163,7 +163,7 @@ namespace SelteTra
                         // AddChart gave.
                         if (chartParam.Width > 0) newShape.Width = chartParam.Width;
                         if (chartParam.Height > 0) newShape.Height = chartParam.Height;
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(newShape);
+                        Marshal.ReleaseComObject(newShape);
                     });
                 });
             }

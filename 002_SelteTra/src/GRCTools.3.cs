@@ -52,30 +52,10 @@ namespace SelteTra
 
         public static void ReadWriteMatrix(_Workbook wb, Excel.Range riskRange)
         {
-            ExcelHelper.GetWorkSheet(wb, "Heatmap", sheetHeatmap =>
-            {
-                var matrixRow = -1;
-                var matrixColumn = -1;
-                // The search uses a partial match against formulas, so the first cell that
-                // contains the text anywhere is found.
-                var findRange = sheetHeatmap.Cells.Find(riskRange.Value, Type.Missing,
-                  XlFindLookIn.xlFormulas, XlLookAt.xlPart, XlSearchOrder.xlByRows,
-                  XlSearchDirection.xlNext, false, Type.Missing, Type.Missing);
-                if (findRange != null)
-                {
-                    matrixRow = findRange.Row;
-                    matrixColumn = findRange.Column;
-                    Marshal.ReleaseComObject(findRange);
-                }
-
-                // Impact is read from H2 and likelihood from H8 of the Heatmap sheet. The result
-                // is written into the cell to the right of riskRange.
-                var inherentRisk = GetInherentRisk(ExcelHelper.GetCellValue<int>(sheetHeatmap, 2, 8), ExcelHelper.GetCellValue<int>(sheetHeatmap, 8, 8));
-                ExcelHelper.GetCell(riskRange.Worksheet, riskRange.Row, riskRange.Column + 1, (addCell) =>
-                {
-                    addCell.Value = $"This is calculated as a \"{inherentRisk}\" inherent risk based on the current settings";
-                });
-            });
+            // The Heatmap sheet's D5:H9 gets the count of the risks of riskRange (impact,
+            // likelihood) per cell of the matrix (HeatmapUpdater, HeatmapCounter).
+            HeatmapUpdater updater = new HeatmapUpdater { riskRange = riskRange, wb = wb };
+            ExcelHelper.GetWorkSheet(wb, "Heatmap", updater.UpdateMatrix);
         }
 
         /// <summary>

@@ -232,6 +232,7 @@ namespace SelteTra
             int result = -1;
             SetQuietMode(xlApp, () =>
             {
+                result = ProcessRevision(xlApp, revision, updatedBookName, progress);
             }, true, true, true);
 
             return result;
@@ -321,7 +322,9 @@ namespace SelteTra
         {
             SetQuietMode(wb.Application, () =>
             {
-
+                // Rows tagged "#n" on the report sheet are the templates of the level-n rows of the
+                // Assessment (CreateReport).
+                CreateReport(wb.Application, wb, reportSheet, null);
             }, true, true, false);
         }
 
@@ -601,10 +604,13 @@ namespace SelteTra
             ExcelHelper.GetWorkSheet(wb, "ProgramData", sheetProgramData =>
             {
                 string selectColumnMode = ExcelHelper.GetCellValue<string>(sheetProgramData, ProgramData.SelectColumnMode);
+                // The link table has three columns (row, file name, link id) and runs from row 3
+                // down to the last row whose link id is filled.
+                int TableEnd(int column) { int row = lastLinkRow; while (ExcelHelper.GetCellValue(sheetProgramData, row + 1, column + 2) != null) row++; return row; }
                 if (string.Compare(selectColumnMode, "Letter", true) == 0)
-                    result = ExcelHelper.GetRange(sheetProgramData, $"G{lastLinkRow}:G{lastLinkRow}");
+                    result = ExcelHelper.GetRange(sheetProgramData, $"G{lastLinkRow}:I{TableEnd(7)}");
                 else if (string.Compare(selectColumnMode, "Name", true) == 0)
-                    result = ExcelHelper.GetRange(sheetProgramData, $"H{lastLinkRow}:H{lastLinkRow}");
+                    result = ExcelHelper.GetRange(sheetProgramData, $"H{lastLinkRow}:J{TableEnd(8)}");
                 else
                 {
                     // This start row is overwritten inside the callback. The red border then

@@ -696,15 +696,5 @@ namespace SelteTra
             public _Workbook sourceBook;
             public Dictionary<string, string> header;
         }
-
-        private sealed partial class jy
-        {
-            public _Application xlApp;
-            public Revision revision;
-            public int result;
-            public string updatedBookName;
-            public IProgressInfo progress;
-            public Action<_Workbook> aws;
-        }
     }
 }

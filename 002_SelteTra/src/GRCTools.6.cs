@@ -21,7 +21,7 @@ namespace SelteTra
         /// Returns the sheet row where the copied source rows begin in the target, or 0 when the
         /// source has no rows at or below StartRow + 2 to copy.
         /// </summary>
-        public static int ProcessRevision(Microsoft.Office.Interop.Excel._Application xlApp, Revision revision, string updatedBookName, ProgressForm progress)
+        public static int ProcessRevision(Microsoft.Office.Interop.Excel._Application xlApp, Revision revision, string updatedBookName, IProgressInfo progress)
         {
             int result = 0;
             ExcelHelper.OpenWorkbook(xlApp, revision.SourceFile, false, "WORKBOOK_PASSWORD", delegate (_Workbook source_wb)

@@ -140,7 +140,7 @@ namespace SelteTra
                             bool flag4 = sheet.ProtectionMode;
                             if (flag4)
                             {
-                                sheet.Unprotect("<sheet-password>");
+                                sheet.Unprotect("<SHEET_PROTECTION_PASSWORD>");
                             }
                             // The copy target is copyTo shifted up by one row, which is the row
                             // freed by the insert; it is used only when Insert reports success.
@@ -158,7 +158,7 @@ namespace SelteTra
                             bool flag6 = flag4;
                             if (flag6)
                             {
-                                sheet.Protect("<sheet-password>", Missing.Value,
+                                sheet.Protect("<SHEET_PROTECTION_PASSWORD>", Missing.Value,
                                     Missing.Value, Missing.Value, true, Missing.Value, Missing.Value, Missing.Value,
                                     Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value,
                                     Missing.Value, Missing.Value, Missing.Value);
@@ -260,7 +260,7 @@ namespace SelteTra
                             bool flag8 = sheet.ProtectionMode;
                             if (flag8)
                             {
-                                sheet.Unprotect("<sheet-password>");
+                                sheet.Unprotect("<SHEET_PROTECTION_PASSWORD>");
                             }
                             bool flag9 = copyTo.Insert(Excel.XlInsertShiftDirection.xlShiftDown, Missing.Value);
                             if (flag9)
@@ -278,7 +278,7 @@ namespace SelteTra
                             bool flag11 = flag8;
                             if (flag11)
                             {
-                                sheet.Protect("<sheet-password>", Missing.Value,
+                                sheet.Protect("<SHEET_PROTECTION_PASSWORD>", Missing.Value,
                                     Missing.Value, Missing.Value, true, Missing.Value, Missing.Value, Missing.Value,
                                     Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value,
                                     Missing.Value, Missing.Value, Missing.Value);

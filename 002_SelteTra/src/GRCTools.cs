@@ -35,7 +35,7 @@ namespace SelteTra
 		{
 			return ExcelHelper.GetCustomProperty(wb, "SelteTraType", prop =>
 			{
-				if (prop.Value == "ARQ")
+				if (prop.Value as string == "ARQ")
 				{
 					prop.Value = "DRQ";
 				}
@@ -250,8 +250,6 @@ namespace SelteTra
 			{
 				SetQuietMode(sourceBook.Application, () =>
 				{
-					int i = 0;
-
 					// id - new sheet, orginal sheet
 					Hashtable sheetList = new Hashtable();
 
@@ -276,7 +274,6 @@ namespace SelteTra
 							}
 							else
 							{
-								progress?.Invoke(reportsList.Count, i++);
 								continue;
 							}
 
@@ -284,12 +281,12 @@ namespace SelteTra
 						else
 						{
 							// make sure that assessments always shows the Report sheets even if the go from Limited report to limited
-							ExcelHelper.SetSheetVisible(0, destinSheet, true, true);
-							progress?.Invoke(reportsList.Count, i++);
+							ExcelHelper.SetSheetVisible(destBook, destinSheet, true, true);
 						}
 					}
 
-					// now copy sheets, old ones will become -old
+					// now copy sheets, old ones will become -old; copy name - report sheet name
+					Hashtable renBook = new Hashtable();
 					foreach (var reportItem in reportsList)
 					{
 						destBook.Application.StatusBar = "Import - " + reportItem?.Name;
@@ -298,27 +295,27 @@ namespace SelteTra
 						ExcelHelper.GetWorkSheet(sourceBook, sourceSheet, sheet =>
 						{
 							ExcelHelper.CopyWorkSheet(destBook, sheet, System.Reflection.Missing.Value);
+							ExcelHelper.GetActiveSheet(destBook, copy => renBook[copy.Name] = sourceSheet);
 							destBook.Application.StatusBar = "Completed: " + (processed + 1);
+							progress?.Invoke(reportsList.Count, processed++);
 						});
 
 						destBook.Application.StatusBar = "Import Completed";
-						progress?.Invoke(reportsList.Count, processed++);
 					}
 
-					// update shared formulas, rename sheets
-					Hashtable renBook = new Hashtable();
+					// update shared formulas, rename sheets: a renamed old sheet gets its old name back,
+					// a copy takes its report's name and the sheet that had it becomes "-old"
 					for (int n = 0; n < destBook.Sheets.Count; n++)
 					{
 						ExcelHelper.GetWorkSheet(destBook, n + 1, sheet =>
 						{
-							if (renBook.ContainsKey(sheet.Name))
+							if (sheetList.ContainsKey(sheet.Name))
+								sheet.Name = $"{sheetList[sheet.Name]}";
+							else if (renBook.ContainsKey(sheet.Name) && sheet.Name != $"{renBook[sheet.Name]}")
 							{
-								if (sheetList.ContainsKey(sheet.Name))
-									sheet.Name = $"{sheetList[sheet.Name]}";
-								else
-									sheet.Name = $"{renBook[sheet.Name]}";
+								ExcelHelper.GetWorkSheet(destBook, renBook[sheet.Name], old => { old.Name = $"{old.Name}-old"; });
+								sheet.Name = $"{renBook[sheet.Name]}";
 							}
-							renBook.Add(sheet.Name, sheet.Name);
 						});
 					}
 
@@ -335,7 +332,7 @@ namespace SelteTra
 
 			if (processed > 0)
 			{
-				ExcelHelper.GetWorkSheet(sourceBook, "Choice Lists", sheet =>
+				ExcelHelper.GetWorkSheet(destBook, "Choice Lists", sheet =>
 				{
 					SetReportsList(sheet, reportsList);
 				});
@@ -482,7 +479,7 @@ namespace SelteTra
 					// setup series labels based on values
 					try
 					{
-						const System.Reflection.BindingFlags methodFlags = System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Instance;
+						const System.Reflection.BindingFlags methodFlags = System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public;
 						if (series.GetType().InvokeMember("DataLabels", methodFlags, null, series, null) is DataLabels dataLabels)
 						{
 							if (dataLabels.Format?.TextFrame2?.TextRange is TextRange2 textRange)
@@ -490,7 +487,7 @@ namespace SelteTra
 								textRange.GetType().InvokeMember("InsertChartField", methodFlags, null, textRange,
 									new object[] { Microsoft.Office.Core.MsoChartFieldType.msoChartFieldRange, 
 									(parts == null || parts.Length <= 1) ? string.Empty : parts[1] });
-								System.Runtime.InteropServices.Marshal.ReleaseComObject(textRange);
+								Marshal.ReleaseComObject(textRange);
 							}
 						}
 					}
@@ -768,6 +765,39 @@ namespace SelteTra
 
 			SetQuietMode(xlApp, delegate ()
 			{
+				// The local report: a new workbook holding a copy of each report the licence tier
+				// allows, filled as ShowReport fills it (ik), and the header on its first sheet
+				// (DetailsSheetBuilder), which saves it under "Local Reports".
+				ih att = new ih { xlApp = xlApp, sourceBook = sourceBook, header = header };
+				ExcelHelper.NewWorkbook(xlApp, wb =>
+				{
+					ij atv = new ij { att = att, wb = wb };
+					DetailsSheetBuilder builder = new DetailsSheetBuilder { parent = atv, detailsSheet = (_Worksheet)wb.Worksheets[1] };
+					foreach (ReportItem reportItem in listReports ?? new List<ReportItem>())
+					{
+						if (!reportItem.Enabled) continue;
+						ik report = new ik { reportItem = reportItem, atv = atv };
+						if (string.Compare(reportItem.ID, "Heatmap", true) == 0)
+						{
+							ExcelHelper.GetWorkSheet(sourceBook, "Assessment", sheet =>
+							{
+								ExcelHelper.GetRange(sheet, $"AS11:AT{ExcelHelper.GetLastRow(sheet, "A")}", riskRange => ReadWriteMatrix(sourceBook, riskRange));
+							});
+						}
+						ExcelHelper.GetWorkSheet(sourceBook, reportItem.ID, template =>
+						{
+							template.Calculate();
+							XlSheetVisibility visibility = template.Visible;
+							template.Visible = XlSheetVisibility.xlSheetVisible;
+							ExcelHelper.CopyWorkSheet(wb, template, System.Reflection.Missing.Value);
+							template.Visible = visibility;
+							report.charts = ExtractChartParams(template);
+							ExcelHelper.GetActiveSheet(wb, report.PrepareReportSheet);
+						});
+					}
+					ExcelHelper.GetWorkSheet(sourceBook, "Assessment", builder.FillDetails);
+					wb.Close(false, Type.Missing, Type.Missing);
+				}, false);
 			}, true, true, false);
 		}
 

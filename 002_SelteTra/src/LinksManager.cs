@@ -62,7 +62,7 @@ namespace SelteTra
                 asyncDispatcher.Dispose();
             asyncDispatcher = null;
             if (linkSettingsRef != null)
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(linkSettingsRef);
+                Marshal.ReleaseComObject(linkSettingsRef);
             linkSettingsRef = null;
         }
 
@@ -267,7 +267,15 @@ namespace SelteTra
                     {
                         string appLocation = Utils.GetTempFolder("Northwind Assurance", "Assessment Runtime Engine");
                         zipEntry.Extract(appLocation, ExtractExistingFileAction.OverwriteSilently);
-                        System.Diagnostics.Process.Start(System.IO.Path.Combine(appLocation, zipEntry.FileName));
+                        try
+                        {
+                            System.Diagnostics.Process.Start(System.IO.Path.Combine(appLocation, zipEntry.FileName));
+                        }
+                        catch (Exception ex)
+                        {
+                            // No program to open it: the user is told on the add-in's thread.
+                            postCallback(p => System.Windows.Forms.MessageBox.Show((string)p, "Assessment Runtime Engine", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error), zipEntry.FileName + "\r\n" + ex.Message);
+                        }
                     }
                 }, FileAccess.Read, false);
             }, likFile.Id);
@@ -276,7 +284,7 @@ namespace SelteTra
         public void Reset()
         {
             if (linkSettingsRef != null)
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(linkSettingsRef);
+                Marshal.ReleaseComObject(linkSettingsRef);
             linkSettingsRef = null;
         }
 
@@ -296,10 +304,10 @@ namespace SelteTra
         {
             List<LinkedRow> linkedRows = null;
             linkedRows = new List<LinkedRow>();
-            // Column 1 holds the row number, column 3 the link id; fewer than three columns yields
-            // an empty list.
+            // Column 1 holds the row number, column 3 the link id; no table (ProgramData's mode cell
+            // neither Letter nor Name) or fewer than three columns yields an empty list.
             object[,] data = ExcelHelper.GetValues(getLinkSettingsRef());
-            if (data.GetLength(1) >= 3)
+            if (data != null && data.GetLength(1) >= 3)
             {
                                 for (int row = 1; row <= data.GetLength(0); row++)
                                 {
@@ -313,7 +321,7 @@ namespace SelteTra
                                     // Once entries are loaded, ids without a matching archive
                                     // entry are dropped; before loading, every non-null id is kept
                                     // with a null link.
-                                    if (entries != null && entries.Count > 0)
+                                    if (entries != null)
                                     {
                                         lf = entries.Find(entry => entry.Id == id);
                                         if (lf != null)

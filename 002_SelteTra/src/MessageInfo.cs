@@ -41,12 +41,18 @@ namespace SelteTra
                 if (form == null || form.IsDisposed)
                 {
                     form = new ProgressForm();
-                    form.FormClosed += (s, e) =>
+                    form.FormClosing += (s, e) =>
                     {
+                        // OK with a next action set runs it and keeps the dialog open for the
+                        // steps it chains; the last step sets none (or closes the dialog itself).
                         var action = nextAction;
                         nextAction = null;
-                        if (form.DialogResult == DialogResult.OK)
-                            action?.Invoke();
+                        if (form.DialogResult == DialogResult.OK && action != null)
+                        {
+                            e.Cancel = true;
+                            form.DialogResult = DialogResult.None;
+                            owner.BeginInvoke(action);
+                        }
                     };
                 }
                 return form;
@@ -102,7 +108,7 @@ namespace SelteTra
         }
 
         /// <summary>
-        /// The action runs when the dialog is closed with OK.
+        /// The action runs when OK is pressed, instead of closing the dialog.
         /// </summary>
         public void SetNextAction(Action action)
         {

@@ -13,7 +13,7 @@ namespace SelteTra
         public static readonly CellAddress ViewMode = new CellAddress(1, 2);
 
         /// <summary>
-        /// "Letter" or "Name": which of G3 and H3 GetLinksSettings takes.
+        /// "Letter" or "Name": whether the link table (GetLinksSettings) starts at G3 or H3.
         /// </summary>
         public static readonly CellAddress SelectColumnMode = new CellAddress(1, 3);
 

@@ -208,7 +208,7 @@ namespace SelteTra
                     }
                     else
                     {
-                        RefreshItems(activeRow);
+                        RefreshItems(ActiveRow);
                     }
                 }
             }

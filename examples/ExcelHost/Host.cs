@@ -120,6 +120,7 @@ namespace SelteTra.ExcelHost
                 case "close": App.ActiveWorkbook.Close(); return "";
                 case "open": App.Workbooks.Open(arg); return "";
                 case "answer": return Answer(arg);
+                case "file": return AnswerFile(arg);
                 case "quit":
                     Module.DisconnectFromHost();
                     Running = false;
@@ -146,9 +147,21 @@ namespace SelteTra.ExcelHost
         }
 
         /// <summary>
+        /// Types the path into the open file dialog (Mono's own window) and presses Open.
+        /// </summary>
+        static string AnswerFile(string path)
+        {
+            IEnumerable<Control> All(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(All));
+            var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal) ?? throw new InvalidOperationException("no dialog is open");
+            var name = All(dialog).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown) ?? throw new InvalidOperationException("no file dialog is open");
+            name.Text = path;
+            return Answer("Open");
+        }
+
+        /// <summary>
         /// Presses a button (by its text) of the dialog that is open, as the user would.
         /// </summary>
-        static string Answer(string caption)
+        public static string Answer(string caption)
         {
             IEnumerable<Control> All(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(All));
             var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal) ?? throw new InvalidOperationException("no dialog is open");

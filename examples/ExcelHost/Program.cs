@@ -28,13 +28,17 @@ namespace SelteTra.ExcelHost
             timer.Tick += (s, e) =>
             {
                 // While a command waits in a dialog, later ticks run one line at a time (the answer).
-                while (host.Running && (depth == 0 || depth == 1) && lines.TryTake(out var line))
+                // A line runs posted, outside the tick: Mono fires no tick of a timer whose tick is
+                // still running, so a command waiting in a dialog would stop every later line.
+                if (host.Running && (depth == 0 || depth == 1) && lines.TryTake(out var line))
                 {
                     depth++;
-                    try { Console.Write(host.Run(line)); }
-                    catch (Exception ex) { Console.WriteLine("error: " + ex); }
-                    finally { depth--; }
-                    if (depth > 0) break;
+                    SynchronizationContext.Current.Post(_ =>
+                    {
+                        try { if (host.Running) Console.Write(host.Run(line)); }
+                        catch (Exception ex) { Console.WriteLine("error: " + ex); }
+                        finally { depth--; }
+                    }, null);
                 }
                 if (!host.Running) { timer.Stop(); Application.Exit(); }
             };

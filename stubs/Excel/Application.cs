@@ -33,8 +33,8 @@ namespace Microsoft.Office.Interop.Excel
         public bool Visible { get; set; }
         public bool EnableEvents { get; set; } = true;
         public int SheetsInNewWorkbook { get; set; } = 1;
-        /// <summary>No window exists here, so the handle is 0.</summary>
-        public int Hwnd => 0;
+        /// <summary>No window exists here: the handle is the active workbook window's made-up one (0 with none).</summary>
+        public int Hwnd => active?.Window.Hwnd ?? 0;
 
         public Workbooks Workbooks => workbooks ?? (workbooks = new Workbooks((Application)this));
         public Workbook ActiveWorkbook => active;
@@ -324,8 +324,10 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
         public bool Visible { get; set; } = true;
-        /// <summary>Read by reflection; no native window exists here, so it is 0.</summary>
-        public int Hwnd => 0;
+        /// <summary>Read by reflection; no native window exists here, so each window gets a made-up
+        /// handle of its own, as Excel's windows have distinct ones.</summary>
+        public int Hwnd { get; } = System.Threading.Interlocked.Increment(ref lastHwnd);
+        private static int lastHwnd = 0x10000;
         public Pane ActivePane => pane ?? (pane = new Pane());
 
         public Range ActiveCell
@@ -349,8 +351,11 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        /// <summary>No screen here, so no cell lies under any point.</summary>
-        public object RangeFromPoint(int x, int y) => null;
+        /// <summary>No screen here: the mouse is on the cell the user last double- or right-clicked
+        /// (none before), whatever the point.</summary>
+        public object RangeFromPoint(int x, int y) => MouseCell;
+
+        internal Range MouseCell;
     }
 
     /// <summary>No screen here: the window is taken to sit at the screen's top-left, at 96 dots per

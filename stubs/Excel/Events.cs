@@ -155,6 +155,7 @@ namespace Microsoft.Office.Interop.Excel
         public bool RaiseBeforeDoubleClick(Range Target)
         {
             bool cancel = false;
+            Book.Window.MouseCell = Target;
             if (EventsOn) beforeDoubleClick?.Invoke(Target, ref cancel);
             return cancel;
         }
@@ -164,6 +165,7 @@ namespace Microsoft.Office.Interop.Excel
         public bool RaiseBeforeRightClick(Range Target)
         {
             bool cancel = false;
+            Book.Window.MouseCell = Target;
             if (EventsOn) beforeRightClick?.Invoke(Target, ref cancel);
             return cancel;
         }

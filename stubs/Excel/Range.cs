@@ -27,15 +27,31 @@ namespace Microsoft.Office.Interop.Excel
     public class Range : IEnumerable
     {
         internal readonly Worksheet sheet;
-        internal readonly Area[] areas;
+        private Area[] areasNow;
+        private int shiftsSeen;
         internal readonly RangeKind kind;
+
+        /// <summary>The range's cells now: they follow rows and columns inserted or deleted since.</summary>
+        internal Area[] areas
+        {
+            get
+            {
+                if (shiftsSeen < sheet.Shifts.Count)
+                {
+                    areasNow = sheet.Follow(areasNow, shiftsSeen);
+                    shiftsSeen = sheet.Shifts.Count;
+                }
+                return areasNow;
+            }
+        }
 
         internal Range(Worksheet sheet, int row, int column) : this(sheet, new Area(row, column, row, column)) { }
         internal Range(Worksheet sheet, Area area, RangeKind kind = RangeKind.Normal) : this(sheet, new[] { area }, kind) { }
         internal Range(Worksheet sheet, Area[] areas, RangeKind kind)
         {
             this.sheet = sheet;
-            this.areas = areas;
+            this.areasNow = areas;
+            this.shiftsSeen = sheet.Shifts.Count;
             this.kind = kind;
             Offset = new Indexer<Range>(GetOffset);
             Resize = new Indexer<Range>(GetResize);
@@ -248,7 +264,7 @@ namespace Microsoft.Office.Interop.Excel
             object v;
             if (cell.HasFormula)
             {
-                try { v = cell.Value; } catch (Exception) { v = cell.CachedValue; }
+                try { v = RowFunction(cell) ?? cell.Value; } catch (Exception) { v = cell.CachedValue; }
             }
             else
             {
@@ -272,6 +288,17 @@ namespace Microsoft.Office.Interop.Excel
                 case IConvertible n when !(v is char): return Convert.ToDouble(n, CultureInfo.InvariantCulture);
                 default: return v.ToString();
             }
+        }
+
+        /// <summary>ClosedXML does not compute ROW: a formula "=ROW(reference)" gives the reference's
+        /// first row (a lost reference "#REF!"); other formulas null.</summary>
+        private static object RowFunction(IXLCell cell)
+        {
+            var m = Regex.Match(cell.FormulaA1, @"^\s*ROW\((.+)\)\s*$", RegexOptions.IgnoreCase);
+            if (!m.Success) return null;
+            Addr.SplitQualified(m.Groups[1].Value, out _, out _, out var reference);
+            var area = Addr.ParseArea(reference);
+            return area.HasValue ? (object)(double)area.Value.R1 : "#REF!";
         }
 
         private static string FormulaOf(IXLCell cell)
@@ -508,6 +535,9 @@ namespace Microsoft.Office.Interop.Excel
                 if (down) a.On(WS).InsertRowsAbove(a.Rows);
                 else a.On(WS).InsertColumnsBefore(a.Cols);
             }
+            bool rows = a.WholeRows || !a.WholeCols && (Util.Given(Shift) ? Convert.ToInt32(Shift) != -4161 : a.Cols >= a.Rows);
+            if (rows) sheet.AddShift(true, a.R1, a.Rows, a.C1, a.C2);
+            else sheet.AddShift(false, a.C1, a.Cols, a.R1, a.R2);
             Changed();
             return true;
         }
@@ -1103,7 +1133,7 @@ namespace Microsoft.Office.Interop.Excel
                     foreach (var m in from.MergedRanges.Select(Area.Of).Where(m => m.Intersect(s).Equals(m)).ToList())
                         WS.Range(m.R1 - s.R1 + dr, m.C1 - s.C1 + dc, m.R2 - s.R1 + dr, m.C2 - s.C1 + dc).Merge();
                     if (s.WholeRows)
-                        foreach (var row in from.Rows(s.R1, s.R2).Where(x => x.Height != from.RowHeight).ToList())
+                        foreach (var row in from.Rows().Where(x => x.RowNumber() >= s.R1 && x.RowNumber() <= s.R2 && x.Height != from.RowHeight).ToList())
                             WS.Row(row.RowNumber() - s.R1 + dr).Height = row.Height;
                     break;
                 case XlPasteType.xlPasteComments:
@@ -1137,6 +1167,9 @@ namespace Microsoft.Office.Interop.Excel
                     bool left = Util.Given(Shift) ? Convert.ToInt32(Shift) == (int)XlDeleteShiftDirection.xlShiftToLeft : a.Rows > a.Cols;
                     a.On(WS).Delete(left ? XLShiftDeletedCells.ShiftCellsLeft : XLShiftDeletedCells.ShiftCellsUp);
                 }
+                bool up = a.WholeRows || !a.WholeCols && !(Util.Given(Shift) ? Convert.ToInt32(Shift) == (int)XlDeleteShiftDirection.xlShiftToLeft : a.Rows > a.Cols);
+                if (up) sheet.AddShift(true, a.R1, -a.Rows, a.C1, a.C2);
+                else sheet.AddShift(false, a.C1, -a.Cols, a.R1, a.R2);
             }
             Changed();
             return true;

@@ -233,8 +233,9 @@ namespace Microsoft.Office.Interop.Excel
             string pw = Util.Given(Password) ? Convert.ToString(Password) : null;
             if (XL.Protection.IsProtected)
             {
-                if (XL.Protection.IsPasswordProtected && pw != password) throw new COMException("The password you supplied is not correct.");
-                XL.Unprotect(pw);
+                // The password is checked against the sheet's own, also for a sheet protected in the file.
+                try { if (XL.Protection.IsPasswordProtected) XL.Unprotect(pw ?? string.Empty); else XL.Unprotect(); }
+                catch (ArgumentException) { throw new COMException("The password you supplied is not correct."); }
             }
             var p = string.IsNullOrEmpty(pw) ? XL.Protect() : XL.Protect(pw);
             bool Allow(object o) => Util.Given(o) && Convert.ToBoolean(o);

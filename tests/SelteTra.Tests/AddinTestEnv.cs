@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
@@ -83,8 +85,12 @@ namespace SelteTra.Tests
                 Host host = null;
                 try
                 {
-                    host = new Host(workbooks);
-                    body(host);
+                    // a dialog that the test doesn't answer is closed after a while
+                    AnswerDialogs(() =>
+                    {
+                        host = new Host(workbooks);
+                        body(host);
+                    });
                 }
                 catch (Exception e) { error = e; }
                 finally
@@ -99,23 +105,69 @@ namespace SelteTra.Tests
         }
 
         /// <summary>
+        /// Runs body on the host's thread (the add-in's calls come on it) and rethrows what it threw.
+        /// </summary>
+        public static void RunUi(Action body)
+        {
+            Exception error = null;
+            var done = new ManualResetEventSlim();
+            uiWork.Add(() =>
+            {
+                try { AnswerDialogs(body); }
+                catch (Exception e) { error = e; }
+                finally { done.Set(); }
+            });
+            Assert.True(done.Wait(TimeSpan.FromSeconds(120)), "the UI thread timed out");
+            if (error != null) throw new Exception("UI thread failed", error);
+        }
+
+        /// <summary>
+        /// Lets the add-in's posted callbacks run.
+        /// </summary>
+        public static void Pump(int ms = 500)
+        {
+            var end = DateTime.Now.AddMilliseconds(ms);
+            while (DateTime.Now < end) { Application.DoEvents(); Thread.Sleep(10); }
+        }
+
+        /// <summary>
         /// Runs action while a timer on the same thread presses the button of the dialog it opens.
         /// Gives the dialog's text.
         /// </summary>
-        public static string AnswerDialog(Host host, string button, Action action)
+        public static string AnswerDialog(Host host, string button, Action action) => AnswerDialog(button, action);
+
+        public static string AnswerDialog(string button, Action action) => AnswerDialogs(action, button);
+
+        /// <summary>
+        /// Runs action while the dialogs it opens are answered, in turn, by pressing the buttons.
+        /// Gives the dialogs' texts. A dialog that no answer is left for is closed after a while, so
+        /// the test fails rather than hangs.
+        /// </summary>
+        public static string AnswerDialogs(Action action, params string[] buttons)
         {
-            string text = null;
+            var answers = new Queue<string>(buttons);
+            var text = "";
+            Form answered = null;
+            var opened = DateTime.MaxValue;
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
-                foreach (Form f in Application.OpenForms)
-                    if (f.Visible && f.Modal)
-                    {
-                        timer.Stop();
-                        text = DialogText(f);
-                        host.Run("answer " + button);
-                        return;
-                    }
+                var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal && f != answered);
+                if (dialog == null) { opened = DateTime.MaxValue; return; }
+                if (opened == DateTime.MaxValue) opened = DateTime.Now;
+                if (answers.Count > 0)
+                {
+                    answered = dialog;
+                    text += DialogText(dialog);
+                    try { Host.Answer(answers.Dequeue()); }
+                    catch (Exception ex) { text += "unanswered: " + ex.Message + "\n"; dialog.Close(); }
+                }
+                else if (DateTime.Now - opened > TimeSpan.FromSeconds(10))
+                {
+                    text += "unexpected: " + DialogText(dialog);
+                    answered = dialog;
+                    dialog.Close();
+                }
             };
             timer.Start();
             try { action(); }
@@ -126,6 +178,9 @@ namespace SelteTra.Tests
         static string DialogText(Control c)
         {
             var text = c is Form ? c.Text + "\n" : (c is Label || c is TextBoxBase ? c.Text + "\n" : "");
+            // Mono's message box draws its text itself
+            var message = c.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            if (message != null) text += message.GetValue(c) + "\n";
             foreach (Control child in c.Controls) text += DialogText(child);
             return text;
         }
