@@ -271,7 +271,6 @@ namespace SelteTra {
 
                     ExcelHelper.GetWorkSheet(workbook, "Assessment", sheet => {
                         GRCTools.MakeRowsFilter(sheet);
-                        GRCTools.SetIntegrityIndexes(sheet);
                         // Clearing the flag here stops MakeRowsFilter from rebuilding the filter
                         // until needUpdateFilter is set again.
                         needUpdateFilter = false;
@@ -318,11 +317,15 @@ namespace SelteTra {
         }
 
         /// <summary>
-        /// Any existing connection is removed first, so the handler is never connected twice. A
-        /// null sheet leaves the events disconnected.
+        /// Any existing connection is removed first, so the handler is never connected twice; the
+        /// handlers of the other book types are removed too, as a workbook whose type the work mode
+        /// changed would otherwise keep its former type's handler as well. A null sheet leaves the
+        /// events disconnected.
         /// </summary>
         private void ConnectSheetEvents(Microsoft.Office.Interop.Excel._Worksheet sheet, Playbook_WorksheetEvents events) {
             if (null != events) {
+                foreach (var other in worksheetEvents.Values)
+                    if (other != events) other.RemoveConnection();
                 events.RemoveConnection();
                 if (null != sheet)
                     events.ConnectTo(sheet, true);

@@ -41,6 +41,8 @@ namespace SelteTra
                 ConnectSheetEvents(wb != null ? wb.Worksheets["Assessment"] : null, workSheetEvents);
                 PreparePlaybookAsync(wb);
 
+                // Every column is shown before the work mode hides its own, not after it.
+                ExcelHelper.GetWorkSheet(wb, "Assessment", GRCTools.SetIntegrityIndexes);
                 ModeView.Instance.Init(wb, limitedVersion);
             }
             else if (GRCTools.IsSelteTra2(playbookType))

@@ -251,77 +251,11 @@ namespace SelteTra
 
         public static int CopyRows(_Application xlApp, Action<string> warrning, bool below = true)
         {
-            var rowToInsert = 0;
-            SetQuietMode(xlApp, () =>
-            {
-                ExcelHelper.GetActiveCell(xlApp, (sourceCell, sourceSheet) =>
-                {
-                    var indexOffset = ExcelHelper.GetCellValue<int>(sourceSheet, sourceCell.Row, "A");
-                    // Column A holds the level number, and only levels 3 to 5 can be copied.
-                    if (indexOffset < 3 || indexOffset > 5)
-                    {
-                        warrning?.Invoke("You may only copy Process, Sub-process and Control rows.\r\nInvalid Row.assigned");
-                        return;
-                    }
-
-                    var levels = GetLevels(sourceSheet, "A", Consts.StartRow);
-                    var found = levels.Find(sourceCell.Row);
-                    if (found == null)
-                        return;
-
-                    var currIndexOffset = found;
-                    if (below)
-                    {
-                        // Copying below takes the whole subtree, descending to the last child at
-                        // each level so the block ends at the deepest final row.
-                        while (currIndexOffset.HasChildren)
-                        {
-                            currIndexOffset = currIndexOffset.Children[currIndexOffset.Children.Count - 1];
-                        }
-
-                        var startCopy = found.Value;
-                        var endCopy = currIndexOffset.Value;
-
-                        ExcelHelper.GetWorkSheet(sourceSheet.Application, sourceSheet.Name, destSheet =>
-                        {
-                            ExcelHelper.GetRange(sourceSheet, $"A{startCopy}:AJ{endCopy}", insertRows =>
-                            {
-                                ((Range)insertRows.EntireRow.Copy(insertRows.EntireRow)).EntireRow.Insert(XlInsertShiftDirection.xlShiftDown);
-                                // The returned row is the first row of the original block, which
-                                // ends up below the inserted copy. It stays 0 when nothing is
-                                // copied.
-                                rowToInsert = insertRows.Row;
-                                // Reference numbers are regenerated after every insert, because
-                                // the copied rows carry duplicates of the source numbers.
-                                RefNumbers(sourceSheet, "H");
-                            });
-                        });
-                    }
-                    else
-                    {
-                        // Copying above descends only while the node is at absolute level 2, so
-                        // lower levels copy just their own row.
-                        while (currIndexOffset.AbsoluteIndex == 2 && currIndexOffset.HasChildren)
-                        {
-                            currIndexOffset = currIndexOffset.Children[currIndexOffset.Children.Count - 1];
-                        }
-                        var startCopy = found.Value;
-                        var endCopy = currIndexOffset.Value;
-
-                        ExcelHelper.GetWorkSheet(sourceSheet.Application, sourceSheet.Name, destSheet =>
-                        {
-                            ExcelHelper.GetRange(sourceSheet, $"A{startCopy}:AJ{endCopy}", insertRows =>
-                            {
-                                ((Range)insertRows.EntireRow.Copy(insertRows.EntireRow)).EntireRow.Insert(XlInsertShiftDirection.xlShiftDown);
-                                rowToInsert = insertRows.Row;
-                                RefNumbers(sourceSheet, "H");
-                            });
-                        });
-                    }
-                });
-
-            },true,true,false);
-            return rowToInsert;
+            // RowCopier inserts a copy of the active item row (with its first child rows) below
+            // its block or above it and resets the copy; 0 when nothing was inserted.
+            RowCopier copier = new RowCopier { xlApp = xlApp, warrning = warrning, below = below };
+            SetQuietMode(xlApp, copier.CopyRows, true, true, false);
+            return copier.rowToInsert;
         }
 
         public static void CopyActiveSheet(_Application xlApp, Func<_Worksheet, string> getWorkbookName)

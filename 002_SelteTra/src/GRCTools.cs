@@ -568,7 +568,7 @@ namespace SelteTra
 										}
 										else
 										{
-											object v1 = (last.GetValue(sheet, ExcelHelper.Col2Ref(index + 1)) as object[,])[0, 0];
+											object v1 = (last.GetValue(sheet, ExcelHelper.Col2Ref(index + 1)) as object[,])[1, 1];
 											values = (last.GetValue(sheet, CellRef.ColRange[index]) as object[,]);
 
 											mask = new bool?[values.GetLength(0), values.GetLength(1)];

@@ -131,7 +131,7 @@ namespace SelteTra
 		/// <summary>
 		/// Values of the sheet: column letters ("B") mean this node's cell in that column, anything
 		/// else is an address. Several cells come as Excel gives them (an array from [1, 1]); one
-		/// cell comes in a 1x1 array, [0, 0]. Reading the node's cell also reads its row into values.
+		/// cell comes in a 1x1 array from [1, 1] too. Reading the node's cell also reads its row into values.
 		/// </summary>
 		public object GetValue(Excel._Worksheet sheet, string reference)
 		{
@@ -149,7 +149,11 @@ namespace SelteTra
 
 			object result = null;
 			ExcelHelper.GetRange(sheet, address, (Excel.Range range) => result = range.Value);
-			return (result is object[,]) ? result : new object[,] { { result } };
+			if (result is object[,])
+				return result;
+			var one = (object[,])Array.CreateInstance(typeof(object), new[] { 1, 1 }, new[] { 1, 1 });
+			one[1, 1] = result;
+			return one;
 		}
 
 		/// <summary>

@@ -1,6 +1,7 @@
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using System;
+using System.Collections.Generic;
 
 namespace SelteTra
 {
@@ -8,13 +9,18 @@ namespace SelteTra
     {
         /// <summary>
         /// There is one shared instance, so calling Init for another workbook replaces the tier,
-        /// the default and the current mode.
+        /// the default and the current mode; the mode each workbook is in is kept apart.
         /// </summary>
         public static readonly ModeView Instance = new ModeView();
         
         public string WorkModeDefault { get; private set; }
         public string LimitedVersion { get; private set; }
         public string WorkMode { get; private set; }
+
+        /// <summary>
+        /// The mode each open workbook is in, by its full name.
+        /// </summary>
+        private readonly Dictionary<string, string> bookModes = new Dictionary<string, string>();
 
         private ModeView() 
         {
@@ -40,11 +46,10 @@ namespace SelteTra
 
             ExcelHelper.GetWorkSheet(wb, "ProgramData", (sheet) =>
             {
-                // WorkMode takes the stored value before SetWorkMode runs, so SetWorkMode only
-                // sees a change when the stored mode is not allowed for this tier. In that case
-                // the tier default is applied and written back. An allowed stored mode leaves the
-                // columns and the label as they already are in the workbook.
+                // The stored mode is applied to the just opened workbook; a mode not allowed for
+                // this tier is replaced by the tier default and written back.
                 WorkMode = ExcelHelper.GetCellValue<string>(sheet, ProgramData.ViewMode);
+                bookModes.Remove(wb.FullName);
                 SetWorkMode(wb, WorkMode);
             });
         }
@@ -54,13 +59,15 @@ namespace SelteTra
             // A mode outside the tier's list is replaced by the tier default, not rejected.
             if (!IsModeEnabled(mode)) mode = WorkModeDefault;
 
-            // Asking for the current mode again changes nothing: no columns are touched and
-            // nothing is written to the workbook.
-            if (WorkMode != mode)
+            // Asking for the workbook's current mode again changes nothing: no columns are
+            // touched and nothing is written to the workbook.
+            bookModes.TryGetValue(wb.FullName, out string bookMode);
+            WorkMode = mode;
+            if (bookMode != mode || !bookModes.ContainsKey(wb.FullName))
             {
-                WorkMode = mode;
+                bookModes[wb.FullName] = mode;
 
-                ExcelHelper.GetActiveSheet(wb, (sheet) =>
+                ExcelHelper.GetWorkSheet(wb, "Assessment", (sheet) =>
                 {
                     GRCTools.SetQuietMode(wb.Application, () =>
                     {

@@ -51,8 +51,8 @@ namespace SelteTra
 						// The offset -(B - S1.From) is measured from the target, so it only
 						// reaches column B while the target sits at column S1.From; moving that
 						// separator shifts which cell is read and written back.
-						target[0, -(ColumnIndex.FromLetter("B") - Separator.S1.From)].Value = ExcelHelper.GetCellValue<string>(target[0, -(ColumnIndex.FromLetter("B") - Separator.S1.From)]);									// if ✓, then Relevant Assertion = Value of column B
-						target[0, -(ColumnIndex.FromLetter("BB") - Separator.S2.From)].Value = ExcelHelper.GetCellValue<string>(target[0, -(ColumnIndex.FromLetter("BB") - Separator.S2.From)]);									// if ✓, then Anti-Fraud/DoL = Value of clm BB
+						target[1, -(ColumnIndex.FromLetter("B") - Separator.S1.From)].Value = ExcelHelper.GetCellValue<string>(target[1, -(ColumnIndex.FromLetter("B") - Separator.S1.From)]);									// if ✓, then Relevant Assertion = Value of column B
+						target[1, -(ColumnIndex.FromLetter("BB") - Separator.S2.From)].Value = ExcelHelper.GetCellValue<string>(target[1, -(ColumnIndex.FromLetter("BB") - Separator.S2.From)]);									// if ✓, then Anti-Fraud/DoL = Value of clm BB
 						GRCTools.ColorHighDietary(target);                                              // if ✓ and column BK and BC = "Yes" then Highlight cell red
 						// AK values "7" and "4" keep the test-design and operating-effectiveness
 						// details; any other value clears them through ClearTestDesingActualOE.
@@ -254,7 +254,7 @@ namespace SelteTra
 				{
 					// Same rule as column B: this offset only reaches BA while the target sits at
 					// S2.From.
-					target[0, -(ColumnIndex.FromLetter("BA") - Separator.S2.From)].Value = ExcelHelper.GetCellValue<string>(target[0, -(ColumnIndex.FromLetter("BA") - Separator.S2.From)]);	// grab value above
+					target[1, -(ColumnIndex.FromLetter("BA") - Separator.S2.From)].Value = ExcelHelper.GetCellValue<string>(target[1, -(ColumnIndex.FromLetter("BA") - Separator.S2.From)]);	// grab value of the row
 					result = true;
 				}
 				else if (target.Value == "✘")

@@ -466,10 +466,10 @@ namespace SelteTra
 								row.Hidden = true;
 							});
 						});
-
-						// Mark
-						SetFilterOn(sheet, colIndex);
 					}
+
+					// Mark once, so the saved original is the column's own cell
+					SetFilterOn(sheet, colIndex);
 				}
 			}
 		}
@@ -517,7 +517,9 @@ namespace SelteTra
 		private TreeNode GetTreeNodeWithColumn(string nodeText, FilterParam fp, TreeNode[] nodes)
 		{
 			TreeNode node = new TreeNode($"{nodeText} (Column {fp.ColumnID})");
-			node.Nodes.AddRange(nodes);
+			// An empty list range gives no value nodes.
+			if (nodes != null)
+				node.Nodes.AddRange(nodes);
 			// OnButtonOkClick reads this tag from the selected node's parent, so only value nodes
 			// under a column node can start a filter.
 			node.Tag = fp;

@@ -527,6 +527,19 @@ namespace Microsoft.Office.Interop.Excel
         public dynamic Insert(object Shift = null, object CopyOrigin = null)
         {
             Area a = A;
+            var clip = sheet.Book.app.clipboard;
+            if (clip != null && a.WholeRows && clip.A.WholeRows)
+            {
+                // With rows on the clipboard (CutCopyMode) Excel inserts the copied rows there.
+                Area s = clip.A;
+                var tmp = new XLWorkbook().AddWorksheet("copy");
+                CopyBlock(clip.WS, s, tmp, s.R1, 1);
+                WS.Row(a.R1).InsertRowsAbove(s.Rows);
+                sheet.AddShift(true, a.R1, s.Rows, a.C1, a.C2);
+                CopyBlock(tmp, s, WS, a.R1, 1);
+                Changed();
+                return true;
+            }
             if (a.WholeRows) WS.Row(a.R1).InsertRowsAbove(a.Rows);
             else if (a.WholeCols) WS.Column(a.C1).InsertColumnsBefore(a.Cols);
             else
