@@ -266,14 +266,14 @@ namespace SelteTra
                     // The flag is set before tagging so the filter rebuild that follows picks up
                     // the new key control state.
                     module.needUpdateFilter = true;
-                    e.Cancel = tagUntagKeyControl(_target);
+                    e.Cancel = toggleCheckMark(_target) || tagUntagKeyControl(_target);
                     module.MakeRowsFilter(true);
                     return;
                 }
 
                 if (new ColumnChain("Z", "AP").Contains(_target.Column))
                 {
-                    e.Cancel = tagUntagPrinciple(_target);
+                    e.Cancel = toggleCheckMark(_target) || tagUntagPrinciple(_target);
                     return;
                 }
 
@@ -285,7 +285,7 @@ namespace SelteTra
 
                 if (_target.Column == Separator.S4.From + 1) // Preventive and Controls
                 {
-                    e.Cancel = setPreventiveOrDetective(_target);
+                    e.Cancel = toggleStatus(_target) || setPreventiveOrDetective(_target);
                     return;
                 }
 
@@ -293,7 +293,7 @@ namespace SelteTra
                 // tags.
                 if (_target.Column >= Separator.S4.From + 2 && _target.Column <= Separator.S4.From + 4)
                 {
-                    e.Cancel = tagUntagAntifraud(_target);
+                    e.Cancel = toggleCheckMark(_target) || tagUntagAntifraud(_target);
                     return;
                 }
 
@@ -301,7 +301,7 @@ namespace SelteTra
                 // treated as assertions.
                 if (_target.Column > Separator.S5.From && _target.Column < Separator.S6.From) // Assertions
                 {
-                    e.Cancel = tagUntagRelevantAssertions(_target);
+                    e.Cancel = AlterWorksheet_Start(_target) || tagUntagRelevantAssertions(_target);
                     return;
                 }
             });

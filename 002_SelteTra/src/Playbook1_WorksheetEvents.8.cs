@@ -392,6 +392,26 @@ namespace SelteTra
     }
 
     /// <summary>
+    /// Double-click on a mark cell of a control row (level 5 or more): true when it was toggled.
+    /// </summary>
+    private bool toggleCheckMark(Range target)
+    {
+      var toggle = new CheckMarkToggle { target = target, owner = this };
+      ExcelHelper.GetWorkSheet(target, toggle.Apply);
+      return toggle.result;
+    }
+
+    /// <summary>
+    /// Double-click on the control type of a control row: true when its status was cycled.
+    /// </summary>
+    private bool toggleStatus(Range target)
+    {
+      var toggle = new StatusToggle { target = target };
+      ExcelHelper.GetWorkSheet(target, sheet => GRCTools.SetQuietMode(ExcelApp, () => toggle.Apply(sheet), true, true, false));
+      return toggle.result;
+    }
+
+    /// <summary>
     /// The response cell of a row whose answer gc.CycleResponse steps on.
     /// </summary>
     private sealed partial class gb

@@ -103,39 +103,86 @@ namespace SelteTra.Tests
         }
 
         [Fact]
-        public void DoubleClickTogglesTheMarksAndTheControlType()
+        public void DoubleClickTogglesTheKeyControl()
+        {
+            AddinTestEnv.WithHost(new[] { SheetBook(wb => wb.Worksheet("Assessment").Cell("AR13").Value = "✘") }, host =>
+            {
+                // control rows (level 5 or more) toggle the check mark; the edit is cancelled
+                Assert.Equal("cancelled\n", host.Run("dblclick AR14"));
+                Assert.Equal("✓\n", host.Run("show AR14"));
+                Assert.Equal("cancelled\n", host.Run("dblclick AR14"));
+                Assert.Equal("\n", host.Run("show AR14"));
+                // other rows keep the tag handler: a ✘ is cleared
+                Assert.Equal("cancelled\n", host.Run("dblclick AR13"));
+                Assert.Equal("\n", host.Run("show AR13"));
+                Assert.Equal("", host.Run("dblclick J14"));
+            });
+        }
+
+        [Fact]
+        public void DoubleClickTogglesThePrincipleMark()
+        {
+            AddinTestEnv.WithHost(new[] { SheetBook(wb => wb.Worksheet("Assessment").Cell("Z13").Value = "✓") }, host =>
+            {
+                Assert.Equal("cancelled\n", host.Run("dblclick Z14"));
+                Assert.Equal("✓\n", host.Run("show Z14"));
+                Assert.Equal("cancelled\n", host.Run("dblclick Z14"));
+                Assert.Equal("\n", host.Run("show Z14"));
+                Assert.Equal("cancelled\n", host.Run("dblclick Z13"));
+                Assert.Equal("\n", host.Run("show Z13"));
+            });
+        }
+
+        [Fact]
+        public void DoubleClickCyclesTheControlType()
         {
             AddinTestEnv.WithHost(new[] { SheetBook(wb =>
             {
                 var a = wb.Worksheet("Assessment");
-                a.Cell("Z13").Value = "✓"; a.Cell("Z14").Value = "✓"; a.Cell("BA14").Value = "Preventive"; a.Cell("BA15").Value = "Detective";
-                a.Cell("BB14").Value = "✓"; a.Cell("BC14").Value = "Yes"; a.Cell("BF14").Value = "✘";
-                a.Cell("AR13").Value = "✘";
+                a.Cell("BE14").Value = "D"; a.Cell("BA13").Value = "Preventive";
             }) }, host =>
             {
-                Assert.Equal("cancelled\n", host.Run("dblclick Z13"));
-                Assert.Equal("\n", host.Run("show Z13"));
-                // control rows (level 5) keep their principle marks
-                Assert.Equal("", host.Run("dblclick Z14"));
-                Assert.Equal("✓\n", host.Run("show Z14"));
-
+                // on control rows P, D, blank; the assertion marks of the row take the new letter
                 Assert.Equal("cancelled\n", host.Run("dblclick BA14"));
-                Assert.Equal(19, (int)Cell(host, "Q14").Interior.ColorIndex);
-                Assert.Equal(19, (int)Cell(host, "AB14").Interior.ColorIndex);
-                Assert.Equal("Detective\n", host.Run("show P14"));
-                Assert.Equal("cancelled\n", host.Run("dblclick BA15"));
-                Assert.Equal(44, (int)Cell(host, "Q15").Interior.ColorIndex);
-                Assert.Equal("Preventive\n", host.Run("show P15"));
+                Assert.Equal("P\n", host.Run("show BA14"));
+                Assert.Equal("P\t\n", host.Run("show BE14:BF14"));
+                Assert.Equal("cancelled\n", host.Run("dblclick BA14"));
+                Assert.Equal("D\n", host.Run("show BA14"));
+                Assert.Equal("D\t\n", host.Run("show BE14:BF14"));
+                Assert.Equal("cancelled\n", host.Run("dblclick BA14"));
+                Assert.Equal("\n", host.Run("show BA14"));
+                // other rows: the type colours Q:AB and fills an empty P with the opposite type
+                Assert.Equal("cancelled\n", host.Run("dblclick BA13"));
+                Assert.Equal(19, (int)Cell(host, "Q13").Interior.ColorIndex);
+                Assert.Equal(19, (int)Cell(host, "AB13").Interior.ColorIndex);
+                Assert.Equal("Detective\n", host.Run("show P13"));
+            });
+        }
 
+        [Fact]
+        public void DoubleClickTogglesTheAntiFraudAndAssertionMarks()
+        {
+            AddinTestEnv.WithHost(new[] { SheetBook(wb =>
+            {
+                var a = wb.Worksheet("Assessment");
+                a.Cell("BA14").Value = "P"; a.Cell("BB13").Value = "✓"; a.Cell("BC13").Value = "Yes";
+            }) }, host =>
+            {
                 Assert.Equal("cancelled\n", host.Run("dblclick BB14"));
-                Assert.Equal("1\n", host.Run("show M14"));
-                Assert.Equal("\n", host.Run("show BC14"));
+                Assert.Equal("✓\n", host.Run("show BB14"));
+                Assert.Equal("cancelled\n", host.Run("dblclick BB14"));
+                Assert.Equal("\n", host.Run("show BB14"));
+                // an assertion mark is the letter of the row's control type (P, else D)
+                Assert.Equal("cancelled\n", host.Run("dblclick BF14"));
+                Assert.Equal("P\n", host.Run("show BF14"));
                 Assert.Equal("cancelled\n", host.Run("dblclick BF14"));
                 Assert.Equal("\n", host.Run("show BF14"));
-
-                Assert.Equal("cancelled\n", host.Run("dblclick AR13"));
-                Assert.Equal("\n", host.Run("show AR13"));
-                Assert.Equal("", host.Run("dblclick J14"));
+                Assert.Equal("cancelled\n", host.Run("dblclick BF15"));
+                Assert.Equal("D\n", host.Run("show BF15"));
+                // other rows keep the tag handler: a ✓ sets M to 1 and clears BC
+                Assert.Equal("cancelled\n", host.Run("dblclick BB13"));
+                Assert.Equal("1\n", host.Run("show M13"));
+                Assert.Equal("\n", host.Run("show BC13"));
             });
         }
 
