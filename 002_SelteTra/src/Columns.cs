@@ -43,10 +43,7 @@ namespace SelteTra
 
         public static string ToLetter(int column)
         {
-            string s = string.Empty;
-            for (; column > 0; column = (column - 1) / 26)
-                s = (char)('A' + (column - 1) % 26) + s;
-            return s;
+            return ExcelHelper.ColumnIndexToColumnLetter(column);
         }
 
         public override string ToString()

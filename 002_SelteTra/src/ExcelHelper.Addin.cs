@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -80,17 +81,8 @@ namespace SelteTra
 				text = text.Substring(sheetEnd + 1);
 			}
 
-			int result = 0;
-			foreach (char c in text.Replace("$", string.Empty).Trim())
-			{
-				char letter = char.ToUpperInvariant(c);
-				if (letter < 'A' || letter > 'Z')
-				{
-					break;
-				}
-				result = result * 26 + (letter - 'A' + 1);
-			}
-			return result;
+			string letters = new string(text.Replace("$", string.Empty).Trim().TakeWhile(char.IsLetter).ToArray());
+			return ColumnIndex.FromLetter(letters);
 		}
 
 		/// <summary>
@@ -155,31 +147,6 @@ namespace SelteTra
 		public static string FormatDate(DateTime date)
 		{
 			return date.ToString("M/d/yyyy");
-		}
-
-		public static void GetWorksheet(Excel.Range range, Action<Excel._Worksheet> action)
-		{
-			GetWorkSheet(range, action);
-		}
-
-		/// <summary>
-		/// The sheet given (a sheet, or its name or number in the range's workbook); the range's own
-		/// sheet when none is given.
-		/// </summary>
-		public static void GetWorksheet(Excel.Range range, object sheet, Action<Excel._Worksheet> action)
-		{
-			if (sheet == null || sheet is Missing)
-			{
-				GetWorkSheet(range, action);
-			}
-			else if (sheet is Excel._Worksheet)
-			{
-				action?.Invoke((Excel._Worksheet)sheet);
-			}
-			else
-			{
-				GetWorkbook(range, (Excel._Workbook wb) => GetWorkSheet(wb, sheet, action));
-			}
 		}
 
 		/// <summary>
@@ -358,11 +325,6 @@ namespace SelteTra
 			{
 				range.Value = values;
 			}
-		}
-
-		public static bool SheetExists(Excel._Workbook wb, string sheetName)
-		{
-			return IsSheetExists(wb, sheetName);
 		}
 	}
 }

@@ -262,7 +262,7 @@ namespace SelteTra
 
 						if (destinSheet != sourceSheet)
 						{
-							bool replaceOrigin = ExcelHelper.SheetExists(destBook, sourceSheet);
+							bool replaceOrigin = ExcelHelper.IsSheetExists(destBook, sourceSheet);
 
 							if (!replaceOrigin || (progress != null && MessageBox.Show($"Warning! There is a sheet with name '{sourceSheet}', it will be replaced with {sourceSheet}(X). Confirm?", "Hey", MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) == DialogResult.Yes))
 							{

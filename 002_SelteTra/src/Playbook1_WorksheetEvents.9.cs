@@ -17,7 +17,7 @@ namespace SelteTra
             if (!Intersect(target, this.gcRange("E18:F18")) && !Intersect(target, this.gcRange("E22:F22")))
             {
                 using (ExcelAppService.Create(this.Application, true, false))
-                    ExcelHelper.GetWorksheet(target, (sheet) =>
+                    ExcelHelper.GetWorkSheet(target, (sheet) =>
                     {
                         // Column A holds the row level; a non-numeric or empty level yields no
                         // change here.
@@ -52,7 +52,7 @@ namespace SelteTra
             if (!Intersect(target, gcRange("E18:F18")) && !Intersect(target, gcRange("E22:F22")))
             {
                 using (ExcelAppService.Create(Application, true, false))
-                    ExcelHelper.GetWorksheet(target, (sheet) =>
+                    ExcelHelper.GetWorkSheet(target, (sheet) =>
                     {
                         if (ExcelHelper.GetCellValue<double>(sheet, target.Row, 1) >= 5d)
                         {
@@ -79,7 +79,7 @@ namespace SelteTra
             {
                 using (ExcelAppService.Create(base.Application, true, false))
                 {
-                    ExcelHelper.GetWorksheet(target, (sheet) =>
+                    ExcelHelper.GetWorkSheet(target, (sheet) =>
                     {
                         string value = ExcelHelper.GetCellValue<string>(sheet, target.Row, 1);
                         var targetValue = ExcelHelper.ConvertValue<string>(target.Value);

@@ -147,13 +147,21 @@ namespace SelteTra.ExcelHost
         }
 
         /// <summary>
+        /// The controls of the dialog that is open.
+        /// </summary>
+        static IEnumerable<Control> DialogControls()
+        {
+            IEnumerable<Control> All(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(All));
+            var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal) ?? throw new InvalidOperationException("no dialog is open");
+            return All(dialog);
+        }
+
+        /// <summary>
         /// Types the path into the open file dialog (Mono's own window) and presses Open.
         /// </summary>
         static string AnswerFile(string path)
         {
-            IEnumerable<Control> All(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(All));
-            var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal) ?? throw new InvalidOperationException("no dialog is open");
-            var name = All(dialog).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown) ?? throw new InvalidOperationException("no file dialog is open");
+            var name = DialogControls().OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown) ?? throw new InvalidOperationException("no file dialog is open");
             name.Text = path;
             return Answer("Open");
         }
@@ -163,9 +171,7 @@ namespace SelteTra.ExcelHost
         /// </summary>
         public static string Answer(string caption)
         {
-            IEnumerable<Control> All(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(All));
-            var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal) ?? throw new InvalidOperationException("no dialog is open");
-            var button = All(dialog).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == caption) ?? throw new ArgumentException("no button " + caption);
+            var button = DialogControls().OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == caption) ?? throw new ArgumentException("no button " + caption);
             button.PerformClick();
             return "";
         }
