@@ -725,6 +725,7 @@ namespace SelteTra
 												#endregion
 											}
 										}
+										index++;
 									}
 								}
 							}

@@ -16,8 +16,8 @@ namespace SelteTra
 	/// The add-in's levels of the Assessment sheet: each node is an item row (Value is its row
 	/// number, Level the level in column A). The rows filter decides here which rows are shown and
 	/// then applies that to the sheet the tree was read from.
-	/// Arrays handed to the filter hold a column read from row 1, so element i is row i; their
-	/// column is counted from 1 at the array's own first column.
+	/// Arrays handed to the filter hold columns read from row 1: their first element is row 1 and
+	/// their first column is column 1, whatever the array's lower bounds.
 	/// </summary>
 	partial class LevelTree<T>
 	{
@@ -129,8 +129,8 @@ namespace SelteTra
 		}
 
 		/// <summary>
-		/// Values of the sheet: column letters ("B") mean this node's cell in that column, anything
-		/// else is an address. Several cells come as Excel gives them (an array from [1, 1]); one
+		/// Values of the sheet: column letters ("B") mean this node's cell in that column, whole
+		/// columns ("M:P") those columns from row 1 to this node's row, anything else is an address. Several cells come as Excel gives them (an array from [1, 1]); one
 		/// cell comes in a 1x1 array from [1, 1] too. Reading the node's cell also reads its row into values.
 		/// </summary>
 		public object GetValue(Excel._Worksheet sheet, string reference)
@@ -146,6 +146,8 @@ namespace SelteTra
 				if (values == null)
 					values = rowValues();
 			}
+			else if (System.Text.RegularExpressions.Regex.IsMatch(reference, "^[A-Za-z]+:[A-Za-z]+$"))
+				address = reference.Replace(":", "1:") + index.ToString();
 
 			object result = null;
 			ExcelHelper.GetRange(sheet, address, (Excel.Range range) => result = range.Value);
@@ -263,9 +265,9 @@ namespace SelteTra
 			{
 				if (!tryCell(values, row, column, out object cell) || !(cell == null || cell as string == string.Empty))
 					continue;
-				int c = mask.GetLowerBound(1) + column - 1;
-				if (row <= mask.GetUpperBound(0) && c <= mask.GetUpperBound(1))
-					mask[row, c] = fill;
+				int r = mask.GetLowerBound(0) + row - 1, c = mask.GetLowerBound(1) + column - 1;
+				if (r <= mask.GetUpperBound(0) && c <= mask.GetUpperBound(1))
+					mask[r, c] = fill;
 			}
 		}
 
@@ -286,12 +288,13 @@ namespace SelteTra
 			while (queue.Count > 0)
 			{
 				var node = queue.Dequeue();
-				int row = node.index;
+				int row = mask.GetLowerBound(0) + node.index - 1;
 				var parent = node.Parent;
+				int parentRow = parent == null ? -1 : mask.GetLowerBound(0) + parent.index - 1;
 				if (node.Level >= level && parent != null && parent.Parent != null
 					&& row >= mask.GetLowerBound(0) && row <= mask.GetUpperBound(0) && !mask[row, c].HasValue
-					&& parent.index >= mask.GetLowerBound(0) && parent.index <= mask.GetUpperBound(0))
-					mask[row, c] = mask[parent.index, c];
+					&& parentRow >= mask.GetLowerBound(0) && parentRow <= mask.GetUpperBound(0))
+					mask[row, c] = mask[parentRow, c];
 				if (deep)
 					foreach (var child in node.Children)
 						queue.Enqueue(child);
@@ -398,10 +401,10 @@ namespace SelteTra
 			cell = default(TV);
 			if (array == null)
 				return false;
-			int c = array.GetLowerBound(1) + column - 1;
-			if (row < array.GetLowerBound(0) || row > array.GetUpperBound(0) || c < array.GetLowerBound(1) || c > array.GetUpperBound(1))
+			int r = array.GetLowerBound(0) + row - 1, c = array.GetLowerBound(1) + column - 1;
+			if (r < array.GetLowerBound(0) || r > array.GetUpperBound(0) || c < array.GetLowerBound(1) || c > array.GetUpperBound(1))
 				return false;
-			cell = array[row, c];
+			cell = array[r, c];
 			return true;
 		}
 

@@ -6,43 +6,6 @@ namespace SelteTra
     public partial class Playbook1_WorksheetEvents : Playbook_WorksheetEvents
     {
         /// <summary>
-        /// Toggles a check mark in the edited cell for rows whose level in column A is 5 or more;
-        /// returns true only when the cell was changed.
-        /// </summary>
-        protected override bool AlterWorksheet_Invoke(Range target)
-        {
-            bool result = false;
-            // Cells E18:F18 and E22:F22 are excluded from every edit handler, so edits there are
-            // never altered.
-            if (!Intersect(target, this.gcRange("E18:F18")) && !Intersect(target, this.gcRange("E22:F22")))
-            {
-                using (ExcelAppService.Create(this.Application, true, false))
-                    ExcelHelper.GetWorkSheet(target, (sheet) =>
-                    {
-                        // Column A holds the row level; a non-numeric or empty level yields no
-                        // change here.
-                        if (ExcelHelper.GetCellValue<double>(sheet, target.Row, 1) >= 5d)
-                        {
-                            string value = ExcelHelper.ConvertValue<string>(target.Value);
-                            if (string.IsNullOrEmpty(value))
-                            {
-                                // Character 10003 is the Unicode check mark, set in Arial so it
-                                // renders.
-                                target.Value = Convert.ToChar(10003).ToString();
-                                target.Font.Name = "Arial";
-                                target.Font.Bold = true;
-                                target.HorizontalAlignment = XlHAlign.xlHAlignCenter;
-                            }
-                            else
-                                target.Value = null;
-                            result = true;
-                        }
-                    });
-            }
-            return result;
-        }
-
-        /// <summary>
         /// Writes "P" or "D" depending on the marker in the first column after Separator.S4, or
         /// clears an existing value.
         /// </summary>

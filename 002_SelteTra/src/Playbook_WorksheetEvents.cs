@@ -84,10 +84,6 @@ namespace SelteTra  {
     /// <summary>
     /// Edit handlers of a sheet type: true when the edit was handled.
     /// </summary>
-    protected virtual bool AlterWorksheet_Invoke(Excel.Range target) {
-      return false;
-    }
-
     protected virtual bool AlterWorksheet_Start(Excel.Range target) {
       return false;
     }

@@ -29,12 +29,18 @@ namespace SelteTra
     }
 
     /// <summary>
-    /// The Assessment columns whose answers the mask tests, in the mask's column order: in scope,
-    /// key control, control process maturity, control question response.
+    /// The columns that each rule of the mask reads, by the rule's place among the rules in scope:
+    /// its answer column (M, in scope, for the first rule, the next column for each further rule)
+    /// and the three after it, so the first rule's block also holds the answers of the next three.
     /// </summary>
     static class CellRef
     {
-        public static readonly string[] ColRange = { "M", "N", "Q", "R" };
+        public static readonly RuleColumns ColRange = new RuleColumns();
+
+        public class RuleColumns
+        {
+            public string this[int rule] => ExcelHelper.Col2Ref(13 + rule) + ":" + ExcelHelper.Col2Ref(16 + rule);
+        }
     }
 
     /// <summary>

@@ -324,13 +324,17 @@ namespace SelteTra.Tests
         [Fact]
         public void RowFilterReadsTheUsersMaskOnOpen()
         {
-            WithMask("In scope=Yes\n", () => AddinTestEnv.WithHost(new[] { TwoProcesses() }, host =>
+            const string mask = "In scope=Yes\n Note\nKey control=Yes|No\nMaturity=*\nResponse=3_*\nTesting=Yes\n";
+            WithMask(mask, () => AddinTestEnv.WithHost(new[] { TwoProcesses() }, host =>
             {
                 AddinTestEnv.Pump(1000);
-                Assert.Equal("In scope=Yes\n", GRCTools.LoadImage("MaskLevel3.txt"));
+                Assert.Equal(mask, GRCTools.LoadImage("MaskLevel3.txt"));
                 var sheet = Assessment(host);
+                sheet.Rows[15].Hidden = true;
                 GRCTools.MakeRowsFilter(sheet);
-                Assert.False((bool)sheet.Rows[12].Hidden);
+                // Each rule in scope reads its own answer column; the first one shows the item rows.
+                for (int row = 12; row <= 17; row++)
+                    Assert.False((bool)sheet.Rows[row].Hidden);
             }));
         }
 
