@@ -194,8 +194,8 @@ namespace SelteTra
 
         /// <summary>
         /// Inserts a level-2 sub-row, using an existing sub-row as the template. On a sub-row the
-        /// copy goes right above or below it; on a category it goes at the start or end of that
-        /// category's children.
+        /// copy goes right above it or below its last detail row; on a category it goes at the start
+        /// or end of that category's children.
         /// </summary>
         public static void InsertSubRowFromLibrary(Excel.Range target, Excel._Worksheet sheet, Excel._Application xlApp, bool insertBelow)
         {
@@ -233,11 +233,11 @@ namespace SelteTra
                         bool flag6 = levelTree2.Level != 1;
                         if (flag6)
                         {
-                            copyTo = (insertBelow ? range.Offset[1, Missing.Value] : range.Cells);
+                            copyTo = (insertBelow ? sheet.Range[string.Format("{0}:{0}", levelTree2.LastOf(true).Value + 1), Type.Missing] : range.Cells);
                         }
                         else
                         {
-                            LevelTree<int> levelTree5 = insertBelow ? levelTree2.LastOf(false) : levelTree2.FirstOf(false);
+                            LevelTree<int> levelTree5 = insertBelow ? levelTree2.LastOf(true) : levelTree2.FirstOf(false);
                             // A category with no children gets its new row directly beneath it,
                             // and that row is indented because the template's indent may not
                             // match.
@@ -249,8 +249,8 @@ namespace SelteTra
                             }
                             else
                             {
-                                // Below means after the last child, which is child row + 1; above
-                                // means the first child's own row.
+                                // Below means after the last child's last row (its details included);
+                                // above means the first child's own row.
                                 int num = (insertBelow ? (levelTree5.Value + 1) : levelTree5.Value);
                                 copyTo = sheet.Range[string.Format("{0}:{0}", num), Type.Missing];
                             }
@@ -332,8 +332,8 @@ namespace SelteTra
                         {
                             return;
                         }
-                        LevelTree<int> levelTree3 = levelTree.LastOf(false);
-                        // When the category ends at the sheet's last level row, one extra row
+                        LevelTree<int> levelTree3 = levelTree.LastOf(true);
+                        // The block ends at the category's deepest last row; the spacer row
                         // below it is removed as well.
                         bool flag5 = levelTree2.Value + 1 > levelTree3.Value;
                         source = sheet.Range[string.Format("{0}:{1}", levelTree.Value, levelTree3.Value + (flag5 ? 1 : 0)), Type.Missing];

@@ -191,18 +191,32 @@ namespace SelteTra.Tests
                 host.Run("click " + AddItemBelow);
                 Assert.Equal("1:Category 1 2:Item 1.1 2: 2:Item 1.2 3:Detail 1.2.1 1:Category 2 2: 2:Item 2.1 2:", Rows(host));
                 Assert.Null(Sheet(host).Range["F7"].Value);
+
+                // Below a category, or an item, whose last row is a detail row: after that detail row.
+                host.Run("select D5");
+                host.Run("click " + AddItemBelow);
+                host.Run("select D8");
+                host.Run("click " + AddItemBelow);
+                Assert.Equal("1:Category 1 2:Item 1.1 2: 2:Item 1.2 3:Detail 1.2.1 2: 2: 1:Category 2 2: 2:Item 2.1 2:", Rows(host));
             });
         }
 
         [Fact]
         public void DeletingACategoryAsksFirst()
         {
-            AddinTestEnv.WithHost(new[] { RiskProfileBook() }, host =>
+            // Categories apart by a spacer row, as Add Category makes them.
+            var book = RiskProfileBook();
+            using (var wb = new XLWorkbook(book))
+            {
+                wb.Worksheet(1).Row(9).InsertRowsAbove(1);
+                wb.Save();
+            }
+            AddinTestEnv.WithHost(new[] { book }, host =>
             {
                 host.Run("select D5");
                 var text = AddinTestEnv.AnswerDialog(host, "Cancel", () => host.Run("click " + Delete));
                 Assert.Contains("Are you sure you want to delete the category and all its contents?", text);
-                Assert.Equal("1:Category 1 2:Item 1.1 2:Item 1.2 3:Detail 1.2.1 1:Category 2 2:Item 2.1", Rows(host));
+                Assert.Equal("1:Category 1 2:Item 1.1 2:Item 1.2 3:Detail 1.2.1 : 1:Category 2 2:Item 2.1", Rows(host));
 
                 AddinTestEnv.AnswerDialog(host, "OK", () => host.Run("click " + Delete));
                 Assert.Equal("1:Category 2 2:Item 2.1", Rows(host));
