@@ -962,7 +962,10 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>Rows (or columns) to fit their contents; other ranges cannot be fitted, as in Excel.
-        /// ClosedXML measures the text; where it cannot (no fonts), rows get the default height.</summary>
+        /// ClosedXML measures the text; where it cannot (no fonts), rows get the default height. ClosedXML
+        /// gives a cell one line a paragraph: a wrapped cell (not merged, as Excel leaves those) gets the
+        /// lines its text needs at its column width, each a line of its font (the sheet's default row
+        /// height for a line of the default font).</summary>
         public dynamic AutoFit()
         {
             foreach (var a in areas)
@@ -974,6 +977,12 @@ namespace Microsoft.Office.Interop.Excel
                     var list = WS.Rows(a.R1, a.R2);
                     try { list.AdjustToContents(); }
                     catch (Exception) { foreach (var row in list) row.ClearHeight(); }
+                    foreach (var row in list)
+                        foreach (var cell in row.CellsUsed(c => c.Style.Alignment.WrapText && !c.IsMerged()))
+                        {
+                            int lines = cell.GetFormattedString().Split('\n').Sum(p => Math.Max(1, (int)Math.Ceiling(p.Length / cell.WorksheetColumn().Width)));
+                            row.Height = Math.Min(409, Math.Max(row.Height, lines * WS.RowHeight * cell.Style.Font.FontSize / WS.Style.Font.FontSize));
+                        }
                 }
                 else if (cols)
                 {

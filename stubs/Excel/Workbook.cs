@@ -288,7 +288,8 @@ namespace Microsoft.Office.Interop.Excel
 
         /// <summary>Copies the sheet (cells, styles, names of the sheet, validation) before or after
         /// another sheet of any open book; without either, into a new book, as in Excel. The copy is
-        /// named "Name (2)" and becomes the active sheet.</summary>
+        /// named "Name (2)" and becomes the active sheet. In another book, a formula that refers to a
+        /// sheet that book lacks keeps the value it had (Excel points it at this book).</summary>
         public void Copy(object Before = null, object After = null)
         {
             var target = Before as _Worksheet ?? After as _Worksheet;
@@ -307,10 +308,22 @@ namespace Microsoft.Office.Interop.Excel
                 int position = Before is _Worksheet b ? b.XL.Position : target.XL.Position + 1;
                 copy = XL.CopyTo(wb.XL, UniqueName(wb, XL.Name), position);
             }
+            if (wb != Book)
+                foreach (var cell in copy.CellsUsed(c => c.HasFormula && SheetReference.Matches(c.FormulaA1).Cast<System.Text.RegularExpressions.Match>()
+                    .Any(m => m.Value[0] != '"' && !wb.XL.Worksheets.Contains(m.Groups[1].Success ? m.Groups[1].Value.Replace("''", "'") : m.Groups[2].Value))).ToList())
+                {
+                    object value = Microsoft.Office.Interop.Excel.Range.CellValue(XL.Cell(cell.Address.RowNumber, cell.Address.ColumnNumber), true);
+                    cell.FormulaA1 = null;
+                    cell.Value = value;
+                }
             wb.saved = false;
             wb.Activate();
             wb.SetActive(copy);
         }
+
+        /// <summary>A sheet named in a formula ('quoted' or plain, before "!"), or a text in quotes.</summary>
+        private static readonly System.Text.RegularExpressions.Regex SheetReference =
+            new System.Text.RegularExpressions.Regex(@"""[^""]*""|'((?:[^']|'')+)'!|([\w.]+)!");
 
         private static string UniqueName(Workbook wb, string name)
         {
@@ -434,10 +447,29 @@ namespace Microsoft.Office.Interop.Excel
     {
         public static bool Given(object o) => o != null && !(o is System.Reflection.Missing);
 
-        /// <summary>Loads a copy in memory, so the file stays free and a template becomes a new book.</summary>
+        /// <summary>Loads a copy in memory, so the file stays free and a template becomes a new book.
+        /// As Excel does and ClosedXML does not, a fill without a pattern type is read as none and
+        /// whole-number (vt:i4) custom properties are kept as numbers.</summary>
         public static XLWorkbook Load(string path)
         {
-            return new XLWorkbook(new MemoryStream(File.ReadAllBytes(path)));
+            var stream = new MemoryStream();
+            byte[] bytes = File.ReadAllBytes(path);
+            stream.Write(bytes, 0, bytes.Length);
+            var whole = new Dictionary<string, int>();
+            using (var doc = SpreadsheetDocument.Open(stream, true))
+            {
+                var fills = doc.WorkbookPart.WorkbookStylesPart?.Stylesheet?.Fills;
+                if (fills != null)
+                    foreach (var fill in fills.Descendants<DocumentFormat.OpenXml.Spreadsheet.PatternFill>().Where(f => f.PatternType == null))
+                        fill.PatternType = DocumentFormat.OpenXml.Spreadsheet.PatternValues.None;
+                var props = doc.CustomFilePropertiesPart?.Properties;
+                if (props != null)
+                    foreach (var prop in props.Elements<DocumentFormat.OpenXml.CustomProperties.CustomDocumentProperty>().Where(p => p.Name?.Value != null && p.VTInt32 != null))
+                        whole[prop.Name.Value] = int.Parse(prop.VTInt32.Text, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            var xl = new XLWorkbook(stream);
+            foreach (var p in whole) xl.CustomProperties.Add(p.Key, p.Value);
+            return xl;
         }
 
         /// <summary>Writes with ClosedXML, then makes the package type agree with the extension
@@ -454,6 +486,20 @@ namespace Microsoft.Office.Interop.Excel
             {
                 if (doc.DocumentType != want) doc.ChangeDocumentType(want);
                 FixCustomProperties(xl, doc);
+                FixOutlineLevels(xl, doc);
+            }
+        }
+
+        /// <summary>ClosedXML keeps the outline level a row had in the file it was loaded from: a row
+        /// ungrouped since is saved without one, as Excel saves it.</summary>
+        private static void FixOutlineLevels(XLWorkbook xl, SpreadsheetDocument doc)
+        {
+            foreach (var sheet in doc.WorkbookPart.Workbook.Sheets.Elements<DocumentFormat.OpenXml.Spreadsheet.Sheet>())
+            {
+                if (!(doc.WorkbookPart.GetPartById(sheet.Id) is WorksheetPart part)) continue;
+                var ws = xl.Worksheet(sheet.Name);
+                foreach (var row in part.Worksheet.Elements<DocumentFormat.OpenXml.Spreadsheet.SheetData>().SelectMany(d => d.Elements<DocumentFormat.OpenXml.Spreadsheet.Row>()))
+                    if (row.OutlineLevel != null && ws.Row((int)row.RowIndex.Value).OutlineLevel == 0) row.OutlineLevel = null;
             }
         }
 

@@ -23,6 +23,20 @@ namespace SelteTra.Tests
             wb.CustomProperties.Add("IntegrityFlag", 1);
         }
 
+        /// <summary>
+        /// The book with its IntegrityFlag a whole number as Excel stores it (vt:i4), which ClosedXML does not write.
+        /// </summary>
+        static string WholeNumberIntegrityFlag(string file, int flag)
+        {
+            using (var doc = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(file, true))
+            {
+                var prop = doc.CustomFilePropertiesPart.Properties.Elements<DocumentFormat.OpenXml.CustomProperties.CustomDocumentProperty>().First(p => p.Name == "IntegrityFlag");
+                prop.RemoveAllChildren();
+                prop.VTInt32 = new DocumentFormat.OpenXml.VariantTypes.VTInt32(flag.ToString());
+            }
+            return file;
+        }
+
         [Fact]
         public void AssessmentTabShowsOnlyForAnAssessmentWorkbook()
         {
@@ -99,7 +113,7 @@ namespace SelteTra.Tests
         [Fact]
         public void SaveRunsTheIntegrityCheck()
         {
-            var broken = AddinTestEnv.AssessmentBook(edit: wb => ItemRows(wb, 1, 2, 4));
+            var broken = WholeNumberIntegrityFlag(AddinTestEnv.AssessmentBook(edit: wb => ItemRows(wb, 1, 2, 4)), 2);
             var good = AddinTestEnv.AssessmentBook(edit: wb => ItemRows(wb, 1, 2, 3, 4, 5));
             AddinTestEnv.WithHost(new[] { broken }, host =>
             {

@@ -68,8 +68,8 @@ namespace SelteTra.Tests
             {
                 host.Run("type J15 " + string.Join(" ", Enumerable.Repeat("A control description that needs several lines.", 6)));
                 AddinTestEnv.Pump();
-                // the merged text's row is refitted (the stand-in measures one line) and stays merged
-                Assert.InRange(Convert.ToDouble(Cell(host, "J15").RowHeight), 15, 39);
+                // the merged text's row is refitted to its lines and stays merged
+                Assert.True(Convert.ToDouble(Cell(host, "J15").RowHeight) > 40);
                 Assert.Equal("$J$15:$L$15", Cell(host, "J15").MergeArea.Address.ToString());
 
                 host.Run("type S14 High");

@@ -112,6 +112,9 @@ namespace SelteTra.Tests
                 host.Run("click " + Outline + " off");
                 Assert.Equal(1, Convert.ToInt32(Assessment(host).Rows[14].OutlineLevel));
                 Assert.Equal("Off", ExcelHelper.GetCustomProperty(host.App.ActiveWorkbook, "GroupMode"));
+                host.Run("save");
+                using (var saved = new XLWorkbook(book))
+                    Assert.Empty(saved.Worksheet("Assessment").Rows().Where(r => r.OutlineLevel > 0));
             });
         }
 
@@ -151,11 +154,12 @@ namespace SelteTra.Tests
                 host.Run("select J11");
                 host.Run("click adxRibbonButton_012b59a8a38c48199ffbd52f94cd7d54");
                 AddinTestEnv.Pump();
-                Assert.True(Convert.ToDouble(Assessment(host).Rows[11].RowHeight) > 15);
+                // more than one line of 15 points
+                Assert.True(Convert.ToDouble(Assessment(host).Rows[11].RowHeight) > 30);
                 Assessment(host).Rows[11].RowHeight = 15;
                 host.Run("key Ctrl+Shift+H");
                 AddinTestEnv.Pump();
-                Assert.True(Convert.ToDouble(Assessment(host).Rows[11].RowHeight) > 15);
+                Assert.True(Convert.ToDouble(Assessment(host).Rows[11].RowHeight) > 30);
             });
         }
     

@@ -245,6 +245,8 @@ namespace SelteTra.Tests
                     // Basic: the reports it allows, and the header with the mode on the first sheet.
                     Assert.Equal(new[] { "Sheet1", "Status M", "Analysis" }, local.Worksheets.Select(w => w.Name));
                     Assert.Equal("Payroll", local.Worksheet("Analysis").Cell("B4").GetString());
+                    // the report's counts, though the local report has no Assessment sheet
+                    Assert.Equal(new[] { 1.0, 0.0 }, new[] { "B6", "B7" }.Select(c => local.Worksheet("Status M").Cell(c).GetDouble()));
                     Assert.Equal("Acme", local.Worksheet("Sheet1").Cell("C2").GetString());
                     Assert.Equal("Mode:", local.Worksheet("Sheet1").Cell("B4").GetString());
                 }
