@@ -148,6 +148,8 @@ namespace SelteTra
             if (dropPopup == null)
             {
                 dropPopup = new ToolStripDropDown();
+                // No child of the window: it goes with the grid, or Mono's finalizer fails on it at exit.
+                DataGridView.Disposed += (sender, e) => dropPopup.Dispose();
                 // hide margins and paddings
                 dropPopup.Margin = Padding.Empty;
                 dropPopup.Padding = Padding.Empty;

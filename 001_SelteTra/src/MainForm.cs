@@ -71,6 +71,8 @@ namespace SelteTra
 			{
 				if (grid.IsCurrentCellDirty) grid.CommitEdit(DataGridViewDataErrorContexts.Commit);
 			};
+			// Mono's check box cell never raises CurrentCellDirtyStateChanged: a click's tick is taken here.
+			grid.CellContentClick += (sender, e) => grid.EndEdit();
 			table.ColumnChanged += (sender, e) =>
 			{
 				if (!updating && e.Column.ColumnName == SelectedColumn) updateHeaderCheckbox();
@@ -179,13 +181,18 @@ namespace SelteTra
 
 		/// <summary>
 		/// A click on a header sorts by that column, a second click the other way; a click on the
-		/// filter button only opens the filter.
+		/// filter button only opens the filter. Mono's grid never calls the header cell's own mouse
+		/// handlers: under Mono the click presses the header's button (tick-all box or filter) here.
 		/// </summary>
 		private void on_ColumnHeaderMouseClick(object sender, DataGridViewCellMouseEventArgs e)
 		{
 			var column = grid.Columns[e.ColumnIndex];
+			var button = (column.HeaderCell as DataGridViewColumnHeaderCellEx)?.HitTest(e.X, e.Y) as GridViewButton;
+			if (button != null && e.Button == MouseButtons.Left && Type.GetType("Mono.Runtime") != null)
+				foreach (var state in new[] { ControlState.isFocused, ControlState.isPressed, ControlState.isFocused, ControlState.isUp })
+					button.ViewState = state;
 			if (column.SortMode != DataGridViewColumnSortMode.Programmatic) return;
-			if ((column.HeaderCell as DataGridViewColumnHeaderCellEx)?.HitTest(e.X, e.Y) != null) return;
+			if (button != null) return;
 			var direction = grid.SortedColumn == column && grid.SortOrder == SortOrder.Ascending
 				? ListSortDirection.Descending : ListSortDirection.Ascending;
 			grid.Sort(column, direction);

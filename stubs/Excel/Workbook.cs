@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Runtime.InteropServices;
 using ClosedXML.Excel;
@@ -450,11 +451,27 @@ namespace Microsoft.Office.Interop.Excel
                 : ext == ".xltm" ? SpreadsheetDocumentType.MacroEnabledTemplate
                 : ext == ".xlsm" ? SpreadsheetDocumentType.MacroEnabledWorkbook
                 : SpreadsheetDocumentType.Workbook;
+            bool fromTemplate;
             using (var doc = SpreadsheetDocument.Open(file, true))
             {
-                if (doc.DocumentType != want) doc.ChangeDocumentType(want);
+                // ChangeDocumentType moves the workbook part (to xl/workbook2.xml); a workbook made from
+                // a template keeps xl/workbook.xml, as Excel saves it, and only its content type changes.
+                fromTemplate = doc.DocumentType == SpreadsheetDocumentType.Template && want == SpreadsheetDocumentType.Workbook;
+                if (doc.DocumentType != want && !fromTemplate) doc.ChangeDocumentType(want);
                 FixCustomProperties(xl, doc);
             }
+            if (fromTemplate)
+                using (var zip = ZipFile.Open(file, ZipArchiveMode.Update))
+                {
+                    var types = zip.GetEntry("[Content_Types].xml");
+                    string text;
+                    using (var reader = new StreamReader(types.Open())) text = reader.ReadToEnd();
+                    using (var writer = new StreamWriter(types.Open(), System.Text.Encoding.UTF8))
+                    {
+                        writer.BaseStream.SetLength(0);
+                        writer.Write(text.Replace("spreadsheetml.template.main+xml", "spreadsheetml.sheet.main+xml"));
+                    }
+                }
         }
 
         /// <summary>ClosedXML writes every numeric-looking text property as a number and every number

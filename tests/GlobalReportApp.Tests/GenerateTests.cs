@@ -61,6 +61,8 @@ namespace SelteTra.Tests
             });
             var saved = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(dir), "Global Report"), "GlobalReportT1-*.xlsx").Single();
             Assert.Equal(string.Format(Strings.GlobalReportSaved, saved), message);
+            using (var package = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(saved, false))
+                Assert.Equal("/xl/workbook.xml", package.WorkbookPart.Uri.ToString());
             using (var wb = new XLWorkbook(saved))
             {
                 var heatmap = wb.Worksheet("Heatmap");

@@ -17,6 +17,19 @@ namespace SelteTra.Tests
         static DataGridViewEx Grid(MainForm form) => TestEnv.Field<DataGridViewEx>(form, "grid");
         static DataView View(MainForm form) => TestEnv.Field<DataView>(form, "view");
 
+        /// <summary>
+        /// A left click at a point of the grid, as the window system delivers it.
+        /// </summary>
+        static void Click(Control control, Point at)
+        {
+            var position = new IntPtr(at.Y << 16 | at.X);
+            WinAPI.PostMessage(control.Handle, 0x0201, new IntPtr(1), position); // WM_LBUTTONDOWN, MK_LBUTTON
+            WinAPI.PostMessage(control.Handle, 0x0202, IntPtr.Zero, position); // WM_LBUTTONUP
+            TestEnv.Pump();
+        }
+
+        static Point Centre(Rectangle r) => new Point(r.X + r.Width / 2, r.Y + r.Height / 2);
+
         [Fact]
         public void StartWithoutArgumentsListsTheLastFolderAndASecondStartEndsAtOnce()
         {
@@ -75,11 +88,14 @@ namespace SelteTra.Tests
                 var form = MainForm.Show(dir, IntPtr.Zero, null);
                 var grid = Grid(form);
                 var header = (DataGridViewColumnHeaderCheckbox)grid.Columns["selected"].HeaderCell;
-                header.SetCheckedState(CheckState.Checked, true);
+                TestEnv.Pump();
+                Click(grid, Centre(header.Button.Bounds));
                 Assert.All(View(form).Cast<DataRowView>(), r => Assert.Equal(true, r["selected"]));
-                View(form)[1]["selected"] = false;
+                // a row's tick counts at the click that makes it
+                Click(grid, Centre(grid.GetCellDisplayRectangle(grid.Columns["selected"].Index, 1, false)));
+                Assert.Equal(false, View(form)[1]["selected"]);
                 Assert.Equal(CheckState.Indeterminate, header.CheckedState);
-                header.SetCheckedState(CheckState.Unchecked, true);
+                Click(grid, Centre(header.Button.Bounds));
                 Assert.All(View(form).Cast<DataRowView>(), r => Assert.Equal(false, r["selected"]));
                 form.Close();
             });
@@ -97,11 +113,7 @@ namespace SelteTra.Tests
                 var cell = (DataGridViewFilterColumnHeaderCell)grid.Columns["dataInputType"].HeaderCell;
                 Assert.NotNull(cell.Button);
                 TestEnv.Pump();
-                // a press and release on the filter corner opens the drop-down
-                cell.Button.ViewState = ControlState.isFocused;
-                cell.Button.ViewState = ControlState.isPressed;
-                cell.Button.ViewState = ControlState.isFocused;
-                TestEnv.Pump();
+                Click(grid, Centre(cell.Button.Bounds));
                 var panel = TestEnv.Field<FilterPanel>(cell, "filterControl");
                 Assert.Equal(new[] { "T1", "T2" }, panel.Items.Select(i => i.Value));
                 var list = panel.Controls.OfType<CheckedListBox>().Single();
@@ -111,8 +123,6 @@ namespace SelteTra.Tests
                 panel.Controls.OfType<Button>().Single().PerformClick();
                 Assert.Equal(2, grid.Rows.Count);
                 form.Close();
-                // the drop-down is no child of the window: Mono's finalizer fails on it at exit
-                TestEnv.Field<ToolStripDropDown>(cell, "dropPopup").Dispose();
             });
         }
 
