@@ -493,6 +493,18 @@ namespace Microsoft.Office.Interop.Excel
                 FixCustomProperties(xl, doc);
                 FixOutlineLevels(xl, doc);
             }
+            if (fromTemplate)
+                using (var zip = ZipFile.Open(file, ZipArchiveMode.Update))
+                {
+                    var types = zip.GetEntry("[Content_Types].xml");
+                    string text;
+                    using (var reader = new StreamReader(types.Open())) text = reader.ReadToEnd();
+                    using (var writer = new StreamWriter(types.Open(), System.Text.Encoding.UTF8))
+                    {
+                        writer.BaseStream.SetLength(0);
+                        writer.Write(text.Replace("spreadsheetml.template.main+xml", "spreadsheetml.sheet.main+xml"));
+                    }
+                }
         }
 
         /// <summary>ClosedXML keeps the outline level a row had in the file it was loaded from: a row
@@ -506,18 +518,6 @@ namespace Microsoft.Office.Interop.Excel
                 foreach (var row in part.Worksheet.Elements<DocumentFormat.OpenXml.Spreadsheet.SheetData>().SelectMany(d => d.Elements<DocumentFormat.OpenXml.Spreadsheet.Row>()))
                     if (row.OutlineLevel != null && ws.Row((int)row.RowIndex.Value).OutlineLevel == 0) row.OutlineLevel = null;
             }
-            if (fromTemplate)
-                using (var zip = ZipFile.Open(file, ZipArchiveMode.Update))
-                {
-                    var types = zip.GetEntry("[Content_Types].xml");
-                    string text;
-                    using (var reader = new StreamReader(types.Open())) text = reader.ReadToEnd();
-                    using (var writer = new StreamWriter(types.Open(), System.Text.Encoding.UTF8))
-                    {
-                        writer.BaseStream.SetLength(0);
-                        writer.Write(text.Replace("spreadsheetml.template.main+xml", "spreadsheetml.sheet.main+xml"));
-                    }
-                }
         }
 
         /// <summary>ClosedXML writes every numeric-looking text property as a number and every number
