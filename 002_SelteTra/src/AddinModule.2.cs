@@ -128,8 +128,8 @@ namespace SelteTra {
                 // Consts.DateFormats.
                 if (Array.IndexOf(Consts.DateFormats, target.NumberFormat) >= 0) {
                     ExcelHelper.GetActiveWindow(ExcelApp, (Window window, Microsoft.Office.Interop.Excel.Pane pane) => {
-                        int leftScreenPixel = pane.PointsToScreenPixelsX(Convert.ToSingle(target.Left));
-                        int topScreenPixel = pane.PointsToScreenPixelsY(Convert.ToSingle(target.Top));
+                        int leftScreenPixel = pane.PointsToScreenPixelsX(Convert.ToInt32(target.Left));
+                        int topScreenPixel = pane.PointsToScreenPixelsY(Convert.ToInt32(target.Top));
                         // The form's handle must exist before its Location is set and SetOwner is
                         // called with the active window.
                         if (!calendar.IsHandleCreated)
@@ -243,17 +243,23 @@ namespace SelteTra {
                     // pressed only when the value equals Toggle.On.
                     ribbonButtonOutline.Pressed = ExcelHelper.GetCustomProperty(workbook, "GroupMode") == Toggle.On;
                     ribbonButtonToggleColumn.Pressed = ExcelHelper.GetCustomProperty(workbook, "ToggleFreeze") == Toggle.On;
+                    List<ReportItem> list = null;
                     ExcelHelper.GetWorkSheet(workbook, "Choice Lists", sheet => {
-                        reporstList = GRCTools.GetReportsList(sheet);
+                        list = GRCTools.GetReportsList(sheet);
                     });
-                    // The status menu is disabled when the "Choice Lists" sheet yields no reports.
-                    ribbonMenuStatus.Enabled = null != reporstList && reporstList.Count > 0;
+                    // The reports and the status menu are those of the active workbook (activation
+                    // sets them for a workbook that becomes active later). The status menu is
+                    // disabled when the "Choice Lists" sheet yields no reports.
+                    if (workbook.Name == ExcelApp.ActiveWorkbook.Name) {
+                        reporstList = list;
+                        ribbonMenuStatus.Enabled = null != list && list.Count > 0;
+                    }
                     ribbonButtonFilter.Enabled = true;
                     ribbonButtonGlobalReport.Enabled = true;
                     ribbonButtonImport.Enabled = true;
 
-                    if (null != reporstList && reporstList.Count > 0)
-                        foreach (ReportItem item in reporstList) {
+                    if (null != list && list.Count > 0)
+                        foreach (ReportItem item in list) {
                             item.Enabled = GRCTools.IsReportLimited(item.ID, limitedVersion);
                             ExcelHelper.GetWorkSheet(workbook, item.ID, sheet => {
                                 // Each report sheet named by its item ID has calculation switched
@@ -318,14 +324,15 @@ namespace SelteTra {
 
         /// <summary>
         /// Any existing connection is removed first, so the handler is never connected twice; the
-        /// handlers of the other book types are removed too, as a workbook whose type the work mode
-        /// changed would otherwise keep its former type's handler as well. A null sheet leaves the
-        /// events disconnected.
+        /// handlers of the other book types of the same kind are removed too, as a workbook whose
+        /// type the work mode changed would otherwise keep its former type's handler as well. An
+        /// assessment's handler and a risk profile's stay apart. A null sheet leaves the events
+        /// disconnected.
         /// </summary>
         private void ConnectSheetEvents(Microsoft.Office.Interop.Excel._Worksheet sheet, Playbook_WorksheetEvents events) {
             if (null != events) {
                 foreach (var other in worksheetEvents.Values)
-                    if (other != events) other.RemoveConnection();
+                    if (other != events && other.GetType() == events.GetType()) other.RemoveConnection();
                 events.RemoveConnection();
                 if (null != sheet)
                     events.ConnectTo(sheet, true);

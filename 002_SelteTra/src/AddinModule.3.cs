@@ -711,7 +711,12 @@ namespace SelteTra
             }
 
             // A supported workbook that is already open at load time will not raise an open event,
-            // so it gets here what opening it gives.
+            // so each gets here what opening it gives; the active one last, as the one opened last.
+            foreach (Microsoft.Office.Interop.Excel._Workbook wb in ExcelApp.Workbooks)
+            {
+                if (wb.Name != ExcelApp.ActiveWorkbook.Name)
+                    OnWorkbookOpen(this, wb);
+            }
             ExcelHelper.GetActiveWorkbook(ExcelApp, wb =>
             {
                 OnWorkbookOpen(this, wb);

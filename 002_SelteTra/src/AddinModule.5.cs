@@ -64,6 +64,9 @@ namespace SelteTra
                 // the import throws.
                 ignoreCloseEvent = true;
                 GRCTools.ImportReports(ExcelApp);
+                // The import runs with events off: the reports (and the Status menu) are read
+                // again as activation reads them, since the import changed this workbook's list.
+                ExcelHelper.GetActiveWorkbook(ExcelApp, wb => OnWorkbookActivate(this, wb));
             }
             finally
             {

@@ -217,7 +217,7 @@ namespace SelteTra
                         pageSetup.CenterFooter = string.Empty;
                         pageSetup.RightFooter = "&10Page &P of &N";
 
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(pageSetup);
+                        Marshal.ReleaseComObject(pageSetup);
                     }
                     // The workbook is marked saved so that changing the page setup alone does not
                     // trigger a save prompt on close.

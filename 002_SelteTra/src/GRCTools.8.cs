@@ -289,7 +289,7 @@ namespace SelteTra
                 // Released only after all options are processed, since ValueStyle reads the range.
                 if (dataRange != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(dataRange);
+                    Marshal.ReleaseComObject(dataRange);
                     dataRange = null;
                 }
             });

@@ -334,7 +334,17 @@ namespace SelteTra
 			{
 				ExcelHelper.GetWorkSheet(destBook, "Choice Lists", sheet =>
 				{
-					SetReportsList(sheet, reportsList);
+					// this workbook's list: an imported report replaces the one of its id, a new one is appended
+					List<ReportItem> list = GetReportsList(sheet);
+					foreach (var reportItem in reportsList)
+					{
+						int index = list.FindIndex(r => r.ID == reportItem.ID);
+						if (index >= 0)
+							list[index] = reportItem;
+						else
+							list.Add(reportItem);
+					}
+					SetReportsList(sheet, list);
 				});
 			}
 		}

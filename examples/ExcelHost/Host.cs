@@ -17,10 +17,22 @@ namespace SelteTra.ExcelHost
         public readonly AddinModule Module;
         public bool Running { get; private set; } = true;
 
-        public Host(IEnumerable<string> workbooks)
+        public Host(IEnumerable<string> workbooks, int excelVersion = 16) : this()
+        {
+            Start(workbooks, excelVersion);
+        }
+
+        public Host()
         {
             Module = new AddinModule();
-            Module.ConnectToHost(App);
+        }
+
+        /// <summary>
+        /// Connects the add-in as the given Excel major version, then opens the workbooks.
+        /// </summary>
+        public void Start(IEnumerable<string> workbooks, int excelVersion)
+        {
+            Module.ConnectToHost(App, excelVersion);
             foreach (var file in workbooks) App.Workbooks.Open(file);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -8,12 +9,22 @@ namespace SelteTra.ExcelHost
     static class Program
     {
         /// <summary>
-        /// ExcelHost [workbook ...]: then one command a line on standard input. Commands run from
-        /// the window thread's timer, so they also reach a dialog that is open ("answer OK").
+        /// ExcelHost [--excel-version N] [workbook ...]: then one command a line on standard input.
+        /// Commands run from the window thread's timer, so they also reach a dialog that is open
+        /// ("answer OK"), also one that the add-in shows on start.
         /// </summary>
         [STAThread]
         static void Main(string[] args)
         {
+            var workbooks = args.ToList();
+            int excelVersion = 16;
+            int option = workbooks.IndexOf("--excel-version");
+            if (option >= 0)
+            {
+                excelVersion = int.Parse(workbooks[option + 1]);
+                workbooks.RemoveRange(option, 2);
+            }
+
             var lines = new BlockingCollection<string>();
             new Thread(() =>
             {
@@ -22,7 +33,7 @@ namespace SelteTra.ExcelHost
                 lines.Add("quit");
             }) { IsBackground = true }.Start();
 
-            var host = new Host(args);
+            var host = new Host();
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
             int depth = 0;
             timer.Tick += (s, e) =>
@@ -30,7 +41,8 @@ namespace SelteTra.ExcelHost
                 // While a command waits in a dialog, later ticks run one line at a time (the answer).
                 // A line runs posted, outside the tick: Mono fires no tick of a timer whose tick is
                 // still running, so a command waiting in a dialog would stop every later line.
-                if (host.Running && (depth == 0 || depth == 1) && lines.TryTake(out var line))
+                bool dialog = Application.OpenForms.Cast<Form>().Any(f => f.Visible && f.Modal);
+                if (host.Running && (depth == 0 || depth == 1 && dialog) && lines.TryTake(out var line))
                 {
                     depth++;
                     SynchronizationContext.Current.Post(_ =>
@@ -43,6 +55,10 @@ namespace SelteTra.ExcelHost
                 if (!host.Running) { timer.Stop(); Application.Exit(); }
             };
             timer.Start();
+            // The start is a command waiting in a dialog when the add-in shows one: the next line answers it.
+            depth++;
+            host.Start(workbooks, excelVersion);
+            depth--;
             Application.Run();
         }
     }

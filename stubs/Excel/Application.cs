@@ -364,8 +364,8 @@ namespace Microsoft.Office.Interop.Excel
     {
         internal Pane() { }
 
-        public int PointsToScreenPixelsX(double Points) => (int)Math.Round(Points * 96 / 72.0);
-        public int PointsToScreenPixelsY(double Points) => (int)Math.Round(Points * 96 / 72.0);
+        public int PointsToScreenPixelsX(int Points) => (int)Math.Round(Points * 96 / 72.0);
+        public int PointsToScreenPixelsY(int Points) => (int)Math.Round(Points * 96 / 72.0);
     }
 
     public class WorksheetFunction

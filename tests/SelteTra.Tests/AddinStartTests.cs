@@ -37,13 +37,16 @@ namespace SelteTra.Tests
         }
 
         [Fact]
-        public void AnAssessmentOpenBeforeTheStartIsPreparedAsOnOpen()
+        public void AssessmentsOpenBeforeTheStartArePreparedAsOnOpen()
         {
+            // the second, not active, was saved in a mode above Basic
+            var second = AddinTestEnv.AssessmentBook("RBA", edit: wb => wb.Worksheet("ProgramData").Cell("B1").Value = "Risk and Control Matrix Assessment");
             var file = AddinTestEnv.AssessmentBook();
             AddinTestEnv.RunUi(() =>
             {
                 typeof(ModeView).GetProperty("LimitedVersion").SetValue(ModeView.Instance, null);
                 var app = new Excel.Application();
+                app.Workbooks.Open(second);
                 app.Workbooks.Open(file);
                 var module = new AddinModule();
                 module.ConnectToHost(app);
@@ -51,6 +54,9 @@ namespace SelteTra.Tests
                 // the licence is refused, so the tier is Basic
                 Assert.Equal("Basic", ModeView.Instance.LimitedVersion);
                 Assert.True(module.GetWorksheetEvents("RCM").IsConnected);
+                // the second's mode is refused: it is in Basic's mode
+                app.Workbooks.Open(second);
+                Assert.Equal("Mode: ControlSCAN (Gap Analysis)", ((Excel._Worksheet)app.ActiveSheet).Range["O9"].Value);
                 module.DisconnectFromHost();
             });
         }

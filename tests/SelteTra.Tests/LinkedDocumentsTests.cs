@@ -139,6 +139,24 @@ namespace SelteTra.Tests
         }
 
         [Fact]
+        public void AfterLinkingAnOpenRiskProfileTheAssessmentSheetStillReacts()
+        {
+            var profile = RiskProfileTests.RiskProfileBook();
+            AddinTestEnv.WithHost(new[] { profile, LinkedBook() }, host =>
+            {
+                host.Run("select A10");
+                host.Run("click " + ShowLinks);
+                var docs = Pane();
+                Answer(host, profile, null, () => host.Run("click " + AddLink));
+                WaitFor(() => Listed(docs).Contains("Risk Profile.xlsx"));
+                // the open risk profile is prepared; the pane still follows the row
+                AddinTestEnv.Pump();
+                host.Run("select A11");
+                WaitFor(() => Listed(docs).Count == 0);
+            });
+        }
+
+        [Fact]
         public void DoubleClickExtractsTheDocumentAndShowsThatNoProgramOpensIt()
         {
             var file = Evidence("open-" + Guid.NewGuid().ToString("N") + ".txt", "policy");

@@ -218,7 +218,14 @@ namespace SelteTra.Tests
                 wb.AddWorksheet("status_n").Cell("B1").Value = "Status N";
                 wb.Worksheet("status_m").Cell("B1").Value = "Status M, new";
             });
-            AddinTestEnv.WithHost(new[] { ReportsBook() }, host =>
+            // this workbook's own report, which the other lacks
+            var book = ReportsBook(wb =>
+            {
+                var c = wb.Worksheet("Choice Lists");
+                c.Cell("AX6").Value = "status_q"; c.Cell("AY6").Value = "Status Q"; c.Cell("AZ6").Value = "Status of Q";
+                wb.AddWorksheet("status_q").Cell("B1").Value = "Status Q";
+            });
+            AddinTestEnv.WithHost(new[] { book }, host =>
             {
                 AddinTestEnv.Pump();
                 var messages = ChoosingFile(other, () => host.Run("click " + ImportButton));
@@ -226,8 +233,31 @@ namespace SelteTra.Tests
                 Assert.Equal("Status M, new", Sheet(host, "status_m").Range["B1"].Value);
                 Assert.Equal("Status M", Sheet(host, "status_m-old").Range["B1"].Value);
                 Assert.Equal("Status N", Sheet(host, "status_n").Range["B1"].Value);
-                Assert.Equal("status_n\tStatus N\tStatus of N\n", host.Run("show 'Choice Lists'!AX6:AZ6"));
+                Assert.Equal("status_q\tStatus Q\tStatus of Q\nstatus_n\tStatus N\tStatus of N\n", host.Run("show 'Choice Lists'!AX6:AZ7"));
+                var menu = host.Run("menu " + StatusMenu);
+                Assert.Contains("\"Status of Q\"", menu);
+                Assert.Contains("\"Status of N\"", menu);
                 Assert.Single(host.App.Workbooks.Cast<Excel._Workbook>());
+            });
+        }
+
+        [Fact]
+        public void StatusMenuListsTheReportsOfTheActiveBookAfterTwoOpens()
+        {
+            var first = ReportsBook();
+            var second = AddinTestEnv.AssessmentBook("RBA", edit: wb =>
+            {
+                var c = wb.Worksheet("Choice Lists");
+                c.Cell("AX2").Value = "status_n"; c.Cell("AY2").Value = "Status N"; c.Cell("AZ2").Value = "Status of N";
+            });
+            AddinTestEnv.WithHost(new[] { first, second }, host =>
+            {
+                // the first is active again before either is prepared
+                host.Run("open " + first);
+                AddinTestEnv.Pump();
+                var menu = host.Run("menu " + StatusMenu);
+                Assert.Contains("\"Status of M (Column M)\"", menu);
+                Assert.DoesNotContain("Status of N", menu);
             });
         }
 
