@@ -28,12 +28,14 @@ namespace SelteTra.ExcelHost
         }
 
         /// <summary>
-        /// Connects the add-in as the given Excel major version, then opens the workbooks.
+        /// Connects the add-in as the given Excel major version, then opens the workbooks; or opens
+        /// them first, as Excel does when it is started by opening them (openFirst).
         /// </summary>
-        public void Start(IEnumerable<string> workbooks, int excelVersion)
+        public void Start(IEnumerable<string> workbooks, int excelVersion, bool openFirst = false)
         {
+            if (openFirst) foreach (var file in workbooks) App.Workbooks.Open(file);
             Module.ConnectToHost(App, excelVersion);
-            foreach (var file in workbooks) App.Workbooks.Open(file);
+            if (!openFirst) foreach (var file in workbooks) App.Workbooks.Open(file);
         }
 
         static readonly Dictionary<string, Keys> keyNames = new Dictionary<string, Keys>(StringComparer.OrdinalIgnoreCase)

@@ -9,7 +9,7 @@ namespace SelteTra.ExcelHost
     static class Program
     {
         /// <summary>
-        /// ExcelHost [--excel-version N] [workbook ...]: then one command a line on standard input.
+        /// ExcelHost [--excel-version N] [--open-before-start] [workbook ...]: then one command a line on standard input.
         /// Commands run from the window thread's timer, so they also reach a dialog that is open
         /// ("answer OK"), also one that the add-in shows on start.
         /// </summary>
@@ -24,6 +24,7 @@ namespace SelteTra.ExcelHost
                 excelVersion = int.Parse(workbooks[option + 1]);
                 workbooks.RemoveRange(option, 2);
             }
+            bool openFirst = workbooks.Remove("--open-before-start");
 
             var lines = new BlockingCollection<string>();
             new Thread(() =>
@@ -57,7 +58,7 @@ namespace SelteTra.ExcelHost
             timer.Start();
             // The start is a command waiting in a dialog when the add-in shows one: the next line answers it.
             depth++;
-            host.Start(workbooks, excelVersion);
+            host.Start(workbooks, excelVersion, openFirst);
             depth--;
             Application.Run();
         }
