@@ -557,18 +557,19 @@ namespace SelteTra
 										List<int> mm = new List<int>(Enumerable.Range(Consts.StartRow, 4));
 										if (values != null
 											&& mask != null
-											&& mm.IndexOf(index + Consts.StartRow) >= 0)
+											&& mm.IndexOf(index + Consts.StartRow) >= 0
+											&& ColID.IsNull(m[1]))
 										{
 											for (int i = 1; i <= values.GetLength(0); i++)
 											{
 												// set visible if not specified
 												values[i, index + 1] = ColID.IsNull(values[i, index + 1]) ? Consts.FormatTrue : Consts.FormatFalse;
 											}
-											last.MakeVisible(levels, true, Consts.ColIndex, values);
+											last.MakeVisible(levels, true, index + 1, values);
 										}
 										else
 										{
-											object v1 = (last.GetValue(sheet, ExcelHelper.Col2Ref(index + 1)) as object[,])[1, 1];
+											object v1 = m[1];
 											values = (last.GetValue(sheet, CellRef.ColRange[index]) as object[,]);
 
 											mask = new bool?[values.GetLength(0), values.GetLength(1)];
@@ -851,17 +852,17 @@ namespace SelteTra
 		}
 
 		/// <summary>
-		/// Calls mark with the 0-based position of each row of values (first column) that equals
-		/// value, ignoring case.
+		/// Calls mark with the 0-based position of each row of values (first column) whose text
+		/// (empty for no value) matches value, a term of a mask rule (wildcards as in StrMatch).
 		/// </summary>
 		public static void PrepMask(object[,] values, object value, Action<int> mark)
 		{
 			if (values == null) return;
-			string text = ExcelHelper.ConvertValue<string>(value);
+			string term = ExcelHelper.ConvertValue<string>(value)?.Trim();
 			int first = values.GetLowerBound(0), column = values.GetLowerBound(1);
 			for (int i = first; i <= values.GetUpperBound(0); i++)
 			{
-				if (string.Compare(ExcelHelper.ConvertValue<string>(values[i, column]), text, true) == 0)
+				if (StrMatch(ExcelHelper.ConvertValue<string>(values[i, column]) ?? string.Empty, term))
 					mark(i - first);
 			}
 		}

@@ -47,6 +47,11 @@ namespace SelteTra
 		bool? hidden;
 
 		/// <summary>
+		/// Whether a level-3 row's answer matches the mask rule being read; null while no rule is read.
+		/// </summary>
+		bool? picked;
+
+		/// <summary>
 		/// The sheet the tree's rows are on, kept by the root.
 		/// </summary>
 		Excel._Worksheet worksheet;
@@ -170,78 +175,69 @@ namespace SelteTra
 		}
 
 		/// <summary>
-		/// Decides the rows of levels (deep: all of them, otherwise its direct children) up to this
-		/// node's row from the cells of the column: true or FormatTrue shows a row, false or
-		/// FormatFalse hides it, anything else leaves it undecided. True when a row was decided.
+		/// Starts a mask rule from the column that the caller filled: the rule read before is decided
+		/// (RuleDecided), then each level-3 row of levels (deep: all, otherwise its direct children)
+		/// up to this node's row matches where the column holds true or FormatTrue. True when every
+		/// one matches.
 		/// </summary>
 		public bool MakeVisible(LevelTree<T> levels, bool deep, int column, object[,] values)
 		{
-			bool decided = false;
-			foreach (var node in rowsOf(levels, deep))
-			{
-				if (!tryCell(values, node.index, column, out object cell))
-					continue;
-				if (cell is bool || string.Compare(cell as string, Consts.FormatTrue, true) == 0 || string.Compare(cell as string, Consts.FormatFalse, true) == 0)
-				{
-					node.hidden = cell is bool ? !(bool)cell : string.Compare((string)cell, Consts.FormatFalse, true) == 0;
-					decided = true;
-				}
-			}
-			return decided;
+			return StartRule(levels, deep, node => tryCell(values, node.index, column, out object cell)
+				&& (cell is bool ? (bool)cell : string.Compare(cell as string, Consts.FormatTrue, true) == 0));
 		}
 
 		/// <summary>
-		/// As MakeVisible with cell values, from a mask: true shows a row, false hides it, null
-		/// leaves it undecided.
+		/// As MakeVisible with cell values, from a mask: a row matches where it holds true. True when
+		/// every row matches, so the rule's other terms can change nothing.
 		/// </summary>
 		public bool MakeVisible(LevelTree<T> levels, bool deep, int column, bool?[,] mask)
 		{
-			bool decided = false;
-			foreach (var node in rowsOf(levels, deep))
-			{
-				if (tryCell(mask, node.index, column, out bool? mark) && mark.HasValue)
-				{
-					node.hidden = !mark.Value;
-					decided = true;
-				}
-			}
-			return decided;
+			return StartRule(levels, deep, node => tryCell(mask, node.index, column, out bool? mark) && mark == true);
 		}
 
 		/// <summary>
-		/// Shows the rows of levels (deep: all, otherwise its direct children) up to this node's row
-		/// that the rule q picks by their cell text in the column. choose decides each row, given its
-		/// parent row (null for a top row) with the parent's values read; without choose a row is
-		/// picked when its text equals one of the terms n. True when a row was picked.
+		/// The other terms n of the rule q being read: each level-3 row of levels (deep: all,
+		/// otherwise its direct children) up to this node's row that matches no term yet matches
+		/// when choose, given the row's parent (null for a top row) with the parent's values read,
+		/// its text v in the column and the rule with one term (u = { q, term }), picks it for one
+		/// of the terms; without choose its text must equal a term. A choose that picks with
+		/// neither a row nor a text tells no rows apart, so it picks none. True when a row was picked.
 		/// </summary>
 		public bool MakeVisible(LevelTree<T> levels, bool deep, string q, ref string[] n, ChooseMarkToLoweLevel choose, int column, object[,] values)
 		{
+			LevelTree<int>.LevelItem none = null;
+			if (choose != null && choose(ref none, deep, null, new[] { q }, q, ref n))
+				return false;
+
 			bool picked = false;
-			foreach (var node in rowsOf(levels, deep))
+			foreach (var node in rowsOf(levels, deep).Where(item => item.picked == false))
 			{
 				if (!tryCell(values, node.index, column, out object cell))
 					continue;
 				string v = cell?.ToString();
-				string[] u = new[] { q }.Concat(n ?? new string[0]).ToArray();
-				bool show;
-				if (choose != null)
+				foreach (string term in n ?? new string[0])
 				{
-					LevelTree<int>.LevelItem parent = null;
-					if (node.Parent != null && node.Parent.Parent != null)
+					bool show;
+					if (choose != null)
 					{
-						if (node.Parent.values == null)
-							node.Parent.values = node.Parent.rowValues();
-						parent = new LevelTree<int>.LevelItem(node.Parent.index, node.Parent.values);
+						LevelTree<int>.LevelItem parent = null;
+						if (node.Parent != null && node.Parent.Parent != null)
+						{
+							if (node.Parent.values == null)
+								node.Parent.values = node.Parent.rowValues();
+							parent = new LevelTree<int>.LevelItem(node.Parent.index, node.Parent.values);
+						}
+						show = choose(ref parent, deep, v, new[] { q, term?.Trim() }, q, ref n);
 					}
-					show = choose(ref parent, deep, v, u, q, ref n);
-				}
-				else
-					show = v != null && n != null && n.Any(term => term != null && string.Compare(v, term.Trim(), true) == 0);
+					else
+						show = v != null && term != null && string.Compare(v, term.Trim(), true) == 0;
 
-				if (show)
-				{
-					node.hidden = false;
-					picked = true;
+					if (show)
+					{
+						node.picked = true;
+						picked = true;
+						break;
+					}
 				}
 			}
 			return picked;
@@ -302,21 +298,30 @@ namespace SelteTra
 		}
 
 		/// <summary>
-		/// A shown row needs its headers: unless this node is hidden, its parent (deep: all its
-		/// ancestors) is shown too. True when the tree holds any decided row to apply.
+		/// Ends the mask rules: the rule read last is decided (RuleDecided); the rows below a
+		/// decided level-3 row follow it, and a shown one needs its headers: its parent (deep: all
+		/// its ancestors) is shown too. False when no rule decided a row: then nothing is to be
+		/// applied.
 		/// </summary>
 		public bool MakeHeaderVisible(bool deep)
 		{
-			if (hidden != true)
+			RuleDecided();
+			bool decided = false;
+			Root.Foreach(row =>
 			{
-				for (var node = Parent; node != null && node.Parent != null; node = node.Parent)
+				if (row.Level != Consts.EvenLow - 1 || !row.hidden.HasValue)
+					return;
+				decided = true;
+				bool hide = row.hidden.Value;
+				row.Foreach(item => item.hidden = hide);
+				for (var node = row.Parent; !hide && node != null && node.Parent != null; node = node.Parent)
 				{
 					node.hidden = false;
 					if (!deep)
 						break;
 				}
-			}
-			return !Root.EnumNodes(node => !node.hidden.HasValue);
+			});
+			return decided;
 		}
 
 		/// <summary>
@@ -372,6 +377,37 @@ namespace SelteTra
 					node = node.Parent;
 				return node;
 			}
+		}
+
+		/// <summary>
+		/// Starts a mask rule: the rule read before is decided, then each level-3 row of levels up
+		/// to this node's row matches as matches says. True when every one matches.
+		/// </summary>
+		bool StartRule(LevelTree<T> levels, bool deep, Func<LevelTree<T>, bool> matches)
+		{
+			RuleDecided();
+			bool all = true;
+			foreach (var node in rowsOf(levels, deep).Where(item => item.Level == Consts.EvenLow - 1))
+			{
+				node.picked = matches(node);
+				all &= node.picked.Value;
+			}
+			return all;
+		}
+
+		/// <summary>
+		/// Decides the mask rule being read: a level-3 row that doesn't match it is hidden, one that
+		/// matches is shown unless an earlier rule hid it.
+		/// </summary>
+		void RuleDecided()
+		{
+			Root.EnumNodes(node =>
+			{
+				if (node.picked.HasValue)
+					node.hidden = node.hidden == true || !node.picked.Value;
+				node.picked = null;
+				return true;
+			});
 		}
 
 		/// <summary>

@@ -15,7 +15,8 @@ namespace SelteTra
     }
 
     /// <summary>
-    /// What the row filter takes for an unanswered cell.
+    /// What the row filter takes for an unanswered cell, or for a rule without a term (which
+    /// then matches the unanswered rows).
     /// </summary>
     static class ColID
     {

@@ -187,21 +187,26 @@ namespace SelteTra.Tests
 
         static void Press(System.Windows.Forms.Form form, string text) => form.Controls.OfType<System.Windows.Forms.Button>().Single(b => b.Text == text).PerformClick();
 
+        /// <summary>
+        /// Two sub-processes with their controls (rows 12 and 15), in scope Yes and No, the in-scope
+        /// header in M8 and its choices in ProgramData.
+        /// </summary>
+        static string InScopeBook() => AddinTestEnv.AssessmentBook(edit: wb =>
+        {
+            var sheet = wb.Worksheet("Assessment");
+            int[] levels = { 3, 4, 5, 3, 4, 5 };
+            for (int i = 0; i < levels.Length; i++) sheet.Cell(12 + i, 1).Value = levels[i];
+            sheet.Cell("M12").Value = "Yes"; sheet.Cell("M15").Value = "No";
+            sheet.Cell("M8").Value = "In scope";
+            var data = wb.Worksheet("ProgramData");
+            data.Cell("D21").Value = "Yes"; data.Cell("D22").Value = "No";
+            wb.CustomProperties.Add("IntegrityFlag", 1);
+        });
+
         [Fact]
         public void FilterHidesTheOtherGroupsMarksTheColumnAndUnhideAllRestoresIt()
         {
-            var book = AddinTestEnv.AssessmentBook(edit: wb =>
-            {
-                var sheet = wb.Worksheet("Assessment");
-                int[] levels = { 3, 4, 5, 3, 4, 5 };
-                for (int i = 0; i < levels.Length; i++) sheet.Cell(12 + i, 1).Value = levels[i];
-                sheet.Cell("M12").Value = "Yes"; sheet.Cell("M15").Value = "No";
-                sheet.Cell("M8").Value = "In scope";
-                var data = wb.Worksheet("ProgramData");
-                data.Cell("D21").Value = "Yes"; data.Cell("D22").Value = "No";
-                wb.CustomProperties.Add("IntegrityFlag", 1);
-            });
-            AddinTestEnv.WithHost(new[] { book }, host =>
+            AddinTestEnv.WithHost(new[] { InScopeBook() }, host =>
             {
                 WithDialog<SelectFilter>(() => host.Run("click adxRibbonButton_7ddc72d23e714b5aac76782ecc5aafe3"), form =>
                 {
@@ -303,12 +308,20 @@ namespace SelteTra.Tests
         }
     
 
-        static string TwoProcesses() => AddinTestEnv.AssessmentBook(edit: wb =>
+        /// <summary>
+        /// Sub-processes (level 3) answered in M (in scope) and N, each with a control, under two risks;
+        /// the first risk and a sub-process are hidden.
+        /// </summary>
+        static string SubProcesses() => AddinTestEnv.AssessmentBook(edit: wb =>
         {
             var sheet = wb.Worksheet("Assessment");
-            int[] levels = { 3, 4, 5, 3, 4, 5 };
+            int[] levels = { 3, 5, 3, 5, 3, 5, 2, 3, 5 };
             for (int i = 0; i < levels.Length; i++) sheet.Cell(12 + i, 1).Value = levels[i];
-            sheet.Cell("M12").Value = "Yes"; sheet.Cell("M15").Value = "No";
+            sheet.Cell("M12").Value = "Yes"; sheet.Cell("N12").Value = "No";
+            sheet.Cell("M14").Value = "No"; sheet.Cell("N14").Value = "Yes";
+            sheet.Cell("M16").Value = "Yes"; sheet.Cell("N16").Value = "yes";
+            sheet.Cell("M19").Value = "yes"; sheet.Cell("N19").Value = "Maybe";
+            sheet.Row(11).Hide(); sheet.Row(16).Hide();
             wb.CustomProperties.Add("IntegrityFlag", 1);
         });
 
@@ -321,21 +334,38 @@ namespace SelteTra.Tests
             finally { System.IO.File.Delete(file); }
         }
 
+        static int[] HiddenRows(ExcelHost.Host host) => Enumerable.Range(10, 11).Where(row => (bool)Assessment(host).Rows[row].Hidden).ToArray();
+
         [Fact]
-        public void RowFilterReadsTheUsersMaskOnOpen()
+        public void RowFilterHidesTheSubProcessesThatMissARuleWithTheirControls()
         {
-            const string mask = "In scope=Yes\n Note\nKey control=Yes|No\nMaturity=*\nResponse=3_*\nTesting=Yes\n";
-            WithMask(mask, () => AddinTestEnv.WithHost(new[] { TwoProcesses() }, host =>
+            // the lines between the rules are not in scope, so the second rule reads N
+            const string mask = "In scope=Yes\n Note\n-\nKey control=yes|N*\n";
+            WithMask(mask, () => AddinTestEnv.WithHost(new[] { SubProcesses() }, host =>
             {
                 AddinTestEnv.Pump(1000);
-                Assert.Equal(mask, GRCTools.LoadImage("MaskLevel3.txt"));
-                var sheet = Assessment(host);
-                sheet.Rows[15].Hidden = true;
-                GRCTools.MakeRowsFilter(sheet);
-                // Each rule in scope reads its own answer column; the first one shows the item rows.
-                for (int row = 12; row <= 17; row++)
-                    Assert.False((bool)sheet.Rows[row].Hidden);
+                Assert.Equal(new[] { 14, 15, 19, 20 }, HiddenRows(host));
+                host.Run("type M12 No");
+                AddinTestEnv.Pump();
+                Assert.Equal(new[] { 12, 13, 14, 15, 19, 20 }, HiddenRows(host));
             }));
+        }
+
+        [Fact]
+        public void WithoutAMaskAnInScopeEditLeavesTheFilteredRowsHidden()
+        {
+            AddinTestEnv.WithHost(new[] { InScopeBook() }, host =>
+            {
+                WithDialog<SelectFilter>(() => host.Run("click adxRibbonButton_7ddc72d23e714b5aac76782ecc5aafe3"), form =>
+                {
+                    var tree = Tree(form);
+                    tree.SelectedNode = Node(Node(tree.Nodes, "In-scope").Nodes, "Yes");
+                    Press(form, "OK");
+                });
+                host.Run("type M12 Yes");
+                AddinTestEnv.Pump();
+                Assert.Equal(new[] { 15, 16, 17 }, HiddenRows(host));
+            });
         }
 
         [Fact]
@@ -347,11 +377,15 @@ namespace SelteTra.Tests
             var marked = new System.Collections.Generic.List<int>();
             GRCTools.PrepMask(new object[] { "Yes", "No", "yes" }, new[] { " yes " }, marked.Add);
             Assert.Equal(new[] { 0, 2 }, marked);
-            var column = (object[,])Array.CreateInstance(typeof(object), new[] { 3, 1 }, new[] { 1, 1 });
-            column[1, 1] = "Yes"; column[2, 1] = "no"; column[3, 1] = "No";
+            var column = (object[,])Array.CreateInstance(typeof(object), new[] { 4, 1 }, new[] { 1, 1 });
+            column[1, 1] = "Yes"; column[2, 1] = "no"; column[3, 1] = "Now";
             marked.Clear();
-            GRCTools.PrepMask(column, "NO", marked.Add);
-            Assert.Equal(new[] { 1, 2 }, marked);
+            GRCTools.PrepMask(column, " N? ", marked.Add);
+            Assert.Equal(new[] { 1 }, marked);
+            // a rule without a term matches the unanswered rows
+            marked.Clear();
+            GRCTools.PrepMask(column, "", marked.Add);
+            Assert.Equal(new[] { 3 }, marked);
         }
 
         [Fact]
