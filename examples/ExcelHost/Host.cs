@@ -17,9 +17,9 @@ namespace SelteTra.ExcelHost
         public readonly AddinModule Module;
         public bool Running { get; private set; } = true;
 
-        public Host(IEnumerable<string> workbooks, int excelVersion = 16) : this()
+        public Host(IEnumerable<string> workbooks) : this()
         {
-            Start(workbooks, excelVersion);
+            Start(workbooks, 16);
         }
 
         public Host()
