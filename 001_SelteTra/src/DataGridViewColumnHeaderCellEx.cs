@@ -21,6 +21,11 @@ namespace SelteTra
 
         #endregion
 
+        /// <summary>
+        /// The grid whose column widths the cell follows.
+        /// </summary>
+        private DataGridView widthSource;
+
         public DataGridViewColumnHeaderCellEx()
         {
             // Uses the system DPI until the grid's window exists and its own DPI can be read.
@@ -117,6 +122,8 @@ namespace SelteTra
         protected override void OnDataGridViewChanged()
         {
             base.OnDataGridViewChanged();
+            if (widthSource != null) widthSource.ColumnWidthChanged -= on_DataGridViewColumnWidthChanged;
+            widthSource = DataGridView;
             if (DataGridView != null)
             {
                 // If the window does not exist yet, the DPI is read once it is created. That
@@ -130,7 +137,7 @@ namespace SelteTra
                     DataGridView.HandleCreated += on_DataGridViewHandleCreated; // DPI
                 }
                 setClientRect();
-                // Every assignment to a grid adds another subscription.
+                // The previous grid's subscription was dropped above, so only this grid is followed.
                 DataGridView.ColumnWidthChanged += on_DataGridViewColumnWidthChanged;
             }
         }

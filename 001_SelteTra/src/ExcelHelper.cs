@@ -302,9 +302,15 @@ namespace SelteTra
 			Excel.Range range = xlApp.Range[address];
 			if (range != null)
 			{
-				// WorksheetFunction.Match throws when the value is not found, instead of returning
+				// WorksheetFunction.Match throws when the value is not found; the result then stays
 				// -1.
-				result = (int)xlApp.WorksheetFunction.Match(value, range, 0);
+				try
+				{
+					result = (int)xlApp.WorksheetFunction.Match(value, range, 0);
+				}
+				catch (Exception)
+				{
+				}
 				Marshal.ReleaseComObject(range);
 			}
 			return result;
@@ -319,11 +325,17 @@ namespace SelteTra
 					Excel.Range item = sheet.Range[address];
 					if (item != null)
 					{
-						if (action != null)
+						try
 						{
-							action(item);
+							if (action != null)
+							{
+								action(item);
+							}
 						}
-						Marshal.ReleaseComObject(item);
+						finally
+						{
+							Marshal.ReleaseComObject(item);
+						}
 					}
 				}
 				catch(Exception)
@@ -594,6 +606,7 @@ namespace SelteTra
 				// Only arguments 1, 2, 3 and 5 are given. Argument 2 is false, so external links
 				// are not updated, and argument 5 is the open password.
 				Excel.Workbook wb = workbooks.Open(fileName, false, openReadonly, Type.Missing, psw);
+				Marshal.ReleaseComObject(workbooks);
 				if (wb != null)
 				{
 					if (!visible)
@@ -605,10 +618,15 @@ namespace SelteTra
 							Marshal.ReleaseComObject(window);
 						}
 					}
-					action(wb);
-					Marshal.ReleaseComObject(wb);
+					try
+					{
+						action(wb);
+					}
+					finally
+					{
+						Marshal.ReleaseComObject(wb);
+					}
 				}
-				Marshal.ReleaseComObject(workbooks);
 			}
 		}
 
@@ -618,6 +636,7 @@ namespace SelteTra
 			if (workbooks != null)
 			{
 				Excel.Workbook wb = workbooks.Open(fileName);
+				Marshal.ReleaseComObject(workbooks);
 				if (wb != null)
 				{
 					if (!visible)
@@ -629,10 +648,15 @@ namespace SelteTra
 							Marshal.ReleaseComObject(window);
 						}
 					}
-					action(wb);
-					Marshal.ReleaseComObject(wb);
+					try
+					{
+						action(wb);
+					}
+					finally
+					{
+						Marshal.ReleaseComObject(wb);
+					}
 				}
-				Marshal.ReleaseComObject(workbooks);
 			}
 		}
 
@@ -969,9 +993,8 @@ namespace SelteTra
 					{
 						getProperty(prop);
 					}
-					// Reading a value that is not a string throws when it is assigned to the
-					// string result, and this happens after getProperty has already run.
-					result = prop.Value;
+					// A value that is not a string (number, date, yes or no) is given as its text.
+					result = Convert.ToString(prop.Value);
 					Marshal.ReleaseComObject(prop);
 				}
 				Marshal.ReleaseComObject(props);
@@ -1037,7 +1060,7 @@ namespace SelteTra
 							{
 								getProperty(prop);
 							}
-							result = prop.Value;
+							result = Convert.ToString(prop.Value);
 						}
 						Marshal.ReleaseComObject(prop);
 					}
@@ -1161,6 +1184,12 @@ namespace SelteTra
 					item = null;
 				}
 
+				if (item != null && item.Name == sheet.Name)
+				{
+					// The sheet itself holds the name, which is no clash.
+					Marshal.ReleaseComObject(item);
+					item = null;
+				}
 				if (item == null)
 				{
 					break;
@@ -1172,8 +1201,7 @@ namespace SelteTra
 				Marshal.ReleaseComObject(item);
 			}
 			
-			// If the sheet already has the requested name, it clashes with itself and gets a
-			// numbered name.
+			// A sheet that already has the requested name keeps it.
 			sheet.Name = result;
 			return result;
 		}
@@ -2135,7 +2163,7 @@ namespace SelteTra
                 {
 					for(int j = 1; j <= range_values.GetLength(1); j++)
                     {
-						string value = (string)range_values[n, j];
+						string value = range_values[n, j] as string;
 						if (Array.IndexOf(whatFind, value) >= 0)
 						{
 							range_values[n, j] = newValue;
@@ -2166,7 +2194,8 @@ namespace SelteTra
 				return parsed;
 			}
 
-            // Quotes and spaces are trimmed only at the ends of the whole string.
+            // Quotes and spaces are trimmed at the ends of the whole string; the quote that closes a
+            // quoted sheet name before the "!" is trimmed off the sheet name.
             Match match = rxParseAddress.Match(address.Trim('\'', ' '));
             if (match != null && match.Success)
 			{
@@ -2174,7 +2203,7 @@ namespace SelteTra
                 if (members != null && members.Count > 1)
                 {
 					string fileName = (members.Count > 1) ? members[1].Value : null;
-					string sheetName = (members.Count > 2) ? members[2].Value : null;
+					string sheetName = (members.Count > 2) ? members[2].Value.TrimEnd('\'') : null;
 					string cellAddr = (members.Count > 3) ? members[3].Value : null;
 					if (cellAddr != null)
 					{
@@ -2230,7 +2259,8 @@ namespace SelteTra
 				for (int n = 1; n <= shapes.Count; n++)
 				{
 					dynamic shape = shapes.Item(n);
-					Excel.Chart chart = shape.Chart as Excel.Chart;
+					// Chart is read only from a shape that has one, since a picture or text box throws.
+					Excel.Chart chart = Convert.ToInt32(shape.HasChart) != 0 ? shape.Chart as Excel.Chart : null;
 					if (chart != null)
 					{
 						action(chart);

@@ -204,7 +204,7 @@ namespace SelteTra
                 if (r == null)
                 {
                     // else get the list all possible ProgIDs that may be associated with the file extension
-                    k = k?.OpenSubKey("OpenWithProgids");
+                    using (var extKey = k) k = k?.OpenSubKey("OpenWithProgids");
                     if (k != null)
                         r = k.GetValueNames().FirstOrDefault(v => v.Contains(extension)); // and choose one that contains the extension
                 }
@@ -213,6 +213,7 @@ namespace SelteTra
                 if (r == null)
                 {
                     // get the user choice from ui
+                    k?.Close();
                     k = Registry.CurrentUser.OpenSubKey($@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\FileExts\{extension}\UserChoice");
                     if (k != null)
                         r = k.GetValue("ProgId");
@@ -222,11 +223,12 @@ namespace SelteTra
                 if (r != null)
                 {
                     // r is now holding the ProgID, so we take the associated icon from another subkey, which may contain the icon reference in one of two forms: an actual embedded icon or a resource reference
+                    k?.Close();
                     k = Registry.ClassesRoot.OpenSubKey(r.ToString());
                     if (k != null)
                     {
                         var ti = k.GetValue(null) as string;
-                        k = k.OpenSubKey("DefaultIcon");
+                        using (var progIdKey = k) k = k.OpenSubKey("DefaultIcon");
                         if (k != null)
                         {
                             var v = k.GetValue(null) as string;
@@ -244,6 +246,8 @@ namespace SelteTra
                                         var icon = GetIconFromResource(path, index);
                                         if (icon != null)
                                         {
+                                            // An entry cached without an icon is replaced, not duplicated.
+                                            Icons.Remove(itm);
                                             itm = new IconItem(extension, icon, ti);
                                             Icons.Add(itm);
                                         }
@@ -253,6 +257,7 @@ namespace SelteTra
                         }
                     }
                 }
+                k?.Close();
             }
             callBack?.Invoke(itm?.FileType, itm);
         }

@@ -47,7 +47,7 @@ namespace SelteTra {
                 v = Convert.ToDouble(a[Row, Column]) + Convert.ToDouble(b[Row, Column]);
                 // A sum that rounds to zero is written as an empty cell rather than 0; a
                 // non-numeric cell throws and leaves the master cell unchanged.
-                a[Row, Column] = Convert.ToInt32(v) == 0 ? (double?)null : v;
+                a[Row, Column] = Math.Round(v) == 0 ? (double?)null : v;
             }
             catch (Exception) { }
         }

@@ -155,8 +155,9 @@ namespace SelteTra
 
         /// <summary>
         /// Returns fileName as is when it does not exist. Otherwise it appends " (n)", where n
-        /// counts the files in that folder whose names start with the base name. Example: with
-        /// Report.xlsx and Report (1).xlsx present, it gives "Report (2).xlsx".
+        /// counts the files in that folder whose names start with the base name, counted on
+        /// while that name is taken. Example: with Report.xlsx and Report (1).xlsx present, it
+        /// gives "Report (2).xlsx"; with Report.xlsx and Report (2).xlsx, "Report (3).xlsx".
         /// </summary>
         public static string GetFileName(string fileName)
         {
@@ -166,6 +167,7 @@ namespace SelteTra
             var ext = Path.GetExtension(fileName);
             DirectoryInfo d = new DirectoryInfo(path);
             var count = d.GetFiles().Count(f => f.Name.StartsWith(name));
+            while (File.Exists(Path.Combine(path, $"{name} ({count}){ext}"))) count++;
             return Path.Combine(path, $"{name} ({count}){ext}");
         }
         /// <summary>

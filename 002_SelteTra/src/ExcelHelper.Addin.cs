@@ -295,8 +295,7 @@ namespace SelteTra
 			int result = 0;
 			GetWorkbook(sheet, (Excel._Workbook wb) =>
 			{
-				// Read here rather than through GetCustomProperty, which takes the value as a string
-				// and throws for a number.
+				// Read here rather than through GetCustomProperty, which gives the value as text.
 				dynamic props = wb.CustomDocumentProperties;
 				if (props != null)
 				{
