@@ -81,6 +81,52 @@ namespace SelteTra.Tests
         }
 
         [Fact]
+        public void GenerateSumsCountsBeyondTheIntegerRange()
+        {
+            var dir = LocalReports();
+            foreach (var name in new[] { "PB1_T1_Acme_France,Paris,HR", "PB2_T1_Beta_UK,London,IT" })
+                using (var wb = new XLWorkbook(Path.Combine(dir, name + ".xlsx")))
+                {
+                    wb.Worksheet("Heatmap").Cell(5, 4).Value = 2000000000;
+                    wb.Save();
+                }
+            TestEnv.RunUi(() =>
+            {
+                var form = MainForm.Show(dir, IntPtr.Zero, "T1");
+                Tag(form, "PB1", "PB2");
+                form.GenerateReport();
+                form.Close();
+            });
+            var saved = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(dir), "Global Report"), "GlobalReportT1-*.xlsx").Single();
+            using (var wb = new XLWorkbook(saved))
+                Assert.Equal(4000000000d, wb.Worksheet("Heatmap").Cell(5, 4).GetDouble());
+        }
+
+        [Fact]
+        public void GenerateSavesBesideAnEarlierNumberedReportOfTheSameMinute()
+        {
+            var dir = LocalReports();
+            var globalDir = Path.Combine(Path.GetDirectoryName(dir), "Global Report");
+            Directory.CreateDirectory(globalDir);
+            // this minute's report and its second copy (the first copy was deleted); the next minute's too
+            var earlier = new[] { DateTime.Now, DateTime.Now.AddMinutes(1) }
+                .Select(t => "GlobalReportT1-" + t.ToString("yyyy-MM-ddTHH-mm"))
+                .SelectMany(name => new[] { name + ".xlsx", name + " (2).xlsx" }).ToArray();
+            foreach (var name in earlier) File.WriteAllText(Path.Combine(globalDir, name), "earlier");
+            string message = null;
+            TestEnv.RunUi(() =>
+            {
+                var form = MainForm.Show(dir, IntPtr.Zero, "T1");
+                Tag(form, "PB1", "PB2");
+                message = form.GenerateReport();
+                form.Close();
+            });
+            Assert.All(earlier, name => Assert.Equal("earlier", File.ReadAllText(Path.Combine(globalDir, name))));
+            var saved = Directory.GetFiles(globalDir).Except(earlier.Select(name => Path.Combine(globalDir, name))).Single();
+            Assert.Equal(string.Format(Strings.GlobalReportSaved, saved), message);
+        }
+
+        [Fact]
         public void GenerateRefusesNoTagsMixedTypesAndAMissingTemplate()
         {
             var dir = LocalReports();
