@@ -35,8 +35,7 @@ namespace SelteTra
             if (!string.IsNullOrEmpty(setting?.Value))
                 baseAddress = setting.Value;
             ServicePointManager.SecurityProtocol
-                    = SecurityProtocolType.Ssl3
-                    | SecurityProtocolType.Tls
+                    = SecurityProtocolType.Tls
                     | SecurityProtocolType.Tls11
                     | SecurityProtocolType.Tls12;
         }
@@ -212,6 +211,10 @@ namespace SelteTra
             {
                 sr.Dispose();
             }
+
+            // An empty or unreadable version file is reported like a failed download.
+            if (!ret && !cancel)
+                doError(new InvalidDataException("No version found in AddinVersion.txt."));
 
             return ret;
         }

@@ -160,6 +160,8 @@ namespace SelteTra.Tests
                     Press(host, CheckVersionButton, ("A new version 99.1.0.0 of Assessment Runtime Engine is available", "OK"));
                     site.Write("AddinVersion.txt", typeof(GRCTools).Assembly.GetName().Version.ToString());
                     Press(host, CheckVersionButton, ("You are using the latest version of Assessment Runtime Engine.", "OK"));
+                    // the check leaves the obsolete SSL 3.0 off for the process's connections
+                    Assert.False(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Ssl3));
                 });
             }
         }
