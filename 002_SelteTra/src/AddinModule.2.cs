@@ -203,7 +203,7 @@ namespace SelteTra {
         }
 
         internal void ShowMessage(string title, string message) {
-            progress.ShowMessage("Documentary Evidence", "The document has already been added to this line.");
+            progress.ShowMessage(title, message);
         }
 
         /// <summary>

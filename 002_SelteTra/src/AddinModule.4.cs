@@ -572,7 +572,7 @@ namespace SelteTra
         {
             if (e.PropertyType == ADXRibbonControlPropertyType.Enabled)
             {
-                var sheet = (e.Context as Microsoft.Office.Interop.Excel.Window).ActiveSheet as Microsoft.Office.Interop.Excel._Worksheet;
+                var sheet = (e.Context as Microsoft.Office.Interop.Excel.Window)?.ActiveSheet as Microsoft.Office.Interop.Excel._Worksheet;
 
                 if (sheet != null)
                 {

@@ -79,7 +79,7 @@ namespace SelteTra
             Window window = control.Context as Window;
             // The export works with the workbook that owns the ribbon's window; when there is
             // none, nothing is copied and there is no COM reference to release.
-            Workbook wb = window.Parent as Workbook;
+            Workbook wb = window?.Parent as Workbook;
 
             if (wb != null)
             {

@@ -135,11 +135,13 @@ namespace SelteTra
                                             {
                                                 statusCell.Value = status;
                                             }
-                                            else
+                                            else if (mode != "N/A" || !rxAppStatus.IsMatch(cellStatus))
                                             {
                                                 // Old "#F" tags are removed and the saved mode is
                                                 // put first. For mode "No", "#5" becomes "#F3#5", so
-                                                // repeated N/A never stacks tags.
+                                                // repeated N/A never stacks tags. A row that reads
+                                                // N/A and holds a saved mode was set N/A by an
+                                                // earlier N/A, so that saved mode is kept.
                                                 statusCell.Value = status + rxAppStatus.Replace(cellStatus, string.Empty);
                                             }
                                         }

@@ -143,6 +143,9 @@ namespace SelteTra.Tests
                 Assert.Equal(new[] { "#F2#8", "#F3", "#F4" }, new[] { Cell(host, "B6"), Cell(host, "B7"), Cell(host, "B8") });
                 Assert.Equal(new[] { "N/A", "N/A", "N/A", "N/A" }, new[] { "F6", "F7", "F8", "F10" }.Select(a => Cell(host, a)));
                 Assert.Null(Sheet(host).Range["B10"].Value);
+                // A second N/A keeps the saved answers.
+                host.Run("type E5 N/A");
+                Assert.Equal(new[] { "#F2#8", "#F3", "#F4" }, new[] { Cell(host, "B6"), Cell(host, "B7"), Cell(host, "B8") });
 
                 // Any other answer, on the category or one of its rows, gives the answers back.
                 host.Run("type E7 Yes");
@@ -238,6 +241,8 @@ namespace SelteTra.Tests
                 host.Run("sheet Notes");
                 Assert.All(new[] { AddCategory, AddItem, Delete }, id => Assert.False(Enabled(id)));
             });
+            // Without a workbook window the ribbon still refreshes.
+            AddinTestEnv.WithHost(new string[0], host => Assert.Contains(AddCategory, host.Run("ribbon")));
         }
 
         [Fact]
