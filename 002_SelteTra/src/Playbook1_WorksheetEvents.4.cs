@@ -8,14 +8,14 @@ namespace SelteTra
 		private void AddDateToCell(string col)
 		{
 			// The time is read once, so the value passed to QuietlyModifyRange and the one written
-			// to the cell are the same.
+			// to the cell are the same. The date goes into column col of the active cell's row.
 			DateTime date = DateTime.Now;
 			ExcelHelper.QuietlyModifyRange(Sheet, date, 
-				cell =>  {
+				active => ExcelHelper.GetRange(Sheet, col + active.Row, cell =>  {
 							cell.Value = date;
 							cell.VerticalAlignment = XlVAlign.xlVAlignCenter;
 							cell.HorizontalAlignment = XlHAlign.xlHAlignCenter;
-						});
+						}));
 		}
 
 		private static Action<Range> SetValueAndColor(object value, object color)

@@ -268,8 +268,8 @@ namespace SelteTra
 		}
 
 		/// <summary>
-		/// Scans S11:U to the last row on every call, not just the edited row, so every row with a
-		/// cell in S or T has its U date rewritten.
+		/// Scans S11:U to the last row, but only the edited rows have their U date rewritten and,
+		/// for a TOD answer in S or T, their TOE or OE date cleared.
 		/// </summary>
 		private void setTheInScopeResponseDate(Excel.Range target)
 		{
@@ -283,6 +283,8 @@ namespace SelteTra
 					int intColU = ColumnIndex.FromLetter(_PlaybookConstants.ConstColumnU);
 					foreach (Excel.Range cell in interestedRange)
 					{
+						if (cell.Row < target.Row || cell.Row >= target.Row + target.Rows.Count)
+							continue;
 						if (cell.Column == intColS)
 						{
 							if (cell.Value == _PlaybookConstants.ConstTODorTODEff)

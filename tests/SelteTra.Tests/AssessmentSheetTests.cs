@@ -103,6 +103,18 @@ namespace SelteTra.Tests
         }
 
         [Fact]
+        public void AnAnswerInRDatesOnlyItsOwnRow()
+        {
+            AddinTestEnv.WithHost(new[] { SheetBook(wb => { wb.Worksheet("Assessment").Cell("S12").Value = "TOD"; wb.Worksheet("Assessment").Cell("BZ12").Value = new DateTime(2024, 1, 2); }) }, host =>
+            {
+                host.Run("type R14 Done");
+                Assert.Equal(DateTime.Today, Cell(host, "U14").Value);
+                Assert.Null(Cell(host, "U12").Value);
+                Assert.Equal(new DateTime(2024, 1, 2), Cell(host, "BZ12").Value);
+            });
+        }
+
+        [Fact]
         public void DoubleClickTogglesTheKeyControl()
         {
             AddinTestEnv.WithHost(new[] { SheetBook(wb => wb.Worksheet("Assessment").Cell("AR13").Value = "✘") }, host =>
