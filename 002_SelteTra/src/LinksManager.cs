@@ -119,7 +119,7 @@ namespace SelteTra
         {
             if (entries == null)
                 return new List<LinkFile>();
-            return entries.Select(entry => new LinkFile(entry.Comment, entry.FileName, entry.UncompressedSize, entry.ModifiedTime)).ToList();
+            return entries.Select(entry => new LinkFile(entry.Comment, Path.GetFileName(entry.FileName), entry.UncompressedSize, entry.ModifiedTime)).ToList();
         }
 
         private void loadAsync()
@@ -158,11 +158,14 @@ namespace SelteTra
 
         internal LinkFile FindFile(FileInfo fi)
         {
-            // This reads entries without taking the lock, and it returns null until a load has
-            // finished.
-            if (entries != null && entries.Count > 0)
+            // This reads entries under the lock, as a pool thread may be adding to them, and it
+            // returns null until a load has finished.
+            lock (entriesLock)
             {
-                return entries.Find(entry => entry.FileName == fi.Name && entry.FileSize == fi.Length && entry.ModifyTime == fi.LastWriteTime);
+                if (entries != null && entries.Count > 0)
+                {
+                    return entries.Find(entry => entry.FileName == fi.Name && entry.FileSize == fi.Length && entry.ModifyTime == fi.LastWriteTime);
+                }
             }
             return null;
         }
@@ -189,13 +192,13 @@ namespace SelteTra
 
                          // The id is a hash of name, size and last write time, so adding the same
                          // unchanged file twice stores it once; a changed copy with the same name
-                         // gets a new id.
+                         // gets a new id and is stored in a folder named by that id.
                          var f = entries.Find(entry => entry.Id == lf.Id);
                         if (f == null)
                         {
                             // The archive entry comment holds the link id; this is how lookups in
                             // open, delete and load find the file again.
-                            zip.AddFile(info.FullName, string.Empty).Comment = lf.Id;
+                            zip.AddFile(info.FullName, zip.ContainsEntry(info.Name) ? lf.Id : string.Empty).Comment = lf.Id;
                             zip.Save();
                             entries.Add(lf);
                             postCallback(p =>
@@ -323,7 +326,8 @@ namespace SelteTra
                                     // with a null link.
                                     if (entries != null)
                                     {
-                                        lf = entries.Find(entry => entry.Id == id);
+                                        lock (entriesLock)
+                                            lf = entries.Find(entry => entry.Id == id);
                                         if (lf != null)
                                             linkedRows.Add(new LinkedRow(row, idx, id, lf));
                                     }
@@ -352,6 +356,7 @@ namespace SelteTra
             ExcelHelper.GetWorkbook(xlApp, WorkbookShortName, wb =>
             {
                 List<LinkedRow> linkedRows = GetLinkedRows();
+                object[,] oldData = ExcelHelper.GetValues(getLinkSettingsRef());
                 List<LinkedRow> indexList = new List<LinkedRow>();
                 foreach (var item in linkedRows)
                 {
@@ -372,8 +377,9 @@ namespace SelteTra
                         data[i, 1] = string.Format("=ROW('{0}'!#REF!)", "Assessment");
                     else
                         data[i, 1] = string.Format("=ROW('{0}'!A{1})", "Assessment", indexList[i - 1].Row);
-                    data[i, 2] = indexList[i - 1].Link.FileName;
-                    data[i, 3] = indexList[i - 1].Link.Id;
+                    // A row whose link is not loaded yet keeps the file name it had.
+                    data[i, 2] = indexList[i - 1].Link?.FileName ?? oldData[indexList[i - 1].Index, 2];
+                    data[i, 3] = indexList[i - 1].LinkId;
                 }
 
                 var ls = getLinkSettingsRef();

@@ -198,6 +198,37 @@ namespace SelteTra.Tests
         }
 
         [Fact]
+        public void AChangedCopyOfALinkedFileIsArchivedBesideTheFirst()
+        {
+            var file = Evidence("minutes.txt", "v1");
+            var book = LinkedBook((10, file));
+            File.WriteAllText(file, "version 2");
+            AddinTestEnv.WithHost(new[] { book }, host =>
+            {
+                host.Run("select A11");
+                host.Run("click " + ShowLinks);
+                var docs = Pane();
+                WaitFor(() => docs.Items.Count == 1);
+                Answer(host, file, null, () => host.Run("click " + AddLink));
+                WaitFor(() => docs.Items.Count == 2);
+                Assert.Equal(new[] { "minutes.txt", new LinkFile(new FileInfo(file)).Id + "/minutes.txt" }, ZipEntries(book));
+            });
+        }
+
+        [Fact]
+        public void DeletingALinkBeforeTheArchiveIsReadRewritesTheOthers()
+        {
+            var kept = Evidence("kept.txt", "kept");
+            var book = LinkedBook((10, Evidence("gone.txt", "gone")), (11, kept));
+            AddinTestEnv.WithHost(new[] { book }, host =>
+            {
+                var manager = host.Module.GetLinksManager(host.App.ActiveWorkbook.FullName);
+                manager.DeleteLinkedRows(manager.GetLinkedRows().Take(1).ToList(), null);
+                Assert.Equal("11\tkept.txt\t" + new LinkFile(new FileInfo(kept)).Id + "\n\t\t\n", host.Run("show ProgramData!G3:I4"));
+            });
+        }
+
+        [Fact]
         public void DeleteItemsRefusesRowsThatHoldLinkedDocuments()
         {
             var book = LinkedBook((12, Evidence("control.txt", "test")));

@@ -115,9 +115,9 @@ namespace SelteTra.Dialogs
                     var factor = Utils.BlackWhiteMatrix.Matrix33;
                     Utils.BlackWhiteMatrix.Matrix33 = 0.5F; // -- make document icon transparent. no-link.
                     imgAttributes.SetColorMatrix(Utils.BlackWhiteMatrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);   
-                    // The source rectangle is cx by cy pixels of the image, so only the top-left
-                    // icon-sized part of a larger image is drawn.
-                    g.DrawImage(img, rc2, 0, 0, cx, cy, GraphicsUnit.Pixel, imgAttributes);
+                    // The source rectangle is the whole image, so it is scaled to the icon size
+                    // as the linked icon is.
+                    g.DrawImage(img, rc2, 0, 0, img.Width, img.Height, GraphicsUnit.Pixel, imgAttributes);
                     Utils.BlackWhiteMatrix.Matrix33 = factor;
                     imgAttributes.Dispose();
                 }
@@ -144,6 +144,7 @@ namespace SelteTra.Dialogs
             g.DrawString(getSizeStr(), e.Font, brushColor,
                 new Rectangle(rc.Left + iconSize, rc.Top + Utils.GetDPISize(22, owner.DPI), rc.Width - iconSize - Utils.GetDPISize(8, owner.DPI), Utils.GetDPISize(24, owner.DPI)), sf);
             brushColor.Dispose();
+            sf.Dispose();
 
             e.Graphics.DrawImage(bmp, e.Bounds.Location);
 

@@ -157,7 +157,7 @@ namespace SelteTra.Dialogs
         private void OnPanelPaint(object sender, PaintEventArgs e)
         {
             Pen borderPen = new Pen(Color.FromArgb(140, 140, 140));
-            Rectangle r = e.ClipRectangle;
+            Rectangle r = (sender as Panel).ClientRectangle;
             Padding padding = (sender as Panel).Padding;
 
             // Top
