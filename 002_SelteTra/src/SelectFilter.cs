@@ -293,10 +293,10 @@ namespace SelteTra
 				}
 				else
 				{
-					// The comparison is exact and case-sensitive, but the listed values were
-					// de-duplicated ignoring case. A cell that differs from the chosen value only
-					// in case is hidden.
-					DoFilterRow(sheet, param.Level, colIndex, value => value != selectedNode.Text);
+					// The comparison ignores case, as the listed values were de-duplicated
+					// ignoring case, so a cell that differs from the chosen value only in case is
+					// kept.
+					DoFilterRow(sheet, param.Level, colIndex, value => value?.ToLower() != selectedNode.Text.ToLower());
 				}
 			});
 
@@ -400,9 +400,13 @@ namespace SelteTra
 							filterAction?.Invoke(sheet);
 							ok = true;
 						}
-						catch (Exception)
+						catch (Exception ex)
 						{
-							MessageBox.Show("You have not selected a filter option.", "Select a Filter Option", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+							// Only the missing selection is reported as such; any other error is shown as it is.
+							if (treeView.SelectedNode == null)
+								MessageBox.Show("You have not selected a filter option.", "Select a Filter Option", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+							else
+								MessageBox.Show(ex.Message, "Select a Filter Option", MessageBoxButtons.OK, MessageBoxIcon.Error);
 						}
 					}, true, true, false);
 				}
