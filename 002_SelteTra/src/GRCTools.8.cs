@@ -168,9 +168,9 @@ namespace SelteTra
             bool res = false;
             if (this.Filter != null && this.Filter.Indexes.Count > 0 && this.Data != null)
             {
-                for (int i = 1; i < this.Data.GetLength(0); i++)
+                for (int i = 1; i <= this.Data.GetLength(0); i++)
                 {
-                    if (this.Filter.Indexes.Contains(i) && this.Data[i, 1].Equals(value))
+                    if (this.Filter.Indexes.Contains(i) && object.Equals(this.Data[i, 1], value))
                     {
                         res = true;
                         break;
@@ -310,14 +310,15 @@ namespace SelteTra
             if (rowValues != null && rowValues.GetLength(1) >= startIndex)
             {
                 var firstCellValue = ExcelHelper.ConvertValue<string>(rowValues[1, 1], null);
-                if (firstCellValue.StartsWith("#"))
+                if (firstCellValue != null && firstCellValue.StartsWith("#"))
                 {
                     int level = 0;
                     if (int.TryParse(firstCellValue.Substring(1), out level))
                     {
-                        // startIndex ends up as the first non-empty column and count as the last.
-                        // Blank cells in between still get a CellOptions with empty content.
-                        for (int i = range.Column + 1; i <= rowValues.GetLength(1); i++)
+                        // startIndex ends up as the first non-empty cell after the marker and count
+                        // as the last, both positions in the row. Blank cells in between still get
+                        // a CellOptions with empty content.
+                        for (int i = 2; i <= rowValues.GetLength(1); i++)
                         {
                             if (!string.IsNullOrEmpty((string)rowValues[1, i]))
                             {
@@ -332,7 +333,7 @@ namespace SelteTra
                         {
                             res = new RowTemplate();
                             res.Row = range.Row;
-                            res.StartColumn = startIndex;
+                            res.StartColumn = range.Column + startIndex - 1;
                             res.Level = level;
                             List<CellOptions> temp = new List<CellOptions>();
                             for (int i = startIndex; i <= count; i++)
