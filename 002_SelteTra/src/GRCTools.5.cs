@@ -521,8 +521,9 @@ namespace SelteTra
                         LevelTree<int> tree = GRCTools.GetLevels(copiedRows.sheet, "A", Consts.StartRow).Find(activeCell.Row);
                         if (tree != null)
                         {
-                            // num is the first row of the node's block; rows are copied only when
-                            // it is not above the active row.
+                            // num is the row that ends the node's first-child line (its first child,
+                            // that child's first child); the rows from the active row to it are
+                            // copied, a new item with the same first rows.
                             int num = tree.FirstOf(true).Value;
                             // Copying below inserts after the last row of the block; otherwise the
                             // copy goes in at the active row, pushing the original down.
@@ -565,6 +566,9 @@ namespace SelteTra
             internal void ResetCopiedValues(Range range)
             {
                 object[,] _values = ExcelHelper.GetValues(range);
+                // The copy is the item with its first child and grandchild; an item without them
+                // gives fewer rows, and only the rows copied are named.
+                int rows = _values.GetLength(0);
                 if (this.cellA == 5)
                 {
                     _values[1, ColumnIndex.FromLetter("I")] = "<New Item>";
@@ -572,13 +576,13 @@ namespace SelteTra
                 if (this.cellA == 4)
                 {
                     _values[1, ColumnIndex.FromLetter("H")] = "<New Item>";
-                    _values[2, ColumnIndex.FromLetter("I")] = "<New Item>";
+                    if (rows > 1) _values[2, ColumnIndex.FromLetter("I")] = "<New Item>";
                 }
                 if (this.cellA == 3)
                 {
                     _values[1, ColumnIndex.FromLetter("G")] = "<New Item>";
-                    _values[2, ColumnIndex.FromLetter("H")] = "<New Item>";
-                    _values[3, ColumnIndex.FromLetter("I")] = "<New Item>";
+                    if (rows > 1) _values[2, ColumnIndex.FromLetter("H")] = "<New Item>";
+                    if (rows > 2) _values[3, ColumnIndex.FromLetter("I")] = "<New Item>";
                 }
                 // These columns are emptied in every copied row so the copy does not carry the
                 // source row's assessment entries.
