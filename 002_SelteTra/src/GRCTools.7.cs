@@ -245,7 +245,7 @@ namespace SelteTra
                             if (flag7)
                             {
                                 flag2 = true;
-                                copyTo = sheet.Range[string.Format("{0}:{1}", levelTree5.Value + 1, levelTree5.Value + 1), Type.Missing];
+                                copyTo = sheet.Range[string.Format("{0}:{1}", levelTree2.Value + 1, levelTree2.Value + 1), Type.Missing];
                             }
                             else
                             {
@@ -334,8 +334,10 @@ namespace SelteTra
                         }
                         LevelTree<int> levelTree3 = levelTree.LastOf(true);
                         // The block ends at the category's deepest last row; the spacer row
-                        // below it is removed as well.
-                        bool flag5 = levelTree2.Value + 1 > levelTree3.Value;
+                        // that parts it from the next category is removed as well. The last
+                        // category has no spacer below it, nor has a category that the next one
+                        // follows directly.
+                        bool flag5 = levelTree2.Value > levelTree3.Value && levels.Find(levelTree3.Value + 1) == null;
                         source = sheet.Range[string.Format("{0}:{1}", levelTree.Value, levelTree3.Value + (flag5 ? 1 : 0)), Type.Missing];
                     }
                     else
