@@ -25,8 +25,8 @@ namespace SelteTra
                 {
                     var newShapeRange = ExcelHelper.GetRange(reportSheet, chartParam.CellAddress);
                     // The chart is anchored at the target cell's top-left before that cell is
-                    // cleared; the null check below comes after this line, so a null range already
-                    // fails here.
+                    // cleared; a chart whose cell cannot be resolved is skipped and the next built.
+                    if (newShapeRange == null) return;
                     Microsoft.Office.Interop.Excel.Shape newShape = reportSheet.Shapes.AddChart(XlChartType.xl3DPie, newShapeRange.Left, newShapeRange.Top);
                     if (newShapeRange != null)
                     {
@@ -223,9 +223,8 @@ namespace SelteTra
                 else if (pair.Key.IndexOf("location", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     var arr = string.IsNullOrEmpty(_data) ? null : _data.Split(',');
-                    // The message asks for three parts, but this check only needs at least one
-                    // comma, i.e. two parts; "US, New York" passes.
-                    _validate = arr != null && arr.Length > 1;
+                    // The message asks for three parts, e.g. "US, New York, Manhattan Branch".
+                    _validate = arr != null && arr.Length > 2;
                 }
 
                 if (_validate == false)
@@ -249,9 +248,11 @@ namespace SelteTra
             // "#7" is the row-7 key given when C8 is blank. When the header is not empty and that
             // key is absent, the indexer throws. A null or empty value falls back to PB_T0.
             string PBSNumber = (header.Count > 0) ? header["#7"] : null;
-            // Example: PB_T0_Acme_US, New York, Manhattan Branch.xlsx. Entity and location go into
-            // the name unchanged, so their commas and spaces are kept.
+            // Example: PB_T0_Acme_US, New York, Manhattan Branch.xlsx. Entity and location keep
+            // their commas and spaces; a character that a file name cannot hold (a slash, say)
+            // becomes "-", so the report stays in Local Reports.
             var reportName = string.Format("{0}_{1}_{2}", string.IsNullOrEmpty(PBSNumber) ? "PB_T0" : PBSNumber, entity, location);
+            foreach (char c in Path.GetInvalidFileNameChars()) reportName = reportName.Replace(c, '-');
             return Path.Combine(localReportPath, string.Format("{0}.{1}", reportName, "xlsx"));
         }
 
