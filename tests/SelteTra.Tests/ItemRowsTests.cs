@@ -51,6 +51,25 @@ namespace SelteTra.Tests
     
 
         [Fact]
+        public void AddItemBelowAProcessWhoseSubProcessHasNoControlResetsTheCopy()
+        {
+            var book = AddinTestEnv.AssessmentBook(edit: wb =>
+            {
+                var sheet = wb.Worksheet("Assessment");
+                sheet.Cell("A12").Value = 3; sheet.Cell("G12").Value = "Item 12"; sheet.Cell("O12").Value = "Yes";
+                sheet.Cell("A13").Value = 4; sheet.Cell("H13").Value = "Item 13"; sheet.Cell("O13").Value = "Yes";
+                wb.CustomProperties.Add("IntegrityFlag", 1);
+            });
+            AddinTestEnv.WithHost(new[] { book }, host =>
+            {
+                host.Run("select G12");
+                host.Run("click " + AddBelow);
+                AddinTestEnv.Pump();
+                Assert.Equal("3\n4\n<New Item>\n<New Item>\n\n\n", Show(host, "A14:A15") + Show(host, "G14") + Show(host, "H15") + Show(host, "O14:O15"));
+            });
+        }
+
+        [Fact]
         public void AddItemAboveCopiesTheSubProcessWithItsFirstControlAndCtrlUpDoesTheSame()
         {
             AddinTestEnv.WithHost(new[] { Book() }, host =>

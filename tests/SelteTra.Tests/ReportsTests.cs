@@ -172,6 +172,32 @@ namespace SelteTra.Tests
         }
 
         [Fact]
+        public void ATemplateFromColumnBFiltersItsRowsByTheIndexesOfItsDataList()
+        {
+            var book = ReportsBook(wb =>
+            {
+                wb.Worksheet("Assessment").Cell("AS14").Value = "Very High";
+                var register = wb.Worksheet("controlscan_gap");
+                register.Column(1).InsertColumnsBefore(1);
+            });
+            AddinTestEnv.WithHost(new[] { book }, host =>
+            {
+                AddinTestEnv.Pump();
+                // The level-4 rows whose AS is the list's fifth and last entry, "Very High"; then
+                // the same with an empty sixth entry named as well.
+                foreach (var data in new[] { "A2:A6", "A2:A7" })
+                {
+                    Sheet(host, "controlscan_gap").Range["E3"].Value = "AS [data='ProgramData!" + data + "', fo='index:5,6']";
+                    var menu = host.Run("menu " + StatusMenu);
+                    host.Run("click " + MenuItem(menu, "ControlSCAN gaps"));
+                    Assert.Equal("\t\tPayroll\t\t\n\t\t\tError\tVery High\n\t\t\t\t\n", host.Run("show Analysis!A4:E6").Replace("1\t", "\t"));
+                    host.Run("sheet Assessment");
+                    AddinTestEnv.Pump(300);
+                }
+            });
+        }
+
+        [Fact]
         public void HeatmapCountsTheRisksByImpactAndLikelihoodAndFollowsTheTier()
         {
             AddinTestEnv.WithHost(new[] { ReportsBook() }, host =>

@@ -229,6 +229,17 @@ namespace SelteTra.Tests
         }
 
         [Fact]
+        public void DeletingACategoryThatTheNextFollowsDirectlyKeepsTheNext()
+        {
+            AddinTestEnv.WithHost(new[] { RiskProfileBook() }, host =>
+            {
+                host.Run("select D5");
+                AddinTestEnv.AnswerDialog(host, "OK", () => host.Run("click " + Delete));
+                Assert.Equal("1:Category 2 2:Item 2.1", Rows(host));
+            });
+        }
+
+        [Fact]
         public void CategoryButtonsWorkOnlyOnTheRiskProfileSheet()
         {
             AddinTestEnv.WithHost(new[] { RiskProfileBook() }, host =>
