@@ -323,9 +323,9 @@ namespace SelteTra
 					{
 						destBook.Application.Run("UpdateSharedFormulasAll", destBook.Application.ActiveWorkbook);
 					}
-					catch
+					catch (Exception ex)
 					{
-						System.Diagnostics.Debugger.Break();
+						Log.AddMessage("UpdateSharedFormulasAll error: " + ex.Message, false);
 					}
 				}, true, true, false);
 			}
@@ -378,11 +378,12 @@ namespace SelteTra
 									reportsList = GetReportsList(sheet);
 								});
 
-								ImportReports(sourceBook, destBook, true, reportsList, (max, index) =>
-								{
-									processed++;
-									xlApp.StatusBar = "Import - " + $"{reportsList[index]?.Name}";
-								});
+								if (isSelteTra)
+									ImportReports(sourceBook, destBook, true, reportsList, (max, index) =>
+									{
+										processed++;
+										xlApp.StatusBar = "Import - " + $"{reportsList[index]?.Name}";
+									});
 
 								sourceBook.Close(false, Type.Missing, Type.Missing);
 							}, false);
@@ -425,7 +426,7 @@ namespace SelteTra
 					{
 						ExcelHelper.GetUsedRange(sheet, range =>
 						{
-							object[,] values = range.Formula as object[,];		// range
+							object[,] values = ExcelHelper.GetFormulas(range);		// range
 							int rows = values.GetLength(0);
 							int cols = values.GetLength(1);
 
