@@ -22,7 +22,9 @@ namespace SelteTra
             var tree = GetLevels(sheet, "A", startRow);
             // LastOf(true) walks to the deepest last descendant, so the numbered range runs to the
             // last row that has a level. GetLevels returns null when startRow is past the last
-            // used row, and this line then throws.
+            // used row: there is nothing to number then.
+            if (tree == null)
+                return;
             int lastRow = tree.LastOf(true).Value;
 
             ExcelHelper.GetRange(sheet, $"{columnID}{startRow}:{columnID}{lastRow}", range =>
@@ -120,7 +122,7 @@ namespace SelteTra
                 sheet.Outline.SummaryRow = Excel.XlSummaryRow.xlSummaryAbove;
 
                 var levels = GetLevels(sheet, "A", Consts.StartRow);
-                levels.EnumNodes(node =>
+                levels?.EnumNodes(node =>
                 {
                     // Level-0 nodes and leaves are skipped. Each other node groups every row from
                     // just below itself to its deepest last descendant. Nested nodes group again,
@@ -191,6 +193,7 @@ namespace SelteTra
             if (!IsSelteTra(wb))
                 return;
 
+            bool saved = wb.Saved;
             ExcelHelper.GetActiveSheet(wb, sheet =>
             {
                 string sheetCodeName = sheet.Name;
@@ -219,9 +222,9 @@ namespace SelteTra
 
                         Marshal.ReleaseComObject(pageSetup);
                     }
-                    // The workbook is marked saved so that changing the page setup alone does not
-                    // trigger a save prompt on close.
-                    wb.Saved = true;
+                    // The workbook keeps the saved state it had, so that changing the page setup
+                    // alone does not trigger a save prompt on close.
+                    wb.Saved = saved;
                 }
             });
 
@@ -376,8 +379,8 @@ namespace SelteTra
                     for (int row = 1; row <= rows.GetLength(0); row++)
                     {
                         // Only rows whose column-A text starts with "#" count as templates. A
-                        // non-string cell value makes this cast throw.
-                        string tag = (string)rows[row, 1];
+                        // non-string cell value is no tag.
+                        string tag = rows[row, 1] as string;
                         if (tag != null && tag.StartsWith("#"))
                         {
                             var usedRow = usedRange.Rows[row, Type.Missing];
@@ -468,24 +471,26 @@ namespace SelteTra
                         return;
                     }
 
-                    // Column A holds the row levels and row 1 holds the numeric column indexes
-                    // that the two checks below verify.
+                    // Column A holds the row levels and row 1, within the used columns, holds the
+                    // numeric column indexes that the two checks below verify.
                     var leftCol = sheet.Columns["A", Type.Missing] as Excel.Range;
                     if (leftCol != null)
                     {
                         if (!CheckRowsIntegrity(sheet, leftCol))
                         {
+                            Marshal.ReleaseComObject(leftCol);
                             result = action(3);
                             return;
                         }
                         Marshal.ReleaseComObject(leftCol);
                     }
 
-                    var topRow = sheet.Rows["1", Type.Missing] as Excel.Range;
+                    var topRow = sheet.Application.Intersect(sheet.Rows["1", Type.Missing] as Excel.Range, usedRange);
                     if (topRow != null)
                     {
                         if (!CheckColumnsIntegrity(sheet, topRow))
                         {
+                            Marshal.ReleaseComObject(topRow);
                             result = action(4);
                             return;
                         }
@@ -621,7 +626,7 @@ namespace SelteTra
                         range.Value2 = new string[,] { { "Settings!", "Invalid value!", "Expected values are: Letter or Name" } };
                         startRow = lastLinkRow + 1;
                     });
-                    ExcelHelper.GetRange(sheetProgramData, $"A{lastLinkRow}:C{startRow}", range => range.Borders.Color = Color.Red.ToArgb());
+                    ExcelHelper.GetRange(sheetProgramData, $"A{lastLinkRow}:C{startRow}", range => range.Borders.Color = ColorTranslator.ToOle(Color.Red));
                 }
             });
             return result;
@@ -837,7 +842,7 @@ namespace SelteTra
                                                 // The rows copied run from the block start to one
                                                 // row before the next block. For example, rowFrom 10
                                                 // and levelTo 14 copy rows 10..13.
-                                                rangeFrom = rangeFrom.get_Range(rangeFrom.Cells[rowFrom], rangeFrom.Cells[levelTo - 1]);
+                                                rangeFrom = rangeFrom.get_Range(rangeFrom.Cells[rowFrom, 1], rangeFrom.Cells[levelTo - 1, 1]);
                                             }
                                             else
                                                 rangeFrom = null;
@@ -846,22 +851,22 @@ namespace SelteTra
                                             Excel.Range rangeTo = sheet.Rows[Type.Missing];
                                             if (nodeFrom.Level == 3 && insertBelow)
                                             {
-                                                rangeTo = rangeTo.get_Range(rangeTo.Cells[rowTo + 1], rangeTo.Cells[rowTo + 1]);
+                                                rangeTo = rangeTo.get_Range(rangeTo.Cells[rowTo + 1, 1], rangeTo.Cells[rowTo + 1, 1]);
 
                                             }
                                             else if (insertBelow)
                                             {
-                                                rangeTo = rangeTo.get_Range(rangeTo.Cells[rowTo + 1], rangeTo.Cells[rowTo + 1]);
+                                                rangeTo = rangeTo.get_Range(rangeTo.Cells[rowTo + 1, 1], rangeTo.Cells[rowTo + 1, 1]);
                                             }
                                             else
-                                                rangeTo = rangeTo.get_Range(rangeTo.Cells[rowTo], rangeTo.Cells[rowTo]);
+                                                rangeTo = rangeTo.get_Range(rangeTo.Cells[rowTo, 1], rangeTo.Cells[rowTo, 1]);
 
                                             if (rangeFrom != null)
                                                 rangeFrom.EntireRow.Copy(rangeTo.EntireRow);
                                             else
                                             {
                                                 rangeFrom = sheetLibrary.Rows[Type.Missing];
-                                                rangeFrom = rangeFrom.get_Range(rangeFrom.Cells[rowFrom], rangeFrom.Cells[rowFrom]);
+                                                rangeFrom = rangeFrom.get_Range(rangeFrom.Cells[rowFrom, 1], rangeFrom.Cells[rowFrom, 1]);
                                                 rangeFrom.EntireRow.Copy();
 
                                                 // Column widths are pasted first, then everything
@@ -935,6 +940,10 @@ namespace SelteTra
                         if (nodeFrom == null || nodeFrom.Level < 3)
                             return;
 
+                        // The active cell goes with its row: its row number and the cell above
+                        // it are kept for what follows the delete.
+                        int row = range.Row;
+                        var prevCell = range.Offset[-1, 0];
                         ExcelHelper.GetRange(sheet, range.EntireRow, range1 =>
                         {
                             // The row is deleted first, so every row below it shifts up by one.
@@ -953,13 +962,16 @@ namespace SelteTra
                             firstOfThird = firstOfThird.Parent;
 
                         // When the level-3 block has another child, the library block is copied
-                        // again from the second child's row. Otherwise the whole block is deleted.
+                        // again from the second child's row (one up when it was below the deleted
+                        // row). Otherwise the whole block is deleted.
                         if (firstOfThird.Nodes.Count>1)
                         {
                             int newRow = firstOfThird.Nodes[1].FirstOf().Value;
-                            sheet.Rows[newRow].EntireRow.Unhide();
+                            if (newRow > row)
+                                newRow--;
+                            sheet.Rows[newRow].EntireRow.Hidden = false;
 
-                            ExcelHelper.GetValidation(range.Offset[-1, 0], prevValidation =>
+                            ExcelHelper.GetValidation(prevCell, prevValidation =>
                             {
                                 if (prevValidation != null)
                                 {
@@ -992,14 +1004,14 @@ namespace SelteTra
                                                 ExcelHelper.GetWorkSheet(xlApp, fromSheet, sheetLibrary =>
                                                 {
                                                     var rangeFrom = sheetLibrary.Rows[Type.Missing];
-                                                    rangeFrom = rangeFrom.get_Range(rangeFrom.Cells[firstOfThird.index], rangeFrom.Cells[firstOfThird.LastOf().Value]);
+                                                    rangeFrom = rangeFrom.get_Range(rangeFrom.Cells[firstOfThird.index, 1], rangeFrom.Cells[firstOfThird.LastOf().Value, 1]);
 
-                                                    sheet.Rows[newRow].EntireRow.Unhide();
+                                                    sheet.Rows[newRow].EntireRow.Hidden = false;
 
                                                     var rangeTo = sheet.Rows[newRow];
                                                     // The target spans as many rows as the source block
                                                     // has, starting at newRow.
-                                                    rangeTo = rangeTo.get_Range(rangeTo.Cells[1], rangeTo.Cells[rangeFrom.Rows.Count]);
+                                                    rangeTo = rangeTo.get_Range(rangeTo.Cells[1, 1], rangeTo.Cells[rangeFrom.Rows.Count, 1]);
 
                                                     rangeFrom.EntireRow.Copy(rangeTo.EntireRow);
                                                     xlApp.CutCopyMode = (Excel.XlCutCopyMode)0;
@@ -1014,8 +1026,8 @@ namespace SelteTra
                         else
                         {
                             // The deleted span runs from the block's own row through its last
-                            // descendant.
-                            ExcelHelper.GetEntireRow(sheet, firstOfThird.index, firstOfThird.LastOf().Value - firstOfThird.index + 1, range2 =>
+                            // descendant, one row shorter now that the item's row is gone.
+                            ExcelHelper.GetEntireRow(sheet, firstOfThird.index, firstOfThird.LastOf().Value - firstOfThird.index, range2 =>
                             {
                                 range2.Delete();
                             });
