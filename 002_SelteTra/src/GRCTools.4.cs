@@ -826,7 +826,7 @@ namespace SelteTra
 
                                         // Copying into a sheet whose columns are hidden would
                                         // misplace cells, so the insert is refused.
-                                        if (sheet.UsedRange.Columns.Hidden == true && (insertBelow || levelTo == -1))
+                                        if (sheet.UsedRange.EntireColumn.Hidden == true && (insertBelow || levelTo == -1))
                                         {
                                             MessageBox.Show("This worksheet has been filtered", "Assessment Runtime Engine",
                                                                 MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -895,7 +895,7 @@ namespace SelteTra
         {
             ExcelHelper.GetActiveCell(xlApp, (range, sheet) =>
             {
-                if (sheet.UsedRange.Columns.Hidden == true)
+                if (sheet.UsedRange.EntireColumn.Hidden == true)
                 {
                     MessageBox.Show("This worksheet has been filtered", "Assessment Runtime Engine", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return;
