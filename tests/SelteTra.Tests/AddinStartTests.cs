@@ -136,6 +136,34 @@ namespace SelteTra.Tests
         }
 
         [Fact]
+        public void SaveAcceptsTheColumnIndexesOfRowOne()
+        {
+            var file = AddinTestEnv.AssessmentBook(edit: wb =>
+            {
+                ItemRows(wb, 1, 2, 3, 4, 5);
+                for (int c = 1; c <= 20; c++) wb.Worksheet("Assessment").Cell(1, c).Value = c;
+            });
+            AddinTestEnv.WithHost(new[] { file }, host =>
+            {
+                host.Run("type I2 Beta");
+                host.Run("click " + host.Module.FindRibbonControl("Save").Id);
+                Assert.Equal("Beta", new XLWorkbook(file).Worksheet("Assessment").Cell("I2").GetString());
+            });
+        }
+
+        [Fact]
+        public void PrintPreviewLeavesTheEditsToSaveOnClose()
+        {
+            AddinTestEnv.WithHost(new[] { AddinTestEnv.AssessmentBook() }, host =>
+            {
+                AddinTestEnv.Pump();
+                host.Run("type I2 Beta");
+                host.Run("click adxRibbonButton_27cef839c28849de81be3414d76ef869");
+                Assert.Contains("save your Assessment", AddinTestEnv.AnswerDialog("No", () => host.Run("close")));
+            });
+        }
+
+        [Fact]
         public void CloseAsksYesNoOrCancel()
         {
             var file = AddinTestEnv.AssessmentBook();

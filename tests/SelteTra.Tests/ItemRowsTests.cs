@@ -91,6 +91,62 @@ namespace SelteTra.Tests
         }
     
 
+        [Fact]
+        public void OutlineAndDeleteWithoutItemRowsChangeNothing()
+        {
+            var book = AddinTestEnv.AssessmentBook(edit: wb => wb.Worksheet("Assessment").Range("A10:A11").Clear());
+            AddinTestEnv.WithHost(new[] { book }, host =>
+            {
+                host.Run("click " + Outline + " on");
+                host.Run("select I12");
+                Assert.Contains("Invalid Row", AddinTestEnv.AnswerDialog("OK", () => host.Run("click " + Delete)));
+                Assert.Equal("Process\nRisk\n", Show(host, "G10:G11"));
+            });
+        }
+
+        /// <summary>
+        /// Blocks of level-3 rows with their level-4 items (name in I); the item cells pick from a
+        /// list on the sheet itself.
+        /// </summary>
+        static string CategoryBook(params string[] rows) => AddinTestEnv.AssessmentBook(edit: wb =>
+        {
+            var sheet = wb.Worksheet("Assessment");
+            for (int i = 0; i < rows.Length; i++)
+            {
+                sheet.Cell(12 + i, 1).Value = rows[i].StartsWith("Block") ? 3 : 4;
+                sheet.Cell(12 + i, "I").Value = rows[i];
+                if (!rows[i].StartsWith("Block")) sheet.Cell(12 + i, "I").SetDataValidation().List("$Z$1:$Z$3");
+            }
+        });
+
+        [Fact]
+        public void AddCategoryItemBelowCopiesTheLastItemRow()
+        {
+            AddinTestEnv.WithHost(new[] { CategoryBook("Block A", "A1") }, host =>
+            {
+                host.Run("select I13");
+                GRCTools.AddCategoryItem(host.App, true);
+                Assert.Equal("4\nA1\n", Show(host, "A14") + Show(host, "I14"));
+            });
+        }
+
+        [Fact]
+        public void DeleteCategoryItemRemovesTheBlockOfItsOnlyItemOrTheItemAlone()
+        {
+            var book = CategoryBook("Block A", "A1", "Block B", "B1", "B2", "Block C", "C1");
+            AddinTestEnv.WithHost(new[] { book }, host =>
+            {
+                host.App.ActiveSheet.Rows[16].Hidden = true;
+                host.Run("select I13");
+                GRCTools.DeleteCategoryItem(host.App, (msg, title) => false);
+                Assert.Equal("Block B\nB1\nB2\nBlock C\n", Show(host, "I12:I15"));
+                host.Run("select I13");
+                GRCTools.DeleteCategoryItem(host.App, (msg, title) => false);
+                Assert.Equal("Block B\nB2\nBlock C\nC1\n\n", Show(host, "I12:I16"));
+                Assert.False((bool)host.App.ActiveSheet.Rows[13].Hidden);
+            });
+        }
+
         static bool Pressed(ExcelHost.Host host, string id) => ((AddinExpress.MSO.ADXRibbonButton)host.Module.FindRibbonControl(id)).Pressed;
 
         static Excel._Worksheet Assessment(ExcelHost.Host host) => (Excel._Worksheet)host.App.ActiveWorkbook.Worksheets["Assessment"];

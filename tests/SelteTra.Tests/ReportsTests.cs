@@ -172,6 +172,18 @@ namespace SelteTra.Tests
         }
 
         [Fact]
+        public void ATemplateWithANumberInColumnAListsTheRowsAsWell()
+        {
+            AddinTestEnv.WithHost(new[] { ReportsBook(wb => wb.Worksheet("controlscan_gap").Cell("A4").Value = 7) }, host =>
+            {
+                AddinTestEnv.Pump();
+                host.Run("click " + MenuItem(host.Run("menu " + StatusMenu), "ControlSCAN gaps"));
+                // the rows follow the template's last row
+                Assert.Equal("\tPayroll\t\t\n\t\tFraud\tHigh\n", host.Run("show Analysis!A5:D6").Replace("1\t", "\t"));
+            });
+        }
+
+        [Fact]
         public void HeatmapCountsTheRisksByImpactAndLikelihoodAndFollowsTheTier()
         {
             AddinTestEnv.WithHost(new[] { ReportsBook() }, host =>
@@ -239,6 +251,17 @@ namespace SelteTra.Tests
                 Assert.Contains("\"Status of N\"", menu);
                 Assert.Single(host.App.Workbooks.Cast<Excel._Workbook>());
             });
+        }
+
+        [Fact]
+        public void ImportLogsTheFormulaUpdateThatFailed()
+        {
+            var logs = Path.Combine(GRCTools.GetUserDataLocation("GRC Playbook Limited", "Assessment Runtime Engine"), "Logs");
+            int Logged() => Directory.Exists(logs) ? Directory.GetFiles(logs).SelectMany(File.ReadAllLines).Count(l => l.Contains("UpdateSharedFormulasAll error")) : 0;
+            int before = Logged();
+            // the books have no macros, so the update fails
+            AddinTestEnv.WithHost(new[] { ReportsBook() }, host => ChoosingFile(ReportsBook(), () => host.Run("click " + ImportButton)));
+            Assert.True(Logged() > before);
         }
 
         [Fact]
