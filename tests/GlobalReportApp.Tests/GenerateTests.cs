@@ -47,10 +47,11 @@ namespace SelteTra.Tests
                 row["selected"] = ids.Contains((string)row["playbookID"]);
         }
 
-        [Fact]
-        public void GenerateMergesTheTaggedReportsIntoTheGlobalReport()
+        /// <summary>
+        /// Starts the program on dir for type T1, tags PB1 and PB2 and generates; the message shown.
+        /// </summary>
+        static string GeneratePB1AndPB2(string dir)
         {
-            var dir = LocalReports();
             string message = null;
             TestEnv.RunUi(() =>
             {
@@ -59,6 +60,14 @@ namespace SelteTra.Tests
                 message = form.GenerateReport();
                 form.Close();
             });
+            return message;
+        }
+
+        [Fact]
+        public void GenerateMergesTheTaggedReportsIntoTheGlobalReport()
+        {
+            var dir = LocalReports();
+            string message = GeneratePB1AndPB2(dir);
             var saved = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(dir), "Global Report"), "GlobalReportT1-*.xlsx").Single();
             Assert.Equal(string.Format(Strings.GlobalReportSaved, saved), message);
             using (var package = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(saved, false))
@@ -90,13 +99,7 @@ namespace SelteTra.Tests
                     wb.Worksheet("Heatmap").Cell(5, 4).Value = 2000000000;
                     wb.Save();
                 }
-            TestEnv.RunUi(() =>
-            {
-                var form = MainForm.Show(dir, IntPtr.Zero, "T1");
-                Tag(form, "PB1", "PB2");
-                form.GenerateReport();
-                form.Close();
-            });
+            GeneratePB1AndPB2(dir);
             var saved = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(dir), "Global Report"), "GlobalReportT1-*.xlsx").Single();
             using (var wb = new XLWorkbook(saved))
                 Assert.Equal(4000000000d, wb.Worksheet("Heatmap").Cell(5, 4).GetDouble());
@@ -113,14 +116,7 @@ namespace SelteTra.Tests
                 .Select(t => "GlobalReportT1-" + t.ToString("yyyy-MM-ddTHH-mm"))
                 .SelectMany(name => new[] { name + ".xlsx", name + " (2).xlsx" }).ToArray();
             foreach (var name in earlier) File.WriteAllText(Path.Combine(globalDir, name), "earlier");
-            string message = null;
-            TestEnv.RunUi(() =>
-            {
-                var form = MainForm.Show(dir, IntPtr.Zero, "T1");
-                Tag(form, "PB1", "PB2");
-                message = form.GenerateReport();
-                form.Close();
-            });
+            string message = GeneratePB1AndPB2(dir);
             Assert.All(earlier, name => Assert.Equal("earlier", File.ReadAllText(Path.Combine(globalDir, name))));
             var saved = Directory.GetFiles(globalDir).Except(earlier.Select(name => Path.Combine(globalDir, name))).Single();
             Assert.Equal(string.Format(Strings.GlobalReportSaved, saved), message);
